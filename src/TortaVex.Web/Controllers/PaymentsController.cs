@@ -1,0 +1,919 @@
+using TortaVex.DataProviders;
+using TortaVex.Web.Models;
+using TortaVex.Models;
+using Microsoft.AspNetCore.Mvc;
+using MimeKit;
+using Microsoft.Extensions.Configuration;
+using ThePaymentGateway.PaymentSystem;
+using Microsoft.Extensions.Options;
+using MailKit.Net.Smtp;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+using System.Text.RegularExpressions;
+using ThePaymentGateway.Common;
+using Microsoft.EntityFrameworkCore;
+using System.Linq.Expressions;
+using TortaVex.Models.Entities;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System;
+using System.Text;
+
+namespace TortaVex.Web.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class PaymentsController : ControllerBase
+
+    {
+        #region Member Variables
+        private FORM_MODE m_fmFormMode;
+
+        protected internal string m_szPaREQ;
+        protected internal string m_szTermURL;
+        protected internal string m_szACSURL;
+        protected internal string m_szCrossReference;
+        public string[] arrExpiryYear;
+        public string[] arrIssueYear;
+        string strCustomerID ;
+        #endregion
+
+        //Valid Form
+        private readonly Renberel_TortavexContext _context;
+        private readonly IOrderPayslipsDataProvider _orderPayslipsDataProvider;
+        private readonly IOptions<SiteConfigurationSettings> _siteConfigurationSettings; 
+
+        public static string RemoveDigits(string key)
+        {
+            return Regex.Replace(key, @"\d", "");
+        }
+
+        public bool IsValidEmail(string email)
+        {
+            string pattern = @"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
+            Regex reg = new Regex(pattern);
+            return !String.IsNullOrEmpty(email) && reg.IsMatch(email);
+        }
+
+        private static string EscapeSqlLiteral(string value)
+        {
+            return value?.Replace("'", "''");
+        }
+
+        public int isValid = 1;
+
+        public bool isCardNumberValid = true;
+        public bool isSecurityCodeValid = true;
+        public bool isExpiryDateValid = true;
+        public bool isIssueNoValid = true;
+        public bool isIssueDateValid = true;
+
+        //End Valid Form
+        public PaymentsController(IOptions<SiteConfigurationSettings> siteConfigurationSettings, Renberel_TortavexContext context, IOrderPayslipsDataProvider orderPayslipsDataProvider)
+        {
+            _siteConfigurationSettings= siteConfigurationSettings;
+            _context = context;
+            _orderPayslipsDataProvider = orderPayslipsDataProvider;
+        }
+
+        [HttpPost]
+        [Route("paymentsdata")]
+        public ActionResult<object> PaymentsData(PaymentsDataRequestModel paymentsDataRequestModel)
+        {
+            PaymentsDataResponseModel objRetd = new PaymentsDataResponseModel();
+
+            if (paymentsDataRequestModel.CustomerID != null)
+            {
+                strCustomerID = paymentsDataRequestModel.CustomerID;
+                paymentsDataRequestModel.activeContext.InvoiceNumber = strCustomerID;
+            }
+
+
+            if (paymentsDataRequestModel.OrderNumber != null)
+            {
+                objRetd.OrderNumber = paymentsDataRequestModel.OrderNumber.ToString();
+                paymentsDataRequestModel.activeContext.OrderNumber = paymentsDataRequestModel.OrderNumber.ToString();
+            }
+
+
+
+            arrExpiryYear = new String[7];
+            arrIssueYear = new String[7];
+
+            arrExpiryYear[0] = "[Year]";
+            arrIssueYear[0] = "[Year]";
+
+            arrExpiryYear[1] = DateTime.Today.Year.ToString();
+            arrIssueYear[1] = Convert.ToString(DateTime.Today.Year - 5);
+
+
+            for (int iIndex = 1; iIndex < 6; iIndex++)
+            {
+                arrExpiryYear[iIndex + 1] = Convert.ToString(DateTime.Today.Year + iIndex);
+                arrIssueYear[iIndex + 1] = Convert.ToString(DateTime.Today.Year - 5 + iIndex);
+            }
+
+            List<CardTypeMaster> arrCardTypes = new List<CardTypeMaster>();
+
+            arrCardTypes = _context.CardTypeMaster.ToList();
+            objRetd.CardTypes = arrCardTypes;
+
+
+            if (paymentsDataRequestModel.PaRES != null && paymentsDataRequestModel.CrossReference != null)
+            { 
+                PerformThreeDSecureAuthentication(paymentsDataRequestModel.PaRES, paymentsDataRequestModel.CrossReference , paymentsDataRequestModel, objRetd);
+            }
+
+
+            objRetd.activeContext = paymentsDataRequestModel.activeContext;
+            return Ok(objRetd);
+
+
+        }
+
+        private void PerformThreeDSecureAuthentication(string szPaRES, string szCrossReference, PaymentsDataRequestModel paymentsDataRequestModel, 
+            PaymentsDataResponseModel paymentsDataResponseModel)
+        {
+            string lblError = null;
+            bool trnSuccess = false;
+            string previousStatusDetail = null;
+            bool showPreviousStatus = false;
+
+            RequestGatewayEntryPointList GatewayEntryPoints = new RequestGatewayEntryPointList();
+            GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw1." + GlobalSiteSettings.PaymentProcessorFullDomain, 100, 2));
+            GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw2." + GlobalSiteSettings.PaymentProcessorFullDomain, 200, 2));
+            GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw3." + GlobalSiteSettings.PaymentProcessorFullDomain, 300, 2));
+
+
+            ThreeDSecureAuthentication transaction = new ThreeDSecureAuthentication(
+                GatewayEntryPoints, // The entry points for submission to payment system
+                new MerchantDetails(
+                GlobalSiteSettings.MerchantID, // The merchant's ID
+                GlobalSiteSettings.Password // Merchant's password
+            ),
+                new ThreeDSecureInputData(
+                szCrossReference, // Cross reference from the 3DS transaction
+                szPaRES // PARes message from authenticating card issuer
+            ),
+                null // we do not specify browser information here as the cardholder has not returned here via their browser from the ACS
+            );
+
+
+            GatewayOutput gwOutput = null;
+            TransactionOutputMessage transactionOutputMessage = null;
+
+            if (!transaction.ProcessTransaction(out gwOutput, out transactionOutputMessage))
+            {
+                lblError = "Couldn't communicate with payment gateway";
+                trnSuccess = true;
+            }
+            else
+            {
+
+                Boolean isSuccessPage = false;
+                switch (gwOutput.StatusCode)
+                {
+                    case 0:   //Authentitcated 
+                        trnSuccess = true;
+                        m_fmFormMode = FORM_MODE.RESULTS;
+                        lblError = gwOutput.Message;
+                        isSuccessPage = true;
+                        break;
+
+                    case 5:  //Not Authentitcated
+                        trnSuccess = false;
+                        m_fmFormMode = FORM_MODE.RESULTS;
+                        lblError = gwOutput.Message;
+                        break;
+
+                    case 20:
+                        m_fmFormMode = FORM_MODE.RESULTS;
+                        lblError = gwOutput.Message;
+                        if (gwOutput.PreviousTransactionResult.StatusCode.Value == 0)
+                        {
+                            trnSuccess = true;
+                        }
+                        else
+                        {
+                            trnSuccess = false;
+                        }
+                        previousStatusDetail = gwOutput.PreviousTransactionResult.Message;
+                        showPreviousStatus = true;
+                        break;
+
+                    case 30:     // Error condition...
+                        trnSuccess = false;
+                        m_fmFormMode = FORM_MODE.RESULTS;
+                        StringBuilder errMessage = new StringBuilder();
+
+                        if (gwOutput.ErrorMessages.Count > 0)
+                        {
+                            errMessage.Append("<br /><ul>");
+                            for (int nLoop = 0; nLoop < gwOutput.ErrorMessages.Count; nLoop++)
+                            {
+                                errMessage.AppendFormat("<li>{0}</li>", gwOutput.ErrorMessages[nLoop]);
+                            }
+                            errMessage.Append("</ul>");
+                        }
+
+
+                        lblError = gwOutput.Message + errMessage.ToString();
+                        break;
+
+
+                    default:  // Fallback for other responses
+                        trnSuccess = false;
+                        m_fmFormMode = FORM_MODE.RESULTS;
+                        lblError = gwOutput.Message;
+                        break;
+
+
+                }
+
+                if (isSuccessPage)
+                {
+                    paymentsDataRequestModel.activeContext.sReference = lblError;
+                    if (lblError.Contains("AuthCode: "))
+                        lblError = lblError.Replace("AuthCode: ", string.Empty);
+
+                    string tableName = " CardDetailsTO ";
+                    string conditionExpression = "";
+                    if (paymentsDataRequestModel.OrderNumber != null)
+                        conditionExpression = " OrderNumber IN (SELECT TOP 1 OrderNumber FROM CardDetailsTO WHERE OrderNumber = '" + EscapeSqlLiteral(paymentsDataRequestModel.OrderNumber.ToString())+"' ORDER BY [OrderDate] desc) ";
+                        else
+                        conditionExpression = " OrderNumber IN (SELECT TOP 1 OrderNumber FROM CardDetailsTO WHERE OrderNumber = '" + EscapeSqlLiteral(paymentsDataRequestModel.activeContext.InvoiceNumber.ToString()) + "' ORDER BY [OrderDate] desc) ";
+                        string updateParameters = " TransactionNumber = '" + EscapeSqlLiteral(lblError) + "'";
+                    _orderPayslipsDataProvider.UpdateData(conditionExpression, updateParameters, tableName);
+                    if (paymentsDataRequestModel.activeContext.PaymentMethod == null)
+                    {
+                        paymentsDataRequestModel.activeContext.PaymentMethod = "CARD";
+
+                    }
+                    if (paymentsDataRequestModel.OrderNumber != "")
+                    {
+                        paymentsDataResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsDataRequestModel.OrderNumber + "&email=" + paymentsDataRequestModel.email;
+                    }
+                    else
+                    {
+                        paymentsDataResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + (paymentsDataRequestModel.activeContext.InvoiceNumber).ToString().Replace("ZN", "PN") + "&email=" + paymentsDataRequestModel.email;
+                    }
+
+                }
+                else
+                {
+                    paymentsDataResponseModel.lblError= lblError;
+                }
+
+            }
+
+
+            paymentsDataResponseModel.lblError = lblError;
+        }
+
+
+        [HttpPost]
+        [Route("submitpayments")]
+        public ActionResult<object> SubmitPayments(PaymentsRequestModel paymentsRequestModel)
+        {
+            PaymentsResponseModel objRetd = new PaymentsResponseModel();
+            bool cardNumberValid = false;
+            objRetd.lblError = "";
+
+            #region "Full Validation"
+            if (!string.IsNullOrEmpty(paymentsRequestModel.OrderNumber))
+            {
+                if ((!paymentsRequestModel.OrderNumber.ToUpper().StartsWith("ZN") && !paymentsRequestModel.OrderNumber.ToUpper().StartsWith("RQ") && !paymentsRequestModel.OrderNumber.ToUpper().StartsWith("AP")
+                    && !paymentsRequestModel.OrderNumber.ToUpper().StartsWith("MD") && !paymentsRequestModel.OrderNumber.ToUpper().StartsWith("KG")) || paymentsRequestModel.OrderNumber.Length != 8)
+                {
+                    isValid = 0;
+                    objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                }
+                else if (paymentsRequestModel.OrderNumber.Contains(" "))
+                {
+                    isValid = 0;
+                    objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                }
+                else
+                {
+                    string chars = "ZNRQAPMDKG";
+                    string txtRemovedChars = paymentsRequestModel.OrderNumber.ToUpper();
+                    foreach (char item in chars)
+                    {
+                        txtRemovedChars = txtRemovedChars.Replace(item.ToString(), string.Empty);
+                    }
+
+                    if (txtRemovedChars.Length != 6)
+                    {
+                        isValid = 0;
+                        objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                    }
+                    else
+                    {
+
+                        foreach (char c in txtRemovedChars)
+                        {
+                            if (!char.IsDigit(c))
+                            {
+                                isValid = 0;
+                                objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                                break;
+                            }
+                        }
+
+                    }
+                }
+
+
+            }
+            else
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please enter Previous Order Number !<br>";
+            }
+
+            //CARD TYPE
+            if (Convert.ToInt32(paymentsRequestModel.CardTypeId) <= 0)
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please select Card Type !<br>";
+            }
+
+            //CARD HOLDER NAME
+            if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderName))
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please enter a Card Holder Name !<br>";
+            }
+  
+
+            //CARD HOLDER ADDRESS
+            if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderAddress))
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please enter a Card Holder Address !<br>";
+            }
+
+            //CARD HOLDER CITY
+            if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderCity))
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please enter a Card Holder City !<br>";
+            }
+
+            //CARD HOLDER POST CODE
+            if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderPostCode))
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please enter a Post Code !<br>";
+            }
+
+            if (!paymentsRequestModel.Email.Equals(""))
+            {
+                if (!IsValidEmail(paymentsRequestModel.Email))
+                {
+                    isValid = 0;
+                    objRetd.lblError += "* Please enter a valid email !<br>";
+                }
+            }
+
+            //ORDER TAKEN BY
+            if (string.IsNullOrEmpty(paymentsRequestModel.OrderTakenBy))
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please enter your name in Payment Made By box !<br>";
+            }
+
+
+
+            if (!string.IsNullOrEmpty(paymentsRequestModel.CardNumber))
+            {
+                if (!paymentsRequestModel.CardNumber.Equals("") && (paymentsRequestModel.CardNumber.Length > 13) && (paymentsRequestModel.CardNumber.Length < 21) && !paymentsRequestModel.CardNumber.Contains(" ")
+                 && !paymentsRequestModel.CardNumber.Contains(".") && !paymentsRequestModel.CardNumber.Contains("+") && !paymentsRequestModel.CardNumber.Contains("-"))
+                {
+                    try
+                    {
+                        double value = double.Parse(paymentsRequestModel.CardNumber);
+                        cardNumberValid = true;
+                        isCardNumberValid = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        string strMessage;
+                        strMessage = ex.Message;
+                        cardNumberValid = false;
+                        isCardNumberValid = false;
+                    }
+                }
+            }
+
+
+            if (!cardNumberValid)
+            {
+                isValid = 0;
+                isCardNumberValid = false;
+                objRetd.lblError += "* Please enter a valid Card Number !<br>";
+            }
+
+            //EXPIRY DATE
+
+            //EXPIRY MONTH
+            if (string.IsNullOrEmpty(paymentsRequestModel.ExpiryMonth))
+            {
+                isValid = 0;
+                isExpiryDateValid = false;
+                objRetd.lblError += "* Please select Expiry Month !<br>";
+            }
+
+            if (!string.IsNullOrEmpty(paymentsRequestModel.ExpiryYear))
+            {
+                //EXPIRY YEAR
+                if (paymentsRequestModel.ExpiryYear.Equals("[Year]"))
+                {
+                    isValid = 0;
+                    isExpiryDateValid = false;
+                    objRetd.lblError += "* Please select Expiry Year !<br>";
+                }
+            }
+
+
+            if (!string.IsNullOrEmpty(paymentsRequestModel.ExpiryYear) && !paymentsRequestModel.ExpiryYear.Equals("[Year]"))
+            {
+                if (!string.IsNullOrEmpty(paymentsRequestModel.ExpiryMonth))
+                {
+                    int days = DateTime.DaysInMonth(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth));
+                    DateTime monthStart = new DateTime(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth), days);
+                    if (monthStart.Subtract(DateTime.Now).Days < 1)
+                    {
+                        isValid = 0;
+                        isExpiryDateValid = false;
+                        objRetd.lblError += "* Please select valid Expiry Month, Expiry Year !<br>";
+                    }
+                }
+            }
+
+
+
+
+            if (paymentsRequestModel.SecurityCode.Length != 3)
+            {
+                isValid = 0;
+                isSecurityCodeValid = false;
+                objRetd.lblError += "* Please enter a valid Security Code !<br>";
+            }
+            else
+            {
+                try
+                {
+                    int v = int.Parse(paymentsRequestModel.SecurityCode);
+                }
+                catch (Exception ex)
+                {
+                    string strMessage;
+                    strMessage = ex.Message;
+                    isSecurityCodeValid = false;
+                    isValid = 0;
+                    objRetd.lblError += "* Please enter a valid Security Code !<br>";
+                }
+            }
+
+
+
+
+            if (string.IsNullOrEmpty(paymentsRequestModel.Amount))
+            {
+                isValid = 0;
+                objRetd.lblError += "* Please enter Amount !<br>";
+            }
+            else
+            {
+                try
+                {
+                    decimal v = decimal.Parse(paymentsRequestModel.Amount);
+                }
+                catch (Exception ex)
+                {
+                    string strMessage;
+                    strMessage = ex.Message;
+                    isValid = 0;
+                    objRetd.lblError += "* Please enter a valid Amount !<br>";
+                }
+            }
+
+            if (paymentsRequestModel.CardType == "Switch" || paymentsRequestModel.CardType == "Maestro" || paymentsRequestModel.CardType == "Solo")
+            {
+
+                if (paymentsRequestModel.IssueMonth.Equals("") || paymentsRequestModel.IssueMonth.Equals("[Month]"))
+                {
+                    isValid = 0;
+                    isIssueDateValid = false;
+                    objRetd.lblError += "* Please select Issue Month  !<br>";
+                }
+
+                if (paymentsRequestModel.IssueYear.Equals("") || paymentsRequestModel.IssueYear.Equals("[Year]"))
+                {
+                    isValid = 0;
+                    isIssueDateValid = false;
+                    objRetd.lblError += "* Please select Issue Year  !<br>";
+                }
+            }
+
+
+
+
+            objRetd.lblError += "</ul>";
+            #endregion
+
+            string lblError = "";
+            if (isValid == 1)
+            {
+                // When CardHolderAddress2 is QUATANEX or online card payments are switched off,
+                // the card details are stored without being processed online.
+
+                bool cardPaymentsOption = true;
+
+                try
+                {
+
+                    cardPaymentsOption = Convert.ToBoolean(_siteConfigurationSettings.Value.ONLINE_CARD_PAYMENTS.ToString());
+                }
+                catch
+                {
+
+                }
+
+                if ((!string.IsNullOrEmpty(paymentsRequestModel.CardHolderAddress2) && !paymentsRequestModel.CardHolderAddress2.Equals("QUATANEX")) && cardPaymentsOption)
+                {
+                    string lblErrorVal = null;
+                    bool trnSuccess = false;
+                    string previousStatusDetail = null;
+                    bool showPreviousStatus = false;
+
+                    RequestGatewayEntryPointList GatewayEntryPoints = new RequestGatewayEntryPointList();
+                    GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw1." + GlobalSiteSettings.PaymentProcessorFullDomain, 100, 2));
+                    GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw2." + GlobalSiteSettings.PaymentProcessorFullDomain, 200, 2));
+                    GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw3." + GlobalSiteSettings.PaymentProcessorFullDomain, 300, 2));
+
+                    CardDetailsTransaction transaction = new CardDetailsTransaction(
+
+                        GatewayEntryPoints, // The entry points for submission to payment system
+                        new MerchantDetails(
+                            GlobalSiteSettings.MerchantID, // The merchant's ID
+                            GlobalSiteSettings.Password // Merchant's password
+                   ),
+
+                        new TransactionDetails(
+                            TRANSACTION_TYPE.SALE, // The type of transaction to carry out
+                            new NullableInt(Convert.ToInt32(Convert.ToDouble(paymentsRequestModel.Amount) * 100)), // The amount comes from the amount parameter we receive, converted into minor units
+                            new NullableInt(Convert.ToInt32(826)), // Sterling GBP, change as necessary
+                            "Payment No: " + (string.IsNullOrEmpty(paymentsRequestModel.OrderNumber) ? paymentsRequestModel.activeContext.InvoiceNumber.ToString(): paymentsRequestModel.OrderNumber.ToString()), // Order description to pass to the payment provider
+
+                            string.Empty,
+                            new TransactionControl(new NullableBool(true), new NullableBool(true), new NullableBool(true), new NullableBool(true), new NullableInt(60), null, null, null, null, null, null), // We could pass any control data we wanted here and omit individual properties if necessary.
+
+                            new ThreeDSecureBrowserDetails(
+                                new NullableInt(0), // Do not use javascript
+                                " */*",
+                                (string)HttpContext.Request.Headers["User-Agent"]
+                            )
+                        ),
+                        new CardDetails(
+                            paymentsRequestModel.CardHolderName,
+
+                        paymentsRequestModel.CardNumber.ToString(),
+                            new CreditCardDate(
+                                new NullableInt(Convert.ToInt32(paymentsRequestModel.ExpiryMonth)),
+                                new NullableInt(Convert.ToInt32(paymentsRequestModel.ExpiryYear.Substring(2, 2)))
+                            ),
+                            (paymentsRequestModel.CardType == "Switch" || paymentsRequestModel.CardType == "Maestro" || paymentsRequestModel.CardType == "Solo") ?
+                            new CreditCardDate(
+                                new NullableInt(Convert.ToInt32(paymentsRequestModel.IssueMonth)),
+                                new NullableInt(Convert.ToInt32(paymentsRequestModel.IssueYear.Substring(2, 2)))
+                            ) : null,
+
+                            paymentsRequestModel.CardIssue,
+
+                        paymentsRequestModel.SecurityCode.ToString()
+                        ),
+                        new CustomerDetails(
+                            new AddressDetails(
+                                paymentsRequestModel.CardHolderAddress,
+
+                                paymentsRequestModel.CardHolderAddress2,
+
+                                string.Empty,
+
+                                string.Empty,
+
+                                RemoveDigits(paymentsRequestModel.CardHolderCity),
+
+                                string.Empty,
+                                paymentsRequestModel.CardHolderPostCode,
+
+                                null
+                            ),
+                        "N/A", // Telephone Number
+                        "N/A", // Fax Number
+                            HttpContext.Connection.RemoteIpAddress.ToString() // customer IP Address
+                        ),
+                        null
+                    );
+
+
+
+
+
+
+                    GatewayOutput status = null;
+                    TransactionOutputMessage message = null;
+
+                    if (!transaction.ProcessTransaction(ref status, ref message))
+                    {
+                        lblErrorVal = "Couldn't communicate with payment gateway";
+                        trnSuccess = false;
+                    }
+                    else
+                    {
+
+                        isValid = 0;
+                        switch (status.StatusCode)
+                        {
+                            case 0:   //Authentitcated 
+
+                                trnSuccess = true;
+                                m_fmFormMode = FORM_MODE.RESULTS;
+                                lblErrorVal = status.Message;
+                                isValid = 1;
+                                break;
+
+                            case 3:  //3DSEcure authentication
+
+                                m_fmFormMode = FORM_MODE.THREE_D_SECURE;
+
+                                m_szTermURL = GlobalSiteSettings.SiteSecureBaseURL + "/ThreeDSecureLandingPagePayments.aspx?" + "CustomerID=" + paymentsRequestModel.activeContext.InvoiceNumber + "&OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
+
+                                m_szPaREQ = message.ThreeDSecureOutputData.PaREQ;
+                                m_szACSURL = message.ThreeDSecureOutputData.ACSURL;
+                                m_szCrossReference = message.CrossReference;
+
+                                paymentsRequestModel.activeContext.sReference = status.Message;
+
+                                SubmitCardDetails(paymentsRequestModel, objRetd);
+
+                                isValid = 0;
+                                break;
+
+
+                            case 5:  //Not Authentitcated
+                                trnSuccess = false;
+                                m_fmFormMode = FORM_MODE.RESULTS;
+                                lblErrorVal = status.Message;
+                                break;
+
+                            case 20:
+                                m_fmFormMode = FORM_MODE.RESULTS;
+                                lblErrorVal = status.Message;
+                                if (status.PreviousTransactionResult.StatusCode.Value == 0)
+                                {
+                                    trnSuccess = true;
+                                }
+                                else
+                                {
+                                    trnSuccess = false;
+                                }
+                                previousStatusDetail = status.PreviousTransactionResult.Message;
+                                showPreviousStatus = true;
+
+                                break;
+
+                            case 30:     // Error condition...
+                                trnSuccess = false;
+                                m_fmFormMode = FORM_MODE.PAYMENT_FORM;
+                                StringBuilder errMessage = new StringBuilder();
+
+                                if (status.ErrorMessages.Count > 0)
+                                {
+                                    errMessage.Append("<br /><ul>");
+                                    for (int nLoop = 0; nLoop < status.ErrorMessages.Count; nLoop++)
+                                    {
+                                        errMessage.AppendFormat("<li>{0}</li>", status.ErrorMessages[nLoop]);
+                                    }
+                                    errMessage.Append("</ul>");
+                                }
+                                lblErrorVal = status.Message + errMessage.ToString();
+                                break;
+
+
+                            default:  // Fallback for other responses
+                                trnSuccess = false;
+                                m_fmFormMode = FORM_MODE.PAYMENT_FORM;
+                                lblErrorVal = status.Message;
+                                break;
+
+
+                        }
+                    }
+
+                    if (isValid == 1)
+                    {
+                        paymentsRequestModel.activeContext.sReference = status.Message;
+                        if (lblErrorVal.Contains("AuthCode: "))
+                            lblErrorVal = lblErrorVal.Replace("AuthCode: ", string.Empty);
+                        paymentsRequestModel.activeContext.sReference = lblErrorVal;
+                        SubmitCardDetails(paymentsRequestModel, objRetd);
+
+                        if (paymentsRequestModel.activeContext.PaymentMethod == null)
+                        {
+                            paymentsRequestModel.activeContext.PaymentMethod = "CARD";
+
+                        }
+
+
+                        if (paymentsRequestModel.OrderNumber != "")
+                        {
+                            objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
+                        }
+                        else
+                        {
+                            objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + (paymentsRequestModel.activeContext.InvoiceNumber).ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
+                        }
+
+
+
+                    }
+                    else
+                    {
+                        objRetd.lblError = lblErrorVal;
+
+                    }
+                }
+                else
+                {
+                    paymentsRequestModel.activeContext.sReference = "99999999";
+                    SubmitCardDetails(paymentsRequestModel, objRetd);
+
+                    if (paymentsRequestModel.activeContext.PaymentMethod == null)
+                    {
+                        paymentsRequestModel.activeContext.PaymentMethod = "CARD";
+
+                    }
+
+
+                    if (paymentsRequestModel.OrderNumber != "")
+                    {
+                        objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
+                    }
+                    else
+                    {
+                        objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + (paymentsRequestModel.activeContext.InvoiceNumber).ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
+                    }
+
+                }
+            }
+
+
+
+
+            objRetd.activeContext = paymentsRequestModel.activeContext;
+            return Ok(objRetd);
+        }
+
+
+
+        protected void SubmitCardDetails(PaymentsRequestModel paymentsRequestModel, PaymentsResponseModel paymentsResponseModel)
+        {
+            List<CardDetailsTo> objCardDetailsTos = new List<CardDetailsTo>();
+
+            objCardDetailsTos = _context.CardDetailsTo.Where(x => x.OrderNumber == paymentsRequestModel.OrderNumber && x.TransactionNumber == "Issuer authentication required").OrderByDescending(x => x.OrderDate).ToList();
+            if (objCardDetailsTos.Count == 0)
+            {
+                InsertCardDetailsTO objInsertCardDetailsTO = new InsertCardDetailsTO();
+
+                objInsertCardDetailsTO.CardTypeID = Convert.ToInt16(paymentsRequestModel.CardTypeId);
+                objInsertCardDetailsTO.FullName = paymentsRequestModel.CardHolderName;
+                objInsertCardDetailsTO.Address1 = paymentsRequestModel.CardHolderAddress;
+                objInsertCardDetailsTO.Address2 = paymentsRequestModel.CardHolderAddress2;
+                objInsertCardDetailsTO.City = paymentsRequestModel.CardHolderCity;
+
+                objInsertCardDetailsTO.Postcode = paymentsRequestModel.CardHolderPostCode;
+                objInsertCardDetailsTO.CardNumber = (paymentsRequestModel.CardNumber.ToString());
+                objInsertCardDetailsTO.ExpiryMonth = Convert.ToInt16(paymentsRequestModel.ExpiryMonth);
+                objInsertCardDetailsTO.ExpiryYear = Convert.ToInt64(paymentsRequestModel.ExpiryYear);
+
+                objInsertCardDetailsTO.Email = paymentsRequestModel.Email;
+
+                objInsertCardDetailsTO.SecurityCode = ("NC");
+
+
+                objInsertCardDetailsTO.TotalPrice = Convert.ToDouble(paymentsRequestModel.Amount);
+                if (paymentsRequestModel.CardIssue == "")
+                    objInsertCardDetailsTO.IssueNumber = 0;
+                else
+                    objInsertCardDetailsTO.IssueNumber = Convert.ToInt16(paymentsRequestModel.CardIssue);
+
+                if (Convert.ToInt32(paymentsRequestModel.IssueMonth) <= 0)
+                {
+                    objInsertCardDetailsTO.IssueMonth = 0;
+                }
+                else
+                {
+                    objInsertCardDetailsTO.IssueMonth = Convert.ToInt16(paymentsRequestModel.IssueMonth);
+                }
+
+
+                if (Convert.ToInt32(paymentsRequestModel.IssueYear) <= 0)
+                {
+                    objInsertCardDetailsTO.IssueYear = 0;
+                }
+                else
+                {
+                    objInsertCardDetailsTO.IssueYear = Convert.ToInt32(paymentsRequestModel.IssueYear);
+                }
+
+                objInsertCardDetailsTO.TransactionNumber = Convert.ToString(paymentsRequestModel.activeContext.sReference.ToString());
+
+
+                if (paymentsRequestModel.OrderNumber != "")
+                {
+                    objInsertCardDetailsTO.OrderNumber = (paymentsRequestModel.OrderNumber);
+                    _orderPayslipsDataProvider.InsertCardDetailsTO(objInsertCardDetailsTO);
+                }
+                else
+                {
+                    paymentsRequestModel.OrderNumber = paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN");
+                    _orderPayslipsDataProvider.InsertCardDetailsTO(objInsertCardDetailsTO);
+                }
+
+
+            }
+            else
+            {
+                InsertCardDetailsTO objInsertCardDetailsTO = new InsertCardDetailsTO();
+
+                objInsertCardDetailsTO.CardTypeID = Convert.ToInt16(paymentsRequestModel.CardTypeId);
+                objInsertCardDetailsTO.FullName = paymentsRequestModel.CardHolderName;
+                objInsertCardDetailsTO.Address1 = paymentsRequestModel.CardHolderAddress;
+                objInsertCardDetailsTO.Address2 = paymentsRequestModel.CardHolderAddress2;
+                objInsertCardDetailsTO.City = paymentsRequestModel.CardHolderCity;
+
+                objInsertCardDetailsTO.Postcode = paymentsRequestModel.CardHolderPostCode;
+                objInsertCardDetailsTO.CardNumber = paymentsRequestModel.CardNumber.ToString();
+                objInsertCardDetailsTO.ExpiryMonth = Convert.ToInt16(paymentsRequestModel.ExpiryMonth);
+                objInsertCardDetailsTO.ExpiryYear = Convert.ToInt16(paymentsRequestModel.ExpiryYear);
+                objInsertCardDetailsTO.Email = paymentsRequestModel.Email;
+                objInsertCardDetailsTO.SecurityCode = ("NC");
+
+                objInsertCardDetailsTO.TotalPrice = Convert.ToDouble(paymentsRequestModel.Amount);
+                if (paymentsRequestModel.CardIssue == "")
+                    objInsertCardDetailsTO.IssueNumber = 0;
+                else
+                    objInsertCardDetailsTO.IssueNumber = Convert.ToInt16(paymentsRequestModel.CardIssue);
+
+                if (Convert.ToInt32(paymentsRequestModel.IssueMonth) <= 0)
+                {
+                    objInsertCardDetailsTO.IssueMonth = 0;
+                }
+                else
+                {
+                    objInsertCardDetailsTO.IssueMonth = Convert.ToInt16(paymentsRequestModel.IssueMonth);
+                }
+
+
+                if (Convert.ToInt32(paymentsRequestModel.IssueYear) <= 0)
+                {
+                    objInsertCardDetailsTO.IssueYear = 0;
+                }
+                else
+                {
+                    objInsertCardDetailsTO.IssueYear = Convert.ToInt32(paymentsRequestModel.IssueYear);
+                }
+
+                objInsertCardDetailsTO.TransactionNumber = Convert.ToString(paymentsRequestModel.activeContext.sReference.ToString());
+
+                if (paymentsRequestModel.OrderNumber != "")
+                {
+                    objInsertCardDetailsTO.OrderNumber = (paymentsRequestModel.OrderNumber);
+                    objInsertCardDetailsTO.OrderTakenBy = (paymentsRequestModel.OrderTakenBy);
+                    _orderPayslipsDataProvider.UpdateCardDetailsTO(objInsertCardDetailsTO);
+
+                }
+                else
+                {
+
+                    objInsertCardDetailsTO.OrderNumber = Convert.ToString(paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN"));
+
+                    objInsertCardDetailsTO.OrderTakenBy = (paymentsRequestModel.OrderTakenBy);
+                    _orderPayslipsDataProvider.UpdateCardDetailsTO(objInsertCardDetailsTO);
+                }
+
+            }
+        }
+        #region Enum
+        private enum FORM_MODE
+        {
+            PAYMENT_FORM,
+            THREE_D_SECURE,
+            RESULTS
+        }
+        #endregion
+    }
+}

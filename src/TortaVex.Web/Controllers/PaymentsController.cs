@@ -576,7 +576,7 @@ namespace TortaVex.Web.Controllers
                                 (string)HttpContext.Request.Headers["User-Agent"]
                             )
                         ),
-                        new CardDetails(
+                        new ThePaymentGateway.PaymentSystem.CardDetails(
                             paymentsRequestModel.CardHolderName,
 
                         paymentsRequestModel.CardNumber.ToString(),
@@ -626,7 +626,7 @@ namespace TortaVex.Web.Controllers
                     GatewayOutput status = null;
                     TransactionOutputMessage message = null;
 
-                    if (!transaction.ProcessTransaction(ref status, ref message))
+                    if (!transaction.ProcessTransaction(out status, out message))
                     {
                         lblErrorVal = "Couldn't communicate with payment gateway";
                         trnSuccess = false;

@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace TortaVex.Models.Entities
+{
+    public partial class SalaryAmountTypeMaster
+    {
+        [Key]
+        public int SalaryAmountTypeId { get; set; }
+        public string SalaryAmountType { get; set; }
+    }
+}

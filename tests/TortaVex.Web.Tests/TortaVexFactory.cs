@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+
+// The gateway stand-in's next answer is shared by the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TortaVex.Web.Tests
 {

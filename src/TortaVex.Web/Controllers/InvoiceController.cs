@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Options;
 
 namespace TortaVex.Web.Controllers
 {
@@ -23,6 +24,8 @@ namespace TortaVex.Web.Controllers
         int CustomerID;
         private readonly Renberel_TortavexContext _context;
         private readonly IOrderPayslipsDataProvider _orderPayslipsDataProvider;
+        private readonly IOptions<SiteConfigurationSettings> _siteConfigurationSettings;
+        private readonly IWebHostEnvironment _env;
 
         string m_CardHolderName = "";
         string m_CardHolderAddress1 = "";
@@ -48,8 +51,10 @@ namespace TortaVex.Web.Controllers
         ActiveContext activeContext = new ActiveContext();
         string sFolder = "";
 
-        public InvoiceController(Renberel_TortavexContext context, IOrderPayslipsDataProvider orderPayslipsDataProvider)
+        public InvoiceController(IOptions<SiteConfigurationSettings> siteConfigurationSettings, Renberel_TortavexContext context, IOrderPayslipsDataProvider orderPayslipsDataProvider, IWebHostEnvironment env)
         {
+            _siteConfigurationSettings = siteConfigurationSettings;
+            _env = env;
             _context = context;
             _orderPayslipsDataProvider = orderPayslipsDataProvider;
         }
@@ -270,7 +275,7 @@ namespace TortaVex.Web.Controllers
             string str;
             string str1 = "";
             
-            str = GenerateInvoice(@"");
+            str = GenerateInvoice(InvoiceNumber + "_" + EmailAddress + _siteConfigurationSettings.Value.sFileExtension);
            
             if (activeContext.ItemsTotalQty != "")
             {
@@ -618,6 +623,13 @@ namespace TortaVex.Web.Controllers
             vInvoice = vInvoice + "		</div>";
             vInvoice = vInvoice + "	</BODY>";
             vInvoice = vInvoice + "</HTML>";
+
+            // The invoice file that Success attaches to its mails.
+            sFolder = Path.Combine(_env.WebRootPath, _siteConfigurationSettings.Value.FolderName);
+            using (oWriter = System.IO.File.CreateText(sFolder + "\\" + sfilename))
+            {
+                oWriter.Write(vInvoice);
+            }
 
             _orderPayslipsDataProvider.InsertInvoice(" InvoiceMaster ", " CustomerID, Invoice, InvoiceNumber, InvoiceDate, InvoiceToPrint ", " @CustomerID, @Invoice, @InvoiceNumber, @InvoiceDate, @InvoiceToPrint ", CustomerID.ToString(), vInvoice, sContent, InvoiceNumber, DateTime.Now);
 

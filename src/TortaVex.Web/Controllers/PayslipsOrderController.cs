@@ -44,6 +44,11 @@ namespace TortaVex.Web.Controllers
         [HttpPost("placeorder")]
         public ActionResult<object> OrderPayslips(PayslipsOrderModel payslipsOrderData)
         {
+            payslipsOrderData.orderType = payslipsOrderData.customerDetails.ItemTypeID;
+            var validationResult = ValidatePayslipsOrderData(payslipsOrderData);
+            if (validationResult.Result is BadRequestObjectResult)
+                return validationResult;
+
             payslipsOrderData.employerDetails.StartDate = Convert.ToDateTime(payslipsOrderData.employerDetails.StartDate);
 
             if (payslipsOrderData.employerDetails.SalaryAmountTypeID <= 0)
@@ -276,7 +281,7 @@ namespace TortaVex.Web.Controllers
             {
                 return BadRequest("Please enter your Employer Address !");
             }
-            if (string.IsNullOrEmpty(payslipsOrderData.employerDetails.EmployerAddress.Trim()))
+            if (string.IsNullOrEmpty(payslipsOrderData.employerDetails.EmployerPostcode.Trim()))
             {
                 return BadRequest("Please enter your Employer Post Code !");
             }

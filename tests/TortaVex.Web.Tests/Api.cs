@@ -47,5 +47,17 @@ namespace TortaVex.Web.Tests
             var placed = await PostAsync(client, "api/PayslipsOrder/placeorder", order);
             return await PostAsync(client, "api/Invoice/GetPageData", placed.GetProperty("model"));
         }
+
+        // The card form as PayByCard and Payments read it: a Visa card, valid for two more years.
+        public static JsonObject Card(string cardHolderAddress2)
+        {
+            return new JsonObject
+            {
+                ["CardTypeId"] = 1, ["CardType"] = "Visa", ["CardHolderName"] = "John Smith", ["CardHolderAddress"] = "1 High Street",
+                ["CardHolderAddress2"] = cardHolderAddress2, ["CardHolderCity"] = "Leeds", ["CardHolderPostCode"] = "LS1 1AA",
+                ["CardNumber"] = "4111111111111111", ["ExpiryMonth"] = "12", ["ExpiryYear"] = (System.DateTime.Today.Year + 2).ToString(),
+                ["CardIssue"] = "", ["SecurityCode"] = "123"
+            };
+        }
     }
 }

@@ -1,8 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Microsoft.Extensions.DependencyInjection;
-using TortaVex.Models;
 using Xunit;
 
 namespace TortaVex.Web.Tests
@@ -31,13 +29,9 @@ namespace TortaVex.Web.Tests
             Assert.Contains("Total Amount Payable: £94.85", invoice.GetProperty("str1").GetString());
             Assert.Contains("Total £94.85", invoice.GetProperty("invoicecontent").GetString());
 
-            using (var scope = _factory.Services.CreateScope())
-            {
-                var db = scope.ServiceProvider.GetRequiredService<Renberel_TortavexContext>();
-                var customer = db.CustomerMaster.Single(x => x.Email == "john.smith@mail.example" && db.InvoiceMaster.Any(i => i.CustomerId == x.CustomerId && i.InvoiceNumber == invoiceNumber));
-                Assert.Equal(94.85, customer.TotalCost.Value, 2);
-                Assert.Contains("Total £94.85", db.InvoiceMaster.Single(x => x.InvoiceNumber == invoiceNumber).Invoice);
-            }
+            int customerId = int.Parse(context.GetProperty("customerID").GetString());
+            Assert.Equal(94.85, _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == customerId).TotalCost).Value, 2);
+            Assert.Contains("Total £94.85", _factory.Query(db => db.InvoiceMaster.Single(x => x.CustomerId == customerId).Invoice));
 
             string file = Path.Combine(_factory.Folder, "wwwroot", "Invoices\\" + invoiceNumber + "_john.smith@mail.example.html");
             Assert.Equal(invoice.GetProperty("invoicecontent").GetString(), File.ReadAllText(file));

@@ -3,8 +3,6 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Microsoft.Extensions.DependencyInjection;
-using TortaVex.Models;
 using Xunit;
 
 namespace TortaVex.Web.Tests
@@ -16,14 +14,6 @@ namespace TortaVex.Web.Tests
         public PayslipsOrderTests(TortaVexFactory factory)
         {
             _factory = factory;
-        }
-
-        private T Query<T>(System.Func<Renberel_TortavexContext, T> query)
-        {
-            using (var scope = _factory.Services.CreateScope())
-            {
-                return query(scope.ServiceProvider.GetRequiredService<Renberel_TortavexContext>());
-            }
         }
 
         [Fact]
@@ -52,13 +42,13 @@ namespace TortaVex.Web.Tests
             Assert.Equal("Invoice", model.GetProperty("type").GetString());
             Assert.Equal("TortavexLtd", model.GetProperty("company").GetString());
 
-            Assert.Equal("Smith", Query(db => db.CustomerMaster.Single(x => x.CustomerId == customerId).Surname));
-            Assert.Equal("Acme Ltd", Query(db => db.EmployerMaster.Single(x => x.CustomerId == customerId).EmployerName));
-            Assert.Equal(4, Query(db => db.PayslipDetails.Single(x => x.CustomerId == customerId).Quantity));
-            Assert.Equal("Leeds", Query(db => db.P60details.Single(x => x.CustomerId == customerId).TaxOfficeName));
-            Assert.Equal(2, Query(db => db.DeliveryDetails.Single(x => x.CustomerId == customerId).DeliveryTypeId));
-            Assert.True(Query(db => db.AdditionalInformation.Single(x => x.CustomerId == customerId).FaxRequired));
-            Assert.Equal(1, Query(db => db.ExtraDetails.Single(x => x.CustomerId == customerId).ExtraItemId));
+            Assert.Equal("Smith", _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == customerId).Surname));
+            Assert.Equal("Acme Ltd", _factory.Query(db => db.EmployerMaster.Single(x => x.CustomerId == customerId).EmployerName));
+            Assert.Equal(4, _factory.Query(db => db.PayslipDetails.Single(x => x.CustomerId == customerId).Quantity));
+            Assert.Equal("Leeds", _factory.Query(db => db.P60details.Single(x => x.CustomerId == customerId).TaxOfficeName));
+            Assert.Equal(2, _factory.Query(db => db.DeliveryDetails.Single(x => x.CustomerId == customerId).DeliveryTypeId));
+            Assert.True(_factory.Query(db => db.AdditionalInformation.Single(x => x.CustomerId == customerId).FaxRequired));
+            Assert.Equal(1, _factory.Query(db => db.ExtraDetails.Single(x => x.CustomerId == customerId).ExtraItemId));
         }
 
         [Fact]
@@ -69,27 +59,27 @@ namespace TortaVex.Web.Tests
             var p45 = (await Api.PostAsync(client, "api/PayslipsOrder/placeorder", Api.Order(4, "BANK"))).GetProperty("model");
             int p45Customer = p45.GetProperty("customerID").GetInt32();
             Assert.Equal("Bank", p45.GetProperty("type").GetString());
-            Assert.Equal("1985-05-17", Query(db => db.P45details.Single(x => x.CustomerId == p45Customer).Dob));
-            Assert.False(Query(db => db.PayslipDetails.Any(x => x.CustomerId == p45Customer) || db.P60details.Any(x => x.CustomerId == p45Customer)));
-            Assert.Equal(16, Query(db => db.CustomerMaster.Single(x => x.CustomerId == p45Customer).OrderStatusId));
+            Assert.Equal("1985-05-17", _factory.Query(db => db.P45details.Single(x => x.CustomerId == p45Customer).Dob));
+            Assert.False(_factory.Query(db => db.PayslipDetails.Any(x => x.CustomerId == p45Customer) || db.P60details.Any(x => x.CustomerId == p45Customer)));
+            Assert.Equal(16, _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == p45Customer).OrderStatusId));
 
             var google = (await Api.PostAsync(client, "api/PayslipsOrder/placeorder", Api.Order(2, "GOOGLE"))).GetProperty("model");
             int googleCustomer = google.GetProperty("customerID").GetInt32();
-            Assert.True(Query(db => db.PayslipDetails.Any(x => x.CustomerId == googleCustomer)));
-            Assert.False(Query(db => db.P60details.Any(x => x.CustomerId == googleCustomer)));
-            Assert.Equal(1, Query(db => db.CustomerMaster.Single(x => x.CustomerId == googleCustomer).OrderStatusId));
+            Assert.True(_factory.Query(db => db.PayslipDetails.Any(x => x.CustomerId == googleCustomer)));
+            Assert.False(_factory.Query(db => db.P60details.Any(x => x.CustomerId == googleCustomer)));
+            Assert.Equal(1, _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == googleCustomer).OrderStatusId));
 
             var p60 = (await Api.PostAsync(client, "api/PayslipsOrder/placeorder", Api.Order(3, "PPAL"))).GetProperty("model");
             int p60Customer = p60.GetProperty("customerID").GetInt32();
-            Assert.True(Query(db => db.P60details.Any(x => x.CustomerId == p60Customer)));
-            Assert.False(Query(db => db.PayslipDetails.Any(x => x.CustomerId == p60Customer)));
+            Assert.True(_factory.Query(db => db.P60details.Any(x => x.CustomerId == p60Customer)));
+            Assert.False(_factory.Query(db => db.PayslipDetails.Any(x => x.CustomerId == p60Customer)));
         }
 
         [Fact]
         public async Task PlaceOrder_FailingACheck_AnswersItsMessageAndStoresNothing()
         {
             var client = _factory.CreateClient();
-            int customers = Query(db => db.CustomerMaster.Count());
+            int customers = _factory.Query(db => db.CustomerMaster.Count());
 
             var noForename = Api.Order();
             noForename["customerDetails"]["ForeName"] = "";
@@ -106,7 +96,7 @@ namespace TortaVex.Web.Tests
             response = await client.PostAsJsonAsync("api/PayslipsOrder/placeorder", noOrderType);
             Assert.Equal("Please select valid order type.", await response.Content.ReadAsStringAsync());
 
-            Assert.Equal(customers, Query(db => db.CustomerMaster.Count()));
+            Assert.Equal(customers, _factory.Query(db => db.CustomerMaster.Count()));
         }
     }
 }

@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using TortaVex.Models;
 using Xunit;
 
 // The gateway stand-in's next answer is shared by the whole process.
@@ -21,6 +25,32 @@ namespace TortaVex.Web.Tests
             builder.UseSetting("ConnectionStrings:TortavexDatabase", "Data Source=" + Path.Combine(Folder, "tortavex.db") + ";Foreign Keys=False");
             builder.UseContentRoot(Folder);
             builder.UseWebRoot(Path.Combine(Folder, "wwwroot"));
+            builder.ConfigureServices(services => services.AddTransient<IStartupFilter, RemoteAddressFilter>());
+        }
+
+        public T Query<T>(Func<Renberel_TortavexContext, T> query)
+        {
+            using (var scope = Services.CreateScope())
+            {
+                return query(scope.ServiceProvider.GetRequiredService<Renberel_TortavexContext>());
+            }
+        }
+
+        // The test host leaves the remote address empty; the card controllers pass it to the gateway.
+        private class RemoteAddressFilter : IStartupFilter
+        {
+            public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next)
+            {
+                return app =>
+                {
+                    app.Use((context, nextMiddleware) =>
+                    {
+                        context.Connection.RemoteIpAddress = IPAddress.Loopback;
+                        return nextMiddleware();
+                    });
+                    next(app);
+                };
+            }
         }
 
         protected override void Dispose(bool disposing)

@@ -149,7 +149,7 @@ namespace TortaVex.Web.Controllers
 
             }
             oResultsModel.activeContext = submitOrderDataRequestModel.activeContext;
-            oResultsModel.redirectUrl = submitOrderDataRequestModel.redirectUrl;
+            oResultsModel.redirectUrl = submitOrderDataRequestModel.redirectUrl ?? oResultsModel.redirectUrl;
             return Ok(oResultsModel);
         }
         public void SendData(string strURL, SubmitOrderDataRequestModel submitOrderDataRequestModel)

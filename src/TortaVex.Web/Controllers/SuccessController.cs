@@ -519,7 +519,7 @@ namespace TortaVex.Web.Controllers
             strSection = strOrderNo + strSection;
 
             bool bMainEmailinvalid = false;
-            SmtpClient oSmtpClient = new SmtpClient();
+            SmtpClient oSmtpClient = new SmtpClient(_siteConfigurationSettings.Value.sSmtpHost, _siteConfigurationSettings.Value.iSmtpPort);
 
             //********* Mail to company ************
             string strFromEmail;
@@ -1044,7 +1044,7 @@ namespace TortaVex.Web.Controllers
             }
 
             bool bMainEmailinvalid = false;
-            SmtpClient oSmtpClient = new SmtpClient();
+            SmtpClient oSmtpClient = new SmtpClient(_siteConfigurationSettings.Value.sSmtpHost, _siteConfigurationSettings.Value.iSmtpPort);
 
 
             /////////// ***************** Mail to company

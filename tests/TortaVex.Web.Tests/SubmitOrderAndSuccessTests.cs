@@ -102,6 +102,12 @@ namespace TortaVex.Web.Tests
 
             Assert.Equal("through Royal Mail post, on the next working day before 1.00 PM, ", answer.GetProperty("deliveryMessage").GetString());
             Assert.Equal(context.GetProperty("invoiceNumber").GetString(), answer.GetProperty("invoiceNumber").GetString());
+
+            var firstClass = Api.Order(4, "CARD");
+            firstClass["otherDetails"]["DeliveryTypeID"] = 1;
+            var invoice = await Api.PlaceOrderAndInvoiceAsync(_client, firstClass);
+            answer = await SuccessAsync(_client, invoice.GetProperty("invoicedata"), null);
+            Assert.Equal("through Royal Mail post, within 1 to 3 working day(s),", answer.GetProperty("deliveryMessage").GetString());
             Assert.Empty(_factory.Smtp.ReceivedEmail);
         }
     }

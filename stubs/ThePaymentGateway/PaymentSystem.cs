@@ -1,5 +1,5 @@
 // Stand-in for the card payment gateway's client library (ThePaymentGateway.PaymentSystem): only the members TortaVex calls.
-// It calls no network. Every transaction is declined (status 5) unless a test's own call to SetNextAnswer sets the next answer.
+// It calls no network. Every transaction is declined (status 5) unless a test's own call to SetNextAnswer or SetNextUnreachable sets the next answer.
 using System.Collections.Generic;
 using ThePaymentGateway.Common;
 
@@ -56,7 +56,10 @@ namespace ThePaymentGateway.PaymentSystem
         public TransactionDetails(TRANSACTION_TYPE transactionType, NullableInt amount, NullableInt currencyCode, string orderID,
             string orderDescription, TransactionControl transactionControl, ThreeDSecureBrowserDetails threeDSecureBrowserDetails)
         {
+            Amount = amount;
         }
+
+        public NullableInt Amount { get; }
     }
 
     public class CreditCardDate
@@ -123,6 +126,7 @@ namespace ThePaymentGateway.PaymentSystem
     {
         private static GatewayOutput s_nextOutput;
         private static TransactionOutputMessage s_nextMessage;
+        private static bool s_unreachable;
 
         // For tests only: the answer of the next transaction, whichever kind it is.
         public static void SetNextAnswer(GatewayOutput output, TransactionOutputMessage message = null)
@@ -131,8 +135,21 @@ namespace ThePaymentGateway.PaymentSystem
             s_nextMessage = message;
         }
 
+        // For tests only: the next transaction can't reach the gateway.
+        public static void SetNextUnreachable()
+        {
+            s_unreachable = true;
+        }
+
         public bool ProcessTransaction(out GatewayOutput gatewayOutput, out TransactionOutputMessage transactionOutputMessage)
         {
+            if (s_unreachable)
+            {
+                s_unreachable = false;
+                gatewayOutput = null;
+                transactionOutputMessage = null;
+                return false;
+            }
             gatewayOutput = s_nextOutput ?? new GatewayOutput { StatusCode = 5, Message = "Card declined" };
             transactionOutputMessage = s_nextMessage ?? new TransactionOutputMessage();
             s_nextOutput = null;
@@ -146,7 +163,11 @@ namespace ThePaymentGateway.PaymentSystem
         public CardDetailsTransaction(RequestGatewayEntryPointList entryPoints, MerchantDetails merchantDetails, TransactionDetails transactionDetails,
             CardDetails cardDetails, CustomerDetails customerDetails, string passOutData)
         {
+            LastAmount = transactionDetails.Amount.Value;
         }
+
+        // For tests only: the amount, in pence, of the newest card transaction.
+        public static int LastAmount { get; private set; }
     }
 
     public class ThreeDSecureAuthentication : GatewayTransaction

@@ -56,7 +56,7 @@ namespace TortaVex.Web.Tests
                 ["CardTypeId"] = 1, ["CardType"] = "Visa", ["CardHolderName"] = "John Smith", ["CardHolderAddress"] = "1 High Street",
                 ["CardHolderAddress2"] = cardHolderAddress2, ["CardHolderCity"] = "Leeds", ["CardHolderPostCode"] = "LS1 1AA",
                 ["CardNumber"] = "4111111111111111", ["ExpiryMonth"] = "12", ["ExpiryYear"] = (System.DateTime.Today.Year + 2).ToString(),
-                ["CardIssue"] = "", ["SecurityCode"] = "123"
+                ["CardIssue"] = "", ["SecurityCode"] = "123", ["IssueMonth"] = "[Month]", ["IssueYear"] = "[Year]"
             };
         }
     }

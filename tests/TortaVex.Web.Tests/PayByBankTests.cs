@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -37,6 +39,9 @@ namespace TortaVex.Web.Tests
 
             Assert.Equal("Success?bank=1", answer.GetProperty("redirectUrl").GetString());
             Assert.Equal(1, _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == customerId).OrderStatusId));
+
+            var response = await client.PostAsJsonAsync("api/PayByBank/submitbankdetail", new { activeContext = new { CustomerID = "999999" } });
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace TortaVex.Web.Tests
         [Fact]
         public async Task SubmitCardDetail_Online_AnswersTheGatewaysOutcome()
         {
-            var (customerId, request) = await CardOrderAsync("Flat 1");
+            var (customerId, request) = await CardOrderAsync(null);
 
             var (status, answer) = await SubmitAsync(request);
             Assert.Equal(HttpStatusCode.BadRequest, status);
@@ -79,6 +79,7 @@ namespace TortaVex.Web.Tests
             (status, answer) = await SubmitAsync(request);
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal("SubmitOrder.aspx?CustomerID=" + customerId, answer.GetProperty("redirectUrl").GetString());
+            Assert.Equal(9485, CardDetailsTransaction.LastAmount);
             Assert.Equal("654321", _factory.Query(db => db.CardDetails.Single(x => x.CustomerId == customerId).TransactionNumber));
         }
 
@@ -118,11 +119,15 @@ namespace TortaVex.Web.Tests
             GatewayTransaction.SetNextAnswer(
                 new GatewayOutput { StatusCode = GatewayOutput.THREE_D_SECURE_AUTHENTICATION_REQUIRED, Message = "Issuer authentication required" },
                 new TransactionOutputMessage { CrossReference = "XREF1", ThreeDSecureOutputData = new ThreeDSecureOutputData { PaREQ = "PAREQ1", ACSURL = "https://acs.example" } });
-            await SubmitAsync(request);
+            var (status, challenge) = await SubmitAsync(request);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal("https://acs.example", challenge.GetProperty("acsurl").GetString());
+            Assert.Equal("PAREQ1", challenge.GetProperty("paREQ").GetString());
+            Assert.EndsWith("/ThreeDSecureLandingPage.aspx?CustomerID=" + customerId + "&OrderNumber=" + request["activeContext"]["invoiceNumber"], challenge.GetProperty("termURL").GetString());
             Assert.Equal("Issuer authentication required", _factory.Query(db => db.CardDetails.Single(x => x.CustomerId == customerId).TransactionNumber));
 
             request["PaRES"] = "PARES1";
-            request["CrossReference"] = "XREF1";
+            request["CrossReference"] = challenge.GetProperty("crossReference").GetString();
             GatewayTransaction.SetNextAnswer(new GatewayOutput { StatusCode = GatewayOutput.SUCCESS, Message = "AuthCode: 777" });
             var answer = await Api.PostAsync(_client, "api/PayByCard/paybycarddata", request);
 

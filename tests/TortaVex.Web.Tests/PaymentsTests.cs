@@ -53,7 +53,7 @@ namespace TortaVex.Web.Tests
         [Fact]
         public async Task SubmitPayments_Offline_StoresThePayment()
         {
-            foreach (var (orderNumber, address2) in new[] { ("ZN100001", ""), ("KG100002", "QUATANEX") })
+            foreach (var (orderNumber, address2) in new[] { ("KG100002", "QUATANEX") })
             {
                 var answer = await SubmitAsync(Payment(orderNumber, address2));
 
@@ -67,8 +67,13 @@ namespace TortaVex.Web.Tests
         [Fact]
         public async Task SubmitPayments_Online_AnswersTheGatewaysOutcome()
         {
-            var answer = await SubmitAsync(Payment("AP100003", "Flat 1"));
+            var answer = await SubmitAsync(Payment("AP100003", ""));
             Assert.Equal("Card declined", answer.GetProperty("lblError").GetString());
+            Assert.Equal(0, Rows("AP100003"));
+
+            GatewayTransaction.SetNextUnreachable();
+            answer = await SubmitAsync(Payment("AP100003", "Flat 1"));
+            Assert.Equal("Couldn't communicate with payment gateway", answer.GetProperty("lblError").GetString());
             Assert.Equal(0, Rows("AP100003"));
 
             GatewayTransaction.SetNextAnswer(new GatewayOutput { StatusCode = GatewayOutput.SUCCESS, Message = "AuthCode: 112233" });
@@ -97,7 +102,10 @@ namespace TortaVex.Web.Tests
             GatewayTransaction.SetNextAnswer(
                 new GatewayOutput { StatusCode = GatewayOutput.THREE_D_SECURE_AUTHENTICATION_REQUIRED, Message = "Issuer authentication required" },
                 new TransactionOutputMessage { CrossReference = "XREF2", ThreeDSecureOutputData = new ThreeDSecureOutputData { PaREQ = "PAREQ2", ACSURL = "https://acs.example" } });
-            await SubmitAsync(Payment("MD100004", "Flat 1"));
+            var challenge = await SubmitAsync(Payment("MD100004", "Flat 1"));
+            Assert.Equal("https://acs.example", challenge.GetProperty("acsurl").GetString());
+            Assert.Equal("PAREQ2", challenge.GetProperty("paREQ").GetString());
+            Assert.Equal("XREF2", challenge.GetProperty("crossReference").GetString());
             Assert.Equal("Issuer authentication required", _factory.Query(db => db.CardDetailsTo.Single(x => x.OrderNumber == "MD100004").TransactionNumber));
 
             GatewayTransaction.SetNextAnswer(new GatewayOutput { StatusCode = GatewayOutput.SUCCESS, Message = "AuthCode: 4242" });

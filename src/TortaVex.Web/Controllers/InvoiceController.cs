@@ -75,7 +75,7 @@ namespace TortaVex.Web.Controllers
                 {
                     m_CardHolderName = cardDetails.FullName.Trim().ToString();
                     m_CardHolderAddress1 = cardDetails.Address1.Trim().ToString();
-                    m_CardHolderAddress2 = cardDetails.Address2.Trim().ToString();
+                    m_CardHolderAddress2 = cardDetails.Address2?.Trim();
                     m_CardHolderCity = cardDetails.City.Trim().ToString();
                     m_CardHolderPostCode = cardDetails.Postcode.Trim().ToString();
                 }
@@ -141,7 +141,7 @@ namespace TortaVex.Web.Controllers
                 {
                     m_DeliveryName = BillingAddress.Forename.ToString().ToUpper() + ' ' + BillingAddress.Surname.ToString().ToUpper();
                     m_DeliveryAddress1 = BillingAddress.Address1.ToString().ToUpper();
-                    m_DeliveryAddress2 = BillingAddress.Address2.ToString().ToUpper();
+                    m_DeliveryAddress2 = BillingAddress.Address2?.ToUpper();
                     m_DeliveryCity = BillingAddress.City.ToString().ToUpper();
                     m_DeliveryPostCode = BillingAddress.Postcode.ToString().ToUpper();
                 }
@@ -153,7 +153,7 @@ namespace TortaVex.Web.Controllers
                 {
                     m_DeliveryName = Delivery.FullName.ToString().ToUpper();
                     m_DeliveryAddress1 = Delivery.Address1.ToString().ToUpper();
-                    m_DeliveryAddress2 = Delivery.Address2.ToString().ToUpper();
+                    m_DeliveryAddress2 = Delivery.Address2?.ToUpper();
                     m_DeliveryCity = Delivery.City.ToString().ToUpper();
                     m_DeliveryPostCode = Delivery.Postcode.ToString().ToUpper();
 
@@ -575,7 +575,7 @@ namespace TortaVex.Web.Controllers
             vInvoice = vInvoice + "			</table>";
             vInvoice = vInvoice + "		</div>";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:352px;left:530px;width:289px;height:24px;'><table width='289px' border='0' cellpadding='0' cellspacing='0'>";
-            vInvoice = vInvoice + "				<td align='left'><span class='fchsltv13flvwg-1'><b>" + ItemBox + " No: " + InvoiceNumber + "</b></span></td>";
+            vInvoice = vInvoice + "				<td align='left'><span class='fchsltv13flvwg-1'><b>" + ItemBox + " No: " + System.Net.WebUtility.HtmlEncode(InvoiceNumber) + "</b></span></td>";
             vInvoice = vInvoice + "			</table>";
             vInvoice = vInvoice + "		</div>";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:320px;left:530px;width:289px;height:27px;'><table width='289px' border='0' cellpadding='0' cellspacing='0'>";
@@ -626,7 +626,7 @@ namespace TortaVex.Web.Controllers
 
             // The invoice file that Success attaches to its mails.
             sFolder = Path.Combine(_env.WebRootPath, _siteConfigurationSettings.Value.FolderName);
-            using (oWriter = System.IO.File.CreateText(sFolder + "\\" + sfilename))
+            using (oWriter = System.IO.File.CreateText(sFolder + "\\" + Path.GetFileName(sfilename)))
             {
                 oWriter.Write(vInvoice);
             }

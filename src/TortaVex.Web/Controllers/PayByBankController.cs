@@ -66,7 +66,7 @@ namespace TortaVex.Web.Controllers
             }
             catch
             {
-
+                return BadRequest("Couldn't update the order status");
             }
 
             response.redirectUrl = "Success?bank=1";

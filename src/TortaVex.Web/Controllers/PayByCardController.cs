@@ -178,7 +178,7 @@ namespace TortaVex.Web.Controllers
                 {
 
                 }
-                if (payByCardRequestModel.CardHolderAddress2.Equals("A1P") == false & Card_Staus == true)
+                if ("A1P".Equals(payByCardRequestModel.CardHolderAddress2) == false & Card_Staus == true)
                 {
 
 
@@ -292,7 +292,7 @@ namespace TortaVex.Web.Controllers
                         new MerchantDetails(GlobalSiteSettings.MerchantID, GlobalSiteSettings.Password),
                         new TransactionDetails(
                             TRANSACTION_TYPE.SALE,
-                            new NullableInt(Convert.ToInt32((Convert.ToDouble(payByCardRequestModel.amt.ToString().Replace("£", "")) * 100))),
+                            new NullableInt(Convert.ToInt32((Convert.ToDouble(_context.CustomerMaster.Single(x => x.CustomerId == Convert.ToInt32(payByCardRequestModel.CustomerID)).TotalCost) * 100))),
                             new NullableInt(Convert.ToInt32(826)),
                             Info,
                             String.Empty,
@@ -337,6 +337,10 @@ namespace TortaVex.Web.Controllers
                                 m_szPaREQ = transactionOutputMessage.ThreeDSecureOutputData.PaREQ;
                                 m_szACSURL = transactionOutputMessage.ThreeDSecureOutputData.ACSURL;
                                 m_szCrossReference = transactionOutputMessage.CrossReference;
+                                payByCardResponseModel.ACSURL = m_szACSURL;
+                                payByCardResponseModel.PaREQ = m_szPaREQ;
+                                payByCardResponseModel.TermURL = m_szTermURL;
+                                payByCardResponseModel.CrossReference = m_szCrossReference;
 
 
                                 payByCardRequestModel.activeContext.ExpiryMonth = payByCardRequestModel.ExpiryMonth;
@@ -427,6 +431,11 @@ namespace TortaVex.Web.Controllers
                         payByCardResponseModel.activeContext = payByCardRequestModel.activeContext;
                         return BadRequest(payByCardResponseModel);
 
+                    }
+                    else if (m_fmFormMode == FORM_MODE.THREE_D_SECURE)
+                    {
+                        payByCardResponseModel.activeContext = payByCardRequestModel.activeContext;
+                        return Ok(payByCardResponseModel);
                     }
                     szFlagMessage = strMessage;
                     payByCardResponseModel.errorMessage = szFlagMessage;
@@ -654,7 +663,7 @@ namespace TortaVex.Web.Controllers
                 {
                     insertCardDetail.IssueNumber = Convert.ToInt16(payByCardRequestModel.CardIssue);
                 }
-                if (Convert.ToInt32(payByCardRequestModel.IssueMonth) <= 0)
+                if (!int.TryParse(payByCardRequestModel.IssueMonth, out int issueMonth) || issueMonth <= 0)
                 {
                     insertCardDetail.IssueMonth = 0;
                 }
@@ -662,7 +671,7 @@ namespace TortaVex.Web.Controllers
                 {
                     insertCardDetail.IssueMonth = Convert.ToInt16(payByCardRequestModel.IssueMonth);
                 }
-                if (Convert.ToInt32(payByCardRequestModel.IssueYear) <= 0)
+                if (!int.TryParse(payByCardRequestModel.IssueYear, out int issueYear) || issueYear <= 0)
                 {
                     insertCardDetail.IssueYear = 0;
                 }
@@ -707,7 +716,7 @@ namespace TortaVex.Web.Controllers
                 {
                     insertCardDetail.IssueNumber = Convert.ToInt16(payByCardRequestModel.CardIssue);
                 }
-                if (Convert.ToInt32(payByCardRequestModel.IssueMonth) <= 0)
+                if (!int.TryParse(payByCardRequestModel.IssueMonth, out int issueMonth) || issueMonth <= 0)
                 {
                     insertCardDetail.IssueMonth = 0;
                 }
@@ -715,7 +724,7 @@ namespace TortaVex.Web.Controllers
                 {
                     insertCardDetail.IssueMonth = Convert.ToInt16(payByCardRequestModel.IssueMonth);
                 }
-                if (Convert.ToInt32(payByCardRequestModel.IssueYear) <= 0)
+                if (!int.TryParse(payByCardRequestModel.IssueYear, out int issueYear) || issueYear <= 0)
                 {
                     insertCardDetail.IssueYear = 0;
                 }

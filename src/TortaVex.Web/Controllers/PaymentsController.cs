@@ -541,7 +541,7 @@ namespace TortaVex.Web.Controllers
 
                 }
 
-                if ((!string.IsNullOrEmpty(paymentsRequestModel.CardHolderAddress2) && !paymentsRequestModel.CardHolderAddress2.Equals("QUATANEX")) && cardPaymentsOption)
+                if ((string.IsNullOrEmpty(paymentsRequestModel.CardHolderAddress2) || !paymentsRequestModel.CardHolderAddress2.Equals("QUATANEX")) && cardPaymentsOption)
                 {
                     string lblErrorVal = null;
                     bool trnSuccess = false;
@@ -630,6 +630,7 @@ namespace TortaVex.Web.Controllers
                     {
                         lblErrorVal = "Couldn't communicate with payment gateway";
                         trnSuccess = false;
+                        isValid = 0;
                     }
                     else
                     {
@@ -654,6 +655,10 @@ namespace TortaVex.Web.Controllers
                                 m_szPaREQ = message.ThreeDSecureOutputData.PaREQ;
                                 m_szACSURL = message.ThreeDSecureOutputData.ACSURL;
                                 m_szCrossReference = message.CrossReference;
+                                objRetd.ACSURL = m_szACSURL;
+                                objRetd.PaREQ = m_szPaREQ;
+                                objRetd.TermURL = m_szTermURL;
+                                objRetd.CrossReference = m_szCrossReference;
 
                                 paymentsRequestModel.activeContext.sReference = status.Message;
 
@@ -810,7 +815,7 @@ namespace TortaVex.Web.Controllers
                 else
                     objInsertCardDetailsTO.IssueNumber = Convert.ToInt16(paymentsRequestModel.CardIssue);
 
-                if (Convert.ToInt32(paymentsRequestModel.IssueMonth) <= 0)
+                if (!int.TryParse(paymentsRequestModel.IssueMonth, out int issueMonth) || issueMonth <= 0)
                 {
                     objInsertCardDetailsTO.IssueMonth = 0;
                 }
@@ -820,7 +825,7 @@ namespace TortaVex.Web.Controllers
                 }
 
 
-                if (Convert.ToInt32(paymentsRequestModel.IssueYear) <= 0)
+                if (!int.TryParse(paymentsRequestModel.IssueYear, out int issueYear) || issueYear <= 0)
                 {
                     objInsertCardDetailsTO.IssueYear = 0;
                 }
@@ -868,7 +873,7 @@ namespace TortaVex.Web.Controllers
                 else
                     objInsertCardDetailsTO.IssueNumber = Convert.ToInt16(paymentsRequestModel.CardIssue);
 
-                if (Convert.ToInt32(paymentsRequestModel.IssueMonth) <= 0)
+                if (!int.TryParse(paymentsRequestModel.IssueMonth, out int issueMonth) || issueMonth <= 0)
                 {
                     objInsertCardDetailsTO.IssueMonth = 0;
                 }
@@ -878,7 +883,7 @@ namespace TortaVex.Web.Controllers
                 }
 
 
-                if (Convert.ToInt32(paymentsRequestModel.IssueYear) <= 0)
+                if (!int.TryParse(paymentsRequestModel.IssueYear, out int issueYear) || issueYear <= 0)
                 {
                     objInsertCardDetailsTO.IssueYear = 0;
                 }

@@ -72,7 +72,7 @@ namespace TortaVex.Web.Controllers
                     if ((!string.IsNullOrEmpty(customermasterResults.Address1)) && (!string.IsNullOrEmpty(customermasterResults.Postcode)))
                     {
                         sAddress1 = customermasterResults.Address1.ToString();
-                        sAddress2 = customermasterResults.Address2.ToString();
+                        sAddress2 = customermasterResults.Address2;
                         sCity = customermasterResults.City.ToString();
                         sPostCode = customermasterResults.Postcode.ToString();
                     }
@@ -201,7 +201,7 @@ namespace TortaVex.Web.Controllers
                 newheading = newheading + results[0].Title?.ToString() + " ";
                 newheading = newheading + name + "\r\n";
                 newheading = newheading + results[0].Address1 + "\r\n";
-                if (!string.IsNullOrEmpty(results[0].Address2.ToString()))
+                if (!string.IsNullOrEmpty(results[0].Address2))
                 {
                     newheading = newheading + results[0].Address2 + "\r\n";
                 }
@@ -315,7 +315,7 @@ namespace TortaVex.Web.Controllers
                     newheading = newheading + "\r\n-------------------Delivery Details---------------------\r\n\r\n";
                     newheading = newheading + deliveryResults[0].FullName + "\r\n";
                     newheading = newheading + deliveryResults[0].Address1 + "\r\n";
-                    if (!string.IsNullOrEmpty(deliveryResults[0].Address2.ToString()))
+                    if (!string.IsNullOrEmpty(deliveryResults[0].Address2))
                     {
                         newheading = newheading + deliveryResults[0].Address2 + "\r\n";
                     }
@@ -540,7 +540,7 @@ namespace TortaVex.Web.Controllers
             {
                 if (strURL.Equals("CARD"))
                 {
-                    string filePath = Path.Combine(_env.ContentRootPath, "_txtconfirmations") + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                    string filePath = Path.Combine(_env.ContentRootPath, "_txtconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_txtconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
                     string tableName = " InvoiceMaster ";
                     string condition = " CustomerID = " + Convert.ToInt32(submitOrderDataRequestModel.CustomerID).ToString();
@@ -552,7 +552,7 @@ namespace TortaVex.Web.Controllers
                 }
                 if (strURL.Equals("TELEPHONE ONLINE"))
                 {
-                    string filePath = Path.Combine(_env.ContentRootPath, "_txtconfirmations") + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                    string filePath = Path.Combine(_env.ContentRootPath, "_txtconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_txtconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
                     string tableName = " InvoiceMaster ";
                     string condition = " CustomerID = " + Convert.ToInt32(submitOrderDataRequestModel.CustomerID).ToString();
@@ -564,7 +564,7 @@ namespace TortaVex.Web.Controllers
                 }
                 if (strURL.Equals("BANK"))
                 {
-                    string filePath = Path.Combine(_env.ContentRootPath, "_bankconfirmations") + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                    string filePath = Path.Combine(_env.ContentRootPath, "_bankconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_bankconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
                     string tableName = " InvoiceMaster ";
                     string condition = " CustomerID = " + Convert.ToInt32(submitOrderDataRequestModel.CustomerID).ToString();
@@ -576,7 +576,7 @@ namespace TortaVex.Web.Controllers
                 }
                 if (strURL.Equals("TELEPHONE BANK"))
                 {
-                    string filePath = Path.Combine(_env.ContentRootPath, "_bankconfirmations") + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                    string filePath = Path.Combine(_env.ContentRootPath, "_bankconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_bankconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
                     string tableName = " InvoiceMaster ";
                     string condition = " CustomerID = " + Convert.ToInt32(submitOrderDataRequestModel.CustomerID).ToString();
@@ -588,7 +588,7 @@ namespace TortaVex.Web.Controllers
                 }
                 if (strURL.Equals("GOOGLE"))
                 {
-                    string filePath = Path.Combine(_env.ContentRootPath, "_googleconfirmations") + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                    string filePath = Path.Combine(_env.ContentRootPath, "_googleconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_googleconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
                     string tableName = " InvoiceMaster ";
                     string condition = " CustomerID = " + Convert.ToInt32(submitOrderDataRequestModel.activeContext.CustomerID).ToString();
@@ -622,9 +622,9 @@ namespace TortaVex.Web.Controllers
                 }
                 if (strURL == "CARD" || strURL == "TELEPHONE ONLINE")
                 {
-                    if (System.IO.File.Exists(Path.Combine(_env.ContentRootPath, FolderName) + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension))
+                    if (System.IO.File.Exists(Path.Combine(_env.ContentRootPath, FolderName) + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension)))
                     {
-                        Attachment a = new Attachment(Path.Combine(_env.ContentRootPath, FolderName) + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension);
+                        Attachment a = new Attachment(Path.Combine(_env.ContentRootPath, FolderName) + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
                         msgMail.Attachments.Add(a);
                     }
                 }
@@ -666,7 +666,7 @@ namespace TortaVex.Web.Controllers
             }
             else
             {
-                string filePath = Path.Combine(_env.ContentRootPath, "_PayPalConfirmations") + "\\" + submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                string filePath = Path.Combine(_env.ContentRootPath, "_PayPalConfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                 string fileUrl = " Email = '_PayPalConfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
                 string tableName = " InvoiceMaster ";
                 string condition = " CustomerID = " + Convert.ToInt32(submitOrderDataRequestModel.CustomerID).ToString();

@@ -326,7 +326,7 @@ namespace TortaVex.Web.Controllers
                 strSection += "\r\n-------------------Delivery Details---------------------\r\n\r\n";
                 strSection += lstdeliverydetails[0].FullName + "\r\n";
                 strSection += lstdeliverydetails[0].Address1 + "\r\n";
-                if (!string.IsNullOrEmpty(lstdeliverydetails[0].Address2.ToString()))
+                if (!string.IsNullOrEmpty(lstdeliverydetails[0].Address2))
                 {
                     strSection += lstdeliverydetails[0].Address2 + "\r\n";
                 }
@@ -534,7 +534,7 @@ namespace TortaVex.Web.Controllers
             if (strURL == "GOOGLE")
                 oMail.Body = sFeedbackInfo + "\r\n" + strSection;
 
-            Attachment data = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension);
+            Attachment data = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
 
             oMail.Attachments.Add(data);
             oSmtpClient.Send(oMail);
@@ -778,7 +778,7 @@ namespace TortaVex.Web.Controllers
                 strSection += "\r\n-------------------Delivery Details---------------------\r\n\r\n";
                 strSection += lstdeliverydetails[0].FullName + "\r\n";
                 strSection += lstdeliverydetails[0].Address1 + "\r\n";
-                if (!string.IsNullOrEmpty(lstdeliverydetails[0].Address2.ToString()))
+                if (!string.IsNullOrEmpty(lstdeliverydetails[0].Address2))
                 {
                     strSection += lstdeliverydetails[0].Address2 + "\r\n";
                 }
@@ -1015,7 +1015,7 @@ namespace TortaVex.Web.Controllers
             if (strURL.Equals("BANK"))
             {
                 //The new file = "Order No" + cus_email
-                path = System.IO.Path.Combine(_env.WebRootPath, "_bankconfirmations") + "\\" + successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                path = System.IO.Path.Combine(_env.WebRootPath, "_bankconfirmations") + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
 
                 // Create a file to write to.
                 using (oSWBank = System.IO.File.CreateText(path))
@@ -1029,7 +1029,7 @@ namespace TortaVex.Web.Controllers
 
             if (strURL.Equals("TELEPHONE BANK"))
             {
-                path = System.IO.Path.Combine(_env.WebRootPath, "_bankconfirmations") + "\\" + successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt";
+                path = System.IO.Path.Combine(_env.WebRootPath, "_bankconfirmations") + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
 
 
                 // Create a file to write to.
@@ -1065,7 +1065,7 @@ namespace TortaVex.Web.Controllers
                 oMailBank.Body = sFeedbackInfo + "\r\n" + strSection + strSectionPayment;
             if (strURL == "BANK" || strURL == "TELEPHONE BANK")
             {
-                Attachment dataBank = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension);
+                Attachment dataBank = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
                 oMailBank.Attachments.Add(dataBank);
             }
 

@@ -39,6 +39,10 @@ namespace TortaVex.Web.Models
         public List<CardTypeMaster> cardTypes { get; set; }
         public string errorMessage { get; set; }
         public string redirectUrl { get; set; }
+        public string ACSURL { get; set; }
+        public string PaREQ { get; set; }
+        public string TermURL { get; set; }
+        public string CrossReference { get; set; }
         public ActiveContext activeContext { get; set; }
     }
 
@@ -53,6 +57,10 @@ namespace TortaVex.Web.Models
     {
         public string lblError { get; set; }
         public string redirectUrl { get; set; }
+        public string ACSURL { get; set; }
+        public string PaREQ { get; set; }
+        public string TermURL { get; set; }
+        public string CrossReference { get; set; }
         public ActiveContext activeContext { get; set; }
     }
 

@@ -99,6 +99,7 @@ namespace TortaVex.Web.Tests
         [Fact]
         public async Task ThreeDSecure_CompletedThroughPaymentsData_RecordsTheTransactionNumber()
         {
+            await SubmitAsync(Payment("MD100004", "QUATANEX"));
             GatewayTransaction.SetNextAnswer(
                 new GatewayOutput { StatusCode = GatewayOutput.THREE_D_SECURE_AUTHENTICATION_REQUIRED, Message = "Issuer authentication required" },
                 new TransactionOutputMessage { CrossReference = "XREF2", ThreeDSecureOutputData = new ThreeDSecureOutputData { PaREQ = "PAREQ2", ACSURL = "https://acs.example" } });
@@ -106,14 +107,14 @@ namespace TortaVex.Web.Tests
             Assert.Equal("https://acs.example", challenge.GetProperty("acsurl").GetString());
             Assert.Equal("PAREQ2", challenge.GetProperty("paREQ").GetString());
             Assert.Equal("XREF2", challenge.GetProperty("crossReference").GetString());
-            Assert.Equal("Issuer authentication required", _factory.Query(db => db.CardDetailsTo.Single(x => x.OrderNumber == "MD100004").TransactionNumber));
+            Assert.Equal(1, _factory.Query(db => db.CardDetailsTo.Count(x => x.OrderNumber == "MD100004" && x.TransactionNumber == "Issuer authentication required")));
 
             GatewayTransaction.SetNextAnswer(new GatewayOutput { StatusCode = GatewayOutput.SUCCESS, Message = "AuthCode: 4242" });
             var answer = await Api.PostAsync(_client, "api/Payments/paymentsdata",
                 new { OrderNumber = "MD100004", PaRES = "PARES2", CrossReference = "XREF2", email = "john.smith@mail.example", activeContext = new { } });
 
             Assert.Equal("SuccessPayment?OrderNumber=MD100004&email=john.smith@mail.example", answer.GetProperty("redirectUrl").GetString());
-            Assert.Equal("4242", _factory.Query(db => db.CardDetailsTo.Single(x => x.OrderNumber == "MD100004").TransactionNumber));
+            Assert.Equal(new[] { "4242", "99999999" }, _factory.Query(db => db.CardDetailsTo.Where(x => x.OrderNumber == "MD100004").Select(x => x.TransactionNumber).OrderBy(x => x).ToArray()));
         }
     }
 }

@@ -58,6 +58,14 @@ namespace TortaVex.Web.Tests
                 Assert.Contains("Order No: " + invoiceNumber, confirmation);
                 Assert.Contains("Grand Total= £94.85", confirmation);
             }
+
+            var placed = await Api.PostAsync(_client, "api/PayslipsOrder/placeorder", Api.Order(4, "CARD"));
+            await Api.PostAsync(_client, "api/Invoice/GetPageData", placed.GetProperty("model"));
+            var again = await Api.PostAsync(_client, "api/Invoice/GetPageData", placed.GetProperty("model"));
+            var reloaded = JsonNode.Parse(again.GetProperty("invoicedata").GetRawText());
+            reloaded["PaymentMethod"] = "CARD";
+            var submitted = await Api.PostAsync(_client, "api/SubmitOrder/submitorderdata", new JsonObject { ["CustomerID"] = reloaded["customerID"].GetValue<string>(), ["activeContext"] = reloaded });
+            Assert.Equal("Success", submitted.GetProperty("redirectUrl").GetString());
         }
 
         // Success leaves its SMTP connection open and netDumbster serves one connection at a time: a server for each mailing.

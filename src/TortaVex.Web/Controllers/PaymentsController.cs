@@ -239,9 +239,9 @@ namespace TortaVex.Web.Controllers
                     string tableName = " CardDetailsTO ";
                     string conditionExpression = "";
                     if (paymentsDataRequestModel.OrderNumber != null)
-                        conditionExpression = " OrderNumber IN (SELECT OrderNumber FROM CardDetailsTO WHERE OrderNumber = '" + EscapeSqlLiteral(paymentsDataRequestModel.OrderNumber.ToString())+"' ORDER BY [OrderDate] desc LIMIT 1) ";
+                        conditionExpression = " CardDetailsToId IN (SELECT CardDetailsToId FROM CardDetailsTO WHERE OrderNumber = '" + EscapeSqlLiteral(paymentsDataRequestModel.OrderNumber.ToString())+"' ORDER BY [OrderDate] desc LIMIT 1) ";
                         else
-                        conditionExpression = " OrderNumber IN (SELECT OrderNumber FROM CardDetailsTO WHERE OrderNumber = '" + EscapeSqlLiteral(paymentsDataRequestModel.activeContext.InvoiceNumber.ToString()) + "' ORDER BY [OrderDate] desc LIMIT 1) ";
+                        conditionExpression = " CardDetailsToId IN (SELECT CardDetailsToId FROM CardDetailsTO WHERE OrderNumber = '" + EscapeSqlLiteral(paymentsDataRequestModel.activeContext.InvoiceNumber.ToString()) + "' ORDER BY [OrderDate] desc LIMIT 1) ";
                         string updateParameters = " TransactionNumber = '" + EscapeSqlLiteral(lblError) + "'";
                     _orderPayslipsDataProvider.UpdateData(conditionExpression, updateParameters, tableName);
                     if (paymentsDataRequestModel.activeContext.PaymentMethod == null)

@@ -164,7 +164,7 @@ namespace TortaVex.Web.Controllers
             string clientdob = "";
 
             var invoicemasterResults = new InvoiceMaster();
-            invoicemasterResults = _context.InvoiceMaster.Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID)).SingleOrDefault();
+            invoicemasterResults = _context.InvoiceMaster.Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID)).FirstOrDefault();
             if (invoicemasterResults != null)
             {
                 if (invoicemasterResults.InvoiceId > 0)

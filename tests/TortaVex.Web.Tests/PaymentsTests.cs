@@ -53,15 +53,12 @@ namespace TortaVex.Web.Tests
         [Fact]
         public async Task SubmitPayments_Offline_StoresThePayment()
         {
-            foreach (var (orderNumber, address2) in new[] { ("KG100002", "QUATANEX") })
-            {
-                var answer = await SubmitAsync(Payment(orderNumber, address2));
+            var answer = await SubmitAsync(Payment("KG100002", "QUATANEX"));
 
-                Assert.Equal("SuccessPayment?OrderNumber=" + orderNumber + "&email=john.smith@mail.example", answer.GetProperty("redirectUrl").GetString());
-                var row = _factory.Query(db => db.CardDetailsTo.Single(x => x.OrderNumber == orderNumber));
-                Assert.Equal("99999999", row.TransactionNumber);
-                Assert.Equal(20.0, row.TotalPrice);
-            }
+            Assert.Equal("SuccessPayment?OrderNumber=KG100002&email=john.smith@mail.example", answer.GetProperty("redirectUrl").GetString());
+            var row = _factory.Query(db => db.CardDetailsTo.Single(x => x.OrderNumber == "KG100002"));
+            Assert.Equal("99999999", row.TransactionNumber);
+            Assert.Equal(20.0, row.TotalPrice);
         }
 
         [Fact]

@@ -319,7 +319,7 @@ namespace TortaVex.Web.Controllers
                         isValid = 0;
                         switch (gatewayOutput.StatusCode)
                         {
-                            case ThePaymentGateway.PaymentSystem.GatewayOutput.SUCCESS://: //Successful transaction. This could be a successful authorisation, a successful refund or a successful void
+                            case GatewayOutput.SUCCESS://: //Successful transaction. This could be a successful authorisation, a successful refund or a successful void
                                 blnSuccess = true;
                                 m_fmFormMode = FORM_MODE.RESULTS;
 

@@ -173,7 +173,7 @@ namespace TortaVex.Web.Controllers
                 Boolean isSuccessPage = false;
                 switch (gwOutput.StatusCode)
                 {
-                    case 0:   //Authentitcated 
+                    case GatewayOutput.SUCCESS:   //Authentitcated 
                         trnSuccess = true;
                         m_fmFormMode = FORM_MODE.RESULTS;
                         lblError = gwOutput.Message;
@@ -186,10 +186,10 @@ namespace TortaVex.Web.Controllers
                         lblError = gwOutput.Message;
                         break;
 
-                    case 20:
+                    case GatewayOutput.DUPLICATE_TRANSACTION:
                         m_fmFormMode = FORM_MODE.RESULTS;
                         lblError = gwOutput.Message;
-                        if (gwOutput.PreviousTransactionResult.StatusCode.Value == 0)
+                        if (gwOutput.PreviousTransactionResult.StatusCode.Value == GatewayOutput.SUCCESS)
                         {
                             trnSuccess = true;
                         }
@@ -201,7 +201,7 @@ namespace TortaVex.Web.Controllers
                         showPreviousStatus = true;
                         break;
 
-                    case 30:     // Error condition...
+                    case GatewayOutput.TRANSACTION_VALIDATION_FAILURE:     // Error condition...
                         trnSuccess = false;
                         m_fmFormMode = FORM_MODE.RESULTS;
                         StringBuilder errMessage = new StringBuilder();
@@ -638,7 +638,7 @@ namespace TortaVex.Web.Controllers
                         isValid = 0;
                         switch (status.StatusCode)
                         {
-                            case 0:   //Authentitcated 
+                            case GatewayOutput.SUCCESS:   //Authentitcated 
 
                                 trnSuccess = true;
                                 m_fmFormMode = FORM_MODE.RESULTS;
@@ -646,7 +646,7 @@ namespace TortaVex.Web.Controllers
                                 isValid = 1;
                                 break;
 
-                            case 3:  //3DSEcure authentication
+                            case GatewayOutput.THREE_D_SECURE_AUTHENTICATION_REQUIRED:  //3DSEcure authentication
 
                                 m_fmFormMode = FORM_MODE.THREE_D_SECURE;
 
@@ -674,10 +674,10 @@ namespace TortaVex.Web.Controllers
                                 lblErrorVal = status.Message;
                                 break;
 
-                            case 20:
+                            case GatewayOutput.DUPLICATE_TRANSACTION:
                                 m_fmFormMode = FORM_MODE.RESULTS;
                                 lblErrorVal = status.Message;
-                                if (status.PreviousTransactionResult.StatusCode.Value == 0)
+                                if (status.PreviousTransactionResult.StatusCode.Value == GatewayOutput.SUCCESS)
                                 {
                                     trnSuccess = true;
                                 }
@@ -690,7 +690,7 @@ namespace TortaVex.Web.Controllers
 
                                 break;
 
-                            case 30:     // Error condition...
+                            case GatewayOutput.TRANSACTION_VALIDATION_FAILURE:     // Error condition...
                                 trnSuccess = false;
                                 m_fmFormMode = FORM_MODE.PAYMENT_FORM;
                                 StringBuilder errMessage = new StringBuilder();

@@ -94,12 +94,12 @@ namespace TortaVex.Web.Controllers
                     }
                     else if (System.Convert.ToInt16(payslipDetails.Quantity) == 2)
                     {
-                        double Price = System.Convert.ToDouble(System.Convert.ToDouble(payslipDetails.PayslipItemType.Price) - 5);
+                        double Price = System.Convert.ToDouble(payslipDetails.PayslipItemType.Price) - 5;
                         QtyPrice = Price.ToString();
                     }
                     else if (System.Convert.ToInt16(payslipDetails.Quantity) == 1)
                     {
-                        double Price = System.Convert.ToDouble(System.Convert.ToDouble(payslipDetails.PayslipItemType.Price) - 10);
+                        double Price = System.Convert.ToDouble(payslipDetails.PayslipItemType.Price) - 10;
                         QtyPrice = Price.ToString();
                     }
                     else
@@ -280,9 +280,9 @@ namespace TortaVex.Web.Controllers
             if (activeContext.ItemsTotalQty != "")
             {
                 char[] d = { ',', ',' };
-                string[] invlist = Convert.ToString(activeContext.ItemsQty).Split(d);
-                string[] invlist1 = Convert.ToString(activeContext.ItemsDesc).Split(d);
-                string[] invlist2 = Convert.ToString(activeContext.ItemsAmt).Split(d);
+                string[] invlist = activeContext.ItemsQty.Split(d);
+                string[] invlist1 = activeContext.ItemsDesc.Split(d);
+                string[] invlist2 = activeContext.ItemsAmt.Split(d);
                 if (activeContext.CustomerID == null)
                 {
                     str1 = "";

@@ -32,9 +32,9 @@ namespace TortaVex.Web.Controllers
         {
             PayByBankDataResponseModel response = new PayByBankDataResponseModel();
 
-            string[] qtys = Convert.ToString(payByBankDataRequestModel.activeContext.ItemsQty).Split(',');
-            string[] descs = Convert.ToString(payByBankDataRequestModel.activeContext.ItemsDesc).Split(',');
-            string[] amts = Convert.ToString(payByBankDataRequestModel.activeContext.ItemsAmt).Split(',');
+            string[] qtys = payByBankDataRequestModel.activeContext.ItemsQty.Split(',');
+            string[] descs = payByBankDataRequestModel.activeContext.ItemsDesc.Split(',');
+            string[] amts = payByBankDataRequestModel.activeContext.ItemsAmt.Split(',');
             response.lblItems = "<strong>You have purchased " + payByBankDataRequestModel.activeContext.ItemsTotalQty + " item(s) </strong><br /> ";
             for (int i = 0; i < qtys.Length; i++)
             {

@@ -76,9 +76,9 @@ namespace TortaVex.Web.Controllers
             PayByCardResponseModel payByCardResponseModel = new PayByCardResponseModel();
 
             char[] b = { ',' };
-            string[] arrItemsQty = Convert.ToString(payByCardRequestModel.activeContext.ItemsQty).Split(b);
-            string[] arrItemsDesc = Convert.ToString(payByCardRequestModel.activeContext.ItemsDesc).Split(b);
-            string[] arrItemsAmt = Convert.ToString(payByCardRequestModel.activeContext.ItemsAmt).Split(b);
+            string[] arrItemsQty = payByCardRequestModel.activeContext.ItemsQty.Split(b);
+            string[] arrItemsDesc = payByCardRequestModel.activeContext.ItemsDesc.Split(b);
+            string[] arrItemsAmt = payByCardRequestModel.activeContext.ItemsAmt.Split(b);
 
 
 
@@ -113,11 +113,11 @@ namespace TortaVex.Web.Controllers
             arrIssueYear[0] = "[Year]";
 
             arrExpiryYear[1] = DateTime.Today.Year.ToString();
-            arrIssueYear[1] = Convert.ToString((DateTime.Today.Year - 5));
+            arrIssueYear[1] = Convert.ToString(DateTime.Today.Year - 5);
             for (int i = 1; i < 6; i++)
             {
-                arrExpiryYear[i + 1] = Convert.ToString((DateTime.Today.Year + i));
-                arrIssueYear[i + 1] = Convert.ToString((DateTime.Today.Year - 5 + i));
+                arrExpiryYear[i + 1] = Convert.ToString(DateTime.Today.Year + i);
+                arrIssueYear[i + 1] = Convert.ToString(DateTime.Today.Year - 5 + i);
             }
 
             payByCardResponseModel.cardTypes = new List<TortaVex.Models.Entities.CardTypeMaster>();
@@ -293,14 +293,14 @@ namespace TortaVex.Web.Controllers
                         new TransactionDetails(
                             TRANSACTION_TYPE.SALE,
                             new NullableInt(Convert.ToInt32((Convert.ToDouble(_context.CustomerMaster.Single(x => x.CustomerId == Convert.ToInt32(payByCardRequestModel.CustomerID)).TotalCost) * 100))),
-                            new NullableInt(Convert.ToInt32(826)),
+                            new NullableInt(826),
                             Info,
                             String.Empty,
                             transactionControl,
                             new ThreeDSecureBrowserDetails(
                                 new NullableInt(0),
                                 "*/*",
-                                (string)HttpContext.Request.Headers["User-Agent"])),
+                                HttpContext.Request.Headers["User-Agent"])),
                         cardDetails,
                         customerDetails,
                         null);
@@ -634,7 +634,7 @@ namespace TortaVex.Web.Controllers
                 InsertCardDetails insertCardDetail = new InsertCardDetails();
 
                 insertCardDetail.CustomerID = Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID);
-                insertCardDetail.CardTypeID = Convert.ToInt32(payByCardRequestModel.CardTypeId);
+                insertCardDetail.CardTypeID = payByCardRequestModel.CardTypeId;
                 insertCardDetail.FullName = payByCardRequestModel.CardHolderName;
                 insertCardDetail.Address1 = payByCardRequestModel.CardHolderAddress;
                 insertCardDetail.Address2 = payByCardRequestModel.CardHolderAddress2;
@@ -687,7 +687,7 @@ namespace TortaVex.Web.Controllers
             {
                 InsertCardDetails insertCardDetail = new InsertCardDetails();
                 insertCardDetail.CustomerID = Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID);
-                insertCardDetail.CardTypeID = Convert.ToInt32(payByCardRequestModel.CardTypeId);
+                insertCardDetail.CardTypeID = payByCardRequestModel.CardTypeId;
 
                 insertCardDetail.FullName = payByCardRequestModel.CardHolderName;
                 insertCardDetail.Address1 = payByCardRequestModel.CardHolderAddress;

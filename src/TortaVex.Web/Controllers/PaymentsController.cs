@@ -255,7 +255,7 @@ namespace TortaVex.Web.Controllers
                     }
                     else
                     {
-                        paymentsDataResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + (paymentsDataRequestModel.activeContext.InvoiceNumber).ToString().Replace("ZN", "PN") + "&email=" + paymentsDataRequestModel.email;
+                        paymentsDataResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsDataRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN") + "&email=" + paymentsDataRequestModel.email;
                     }
 
                 }
@@ -332,7 +332,7 @@ namespace TortaVex.Web.Controllers
             }
 
             //CARD TYPE
-            if (Convert.ToInt32(paymentsRequestModel.CardTypeId) <= 0)
+            if (paymentsRequestModel.CardTypeId <= 0)
             {
                 isValid = 0;
                 objRetd.lblError += "* Please select Card Type !<br>";
@@ -564,7 +564,7 @@ namespace TortaVex.Web.Controllers
                         new TransactionDetails(
                             TRANSACTION_TYPE.SALE, // The type of transaction to carry out
                             new NullableInt(Convert.ToInt32(Convert.ToDouble(paymentsRequestModel.Amount) * 100)), // The amount comes from the amount parameter we receive, converted into minor units
-                            new NullableInt(Convert.ToInt32(826)), // Sterling GBP, change as necessary
+                            new NullableInt(826), // Sterling GBP, change as necessary
                             "Payment No: " + (string.IsNullOrEmpty(paymentsRequestModel.OrderNumber) ? paymentsRequestModel.activeContext.InvoiceNumber.ToString(): paymentsRequestModel.OrderNumber.ToString()), // Order description to pass to the payment provider
 
                             string.Empty,
@@ -573,7 +573,7 @@ namespace TortaVex.Web.Controllers
                             new ThreeDSecureBrowserDetails(
                                 new NullableInt(0), // Do not use javascript
                                 " */*",
-                                (string)HttpContext.Request.Headers["User-Agent"]
+                                HttpContext.Request.Headers["User-Agent"]
                             )
                         ),
                         new ThePaymentGateway.PaymentSystem.CardDetails(
@@ -739,7 +739,7 @@ namespace TortaVex.Web.Controllers
                         }
                         else
                         {
-                            objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + (paymentsRequestModel.activeContext.InvoiceNumber).ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
+                            objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
                         }
 
 
@@ -769,7 +769,7 @@ namespace TortaVex.Web.Controllers
                     }
                     else
                     {
-                        objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + (paymentsRequestModel.activeContext.InvoiceNumber).ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
+                        objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
                     }
 
                 }
@@ -800,13 +800,13 @@ namespace TortaVex.Web.Controllers
                 objInsertCardDetailsTO.City = paymentsRequestModel.CardHolderCity;
 
                 objInsertCardDetailsTO.Postcode = paymentsRequestModel.CardHolderPostCode;
-                objInsertCardDetailsTO.CardNumber = (paymentsRequestModel.CardNumber.ToString());
+                objInsertCardDetailsTO.CardNumber = paymentsRequestModel.CardNumber.ToString();
                 objInsertCardDetailsTO.ExpiryMonth = Convert.ToInt16(paymentsRequestModel.ExpiryMonth);
                 objInsertCardDetailsTO.ExpiryYear = Convert.ToInt64(paymentsRequestModel.ExpiryYear);
 
                 objInsertCardDetailsTO.Email = paymentsRequestModel.Email;
 
-                objInsertCardDetailsTO.SecurityCode = ("NC");
+                objInsertCardDetailsTO.SecurityCode = "NC";
 
 
                 objInsertCardDetailsTO.TotalPrice = Convert.ToDouble(paymentsRequestModel.Amount);
@@ -834,12 +834,12 @@ namespace TortaVex.Web.Controllers
                     objInsertCardDetailsTO.IssueYear = Convert.ToInt32(paymentsRequestModel.IssueYear);
                 }
 
-                objInsertCardDetailsTO.TransactionNumber = Convert.ToString(paymentsRequestModel.activeContext.sReference.ToString());
+                objInsertCardDetailsTO.TransactionNumber = paymentsRequestModel.activeContext.sReference.ToString();
 
 
                 if (paymentsRequestModel.OrderNumber != "")
                 {
-                    objInsertCardDetailsTO.OrderNumber = (paymentsRequestModel.OrderNumber);
+                    objInsertCardDetailsTO.OrderNumber = paymentsRequestModel.OrderNumber;
                     _orderPayslipsDataProvider.InsertCardDetailsTO(objInsertCardDetailsTO);
                 }
                 else
@@ -865,7 +865,7 @@ namespace TortaVex.Web.Controllers
                 objInsertCardDetailsTO.ExpiryMonth = Convert.ToInt16(paymentsRequestModel.ExpiryMonth);
                 objInsertCardDetailsTO.ExpiryYear = Convert.ToInt16(paymentsRequestModel.ExpiryYear);
                 objInsertCardDetailsTO.Email = paymentsRequestModel.Email;
-                objInsertCardDetailsTO.SecurityCode = ("NC");
+                objInsertCardDetailsTO.SecurityCode = "NC";
 
                 objInsertCardDetailsTO.TotalPrice = Convert.ToDouble(paymentsRequestModel.Amount);
                 if (paymentsRequestModel.CardIssue == "")
@@ -892,21 +892,21 @@ namespace TortaVex.Web.Controllers
                     objInsertCardDetailsTO.IssueYear = Convert.ToInt32(paymentsRequestModel.IssueYear);
                 }
 
-                objInsertCardDetailsTO.TransactionNumber = Convert.ToString(paymentsRequestModel.activeContext.sReference.ToString());
+                objInsertCardDetailsTO.TransactionNumber = paymentsRequestModel.activeContext.sReference.ToString();
 
                 if (paymentsRequestModel.OrderNumber != "")
                 {
-                    objInsertCardDetailsTO.OrderNumber = (paymentsRequestModel.OrderNumber);
-                    objInsertCardDetailsTO.OrderTakenBy = (paymentsRequestModel.OrderTakenBy);
+                    objInsertCardDetailsTO.OrderNumber = paymentsRequestModel.OrderNumber;
+                    objInsertCardDetailsTO.OrderTakenBy = paymentsRequestModel.OrderTakenBy;
                     _orderPayslipsDataProvider.UpdateCardDetailsTO(objInsertCardDetailsTO);
 
                 }
                 else
                 {
 
-                    objInsertCardDetailsTO.OrderNumber = Convert.ToString(paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN"));
+                    objInsertCardDetailsTO.OrderNumber = paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN");
 
-                    objInsertCardDetailsTO.OrderTakenBy = (paymentsRequestModel.OrderTakenBy);
+                    objInsertCardDetailsTO.OrderTakenBy = paymentsRequestModel.OrderTakenBy;
                     _orderPayslipsDataProvider.UpdateCardDetailsTO(objInsertCardDetailsTO);
                 }
 

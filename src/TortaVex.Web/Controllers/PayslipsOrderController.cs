@@ -54,12 +54,12 @@ namespace TortaVex.Web.Controllers
             if (payslipsOrderData.employerDetails.SalaryAmountTypeID <= 0)
                 payslipsOrderData.employerDetails.SalaryAmountTypeID = 0;
             else
-                payslipsOrderData.employerDetails.SalaryAmountTypeID = (int)Convert.ToInt16(payslipsOrderData.employerDetails.SalaryAmountTypeID);
+                payslipsOrderData.employerDetails.SalaryAmountTypeID = Convert.ToInt16(payslipsOrderData.employerDetails.SalaryAmountTypeID);
 
             if (payslipsOrderData.employerDetails.SalaryTypeID <= 0)
                 payslipsOrderData.employerDetails.SalaryTypeID = 0;
             else
-                payslipsOrderData.employerDetails.SalaryTypeID = (int)Convert.ToInt16(payslipsOrderData.employerDetails.SalaryTypeID);
+                payslipsOrderData.employerDetails.SalaryTypeID = Convert.ToInt16(payslipsOrderData.employerDetails.SalaryTypeID);
 
             try
             {

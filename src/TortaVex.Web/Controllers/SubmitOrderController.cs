@@ -361,11 +361,11 @@ namespace TortaVex.Web.Controllers
                 }
                 else if (Convert.ToInt16(payslipResults[0].Quantity) == 2)
                 {
-                    amount = Convert.ToDouble(Convert.ToDouble(payslipResults[0].PayslipItemType.Price) - 5).ToString();
+                    amount = (Convert.ToDouble(payslipResults[0].PayslipItemType.Price) - 5).ToString();
                 }
                 else if (Convert.ToInt16(payslipResults[0].Quantity) == 1)
                 {
-                    amount = Convert.ToDouble(Convert.ToDouble(payslipResults[0].PayslipItemType.Price) - 10).ToString();
+                    amount = (Convert.ToDouble(payslipResults[0].PayslipItemType.Price) - 10).ToString();
                 }
                 else
                 {

@@ -279,7 +279,7 @@ namespace TortaVex.Web.Controllers
            
             if (activeContext.ItemsTotalQty != "")
             {
-                char[] d = { ',', ',' };
+                char[] d = { ',' };
                 string[] invlist = activeContext.ItemsQty.Split(d);
                 string[] invlist1 = activeContext.ItemsDesc.Split(d);
                 string[] invlist2 = activeContext.ItemsAmt.Split(d);
@@ -304,7 +304,7 @@ namespace TortaVex.Web.Controllers
         private string GenerateInvoice(string sfilename)
         {
             string vInvoice;
-            char[] d = { ',', ',' };
+            char[] d = { ',' };
             string[] invlist;
             string Business_Name = "";
             string Business_Address1 = "";

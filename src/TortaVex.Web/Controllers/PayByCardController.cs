@@ -159,7 +159,6 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            string sReference = "";
             if (isValid == 1)
             {
 
@@ -522,13 +521,12 @@ namespace TortaVex.Web.Controllers
                     try
                     {
 
-                        double aa = double.Parse(payByCardRequestModel.CardNumber);
+                        double.Parse(payByCardRequestModel.CardNumber);
                         blnFlag = true;
                         isCardNumberValid = true;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string msg = ex.Message;
                         blnFlag = false;
                         isCardNumberValid = false;
                     }
@@ -579,11 +577,10 @@ namespace TortaVex.Web.Controllers
             {
                 try
                 {
-                    int aa = int.Parse(payByCardRequestModel.SecurityCode);
+                    int.Parse(payByCardRequestModel.SecurityCode);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                     isSecurityCodeValid = false;
                     isValid = 0;
                     val += "* Please enter a valid Security Code !<br>";
@@ -759,7 +756,7 @@ namespace TortaVex.Web.Controllers
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }

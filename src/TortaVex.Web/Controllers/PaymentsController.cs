@@ -392,14 +392,12 @@ namespace TortaVex.Web.Controllers
                 {
                     try
                     {
-                        double value = double.Parse(paymentsRequestModel.CardNumber);
+                        double.Parse(paymentsRequestModel.CardNumber);
                         cardNumberValid = true;
                         isCardNumberValid = true;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string strMessage;
-                        strMessage = ex.Message;
                         cardNumberValid = false;
                         isCardNumberValid = false;
                     }
@@ -464,12 +462,10 @@ namespace TortaVex.Web.Controllers
             {
                 try
                 {
-                    int v = int.Parse(paymentsRequestModel.SecurityCode);
+                    int.Parse(paymentsRequestModel.SecurityCode);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string strMessage;
-                    strMessage = ex.Message;
                     isSecurityCodeValid = false;
                     isValid = 0;
                     objRetd.lblError += "* Please enter a valid Security Code !<br>";
@@ -488,12 +484,10 @@ namespace TortaVex.Web.Controllers
             {
                 try
                 {
-                    decimal v = decimal.Parse(paymentsRequestModel.Amount);
+                    decimal.Parse(paymentsRequestModel.Amount);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string strMessage;
-                    strMessage = ex.Message;
                     isValid = 0;
                     objRetd.lblError += "* Please enter a valid Amount !<br>";
                 }
@@ -523,7 +517,6 @@ namespace TortaVex.Web.Controllers
             objRetd.lblError += "</ul>";
             #endregion
 
-            string lblError = "";
             if (isValid == 1)
             {
                 // When CardHolderAddress2 is QUATANEX or online card payments are switched off,

@@ -61,63 +61,10 @@ namespace TortaVex.Web.Controllers
             else
                 payslipsOrderData.employerDetails.SalaryTypeID = Convert.ToInt16(payslipsOrderData.employerDetails.SalaryTypeID);
 
-            try
-            {
-                payslipsOrderData.employerDetails.EndDate = payslipsOrderData.employerDetails.EndDate;
-            }
-            catch
-            {
-                payslipsOrderData.employerDetails.EndDate = DateTime.Now.Date;
-            }
-
             int customerId = _orderPayslipsDataProvider.InsertPayslipDetails(payslipsOrderData);
             payslipsOrderData.customerId = customerId;
 
             payslipsOrderData.orderType = payslipsOrderData.customerDetails.ItemTypeID;
-
-            if (payslipsOrderData.orderType == 1)
-            {
-                payslipsOrderData.itemDetails.Quantity = payslipsOrderData.itemDetails.Quantity;
-                payslipsOrderData.itemDetails.FromDate = payslipsOrderData.itemDetails.FromDate;
-                payslipsOrderData.itemDetails.ToDate = payslipsOrderData.itemDetails.ToDate;
-                payslipsOrderData.itemDetails.PayslipTypeID = payslipsOrderData.itemDetails.PayslipTypeID;
-                payslipsOrderData.itemDetails.PayslipItemTypeId = payslipsOrderData.itemDetails.PayslipItemTypeId;
-                payslipsOrderData.itemDetails.P60AnnualSalary = payslipsOrderData.itemDetails.P60AnnualSalary;
-                payslipsOrderData.itemDetails.P60SalaryAmountTypeID = payslipsOrderData.itemDetails.P60SalaryAmountTypeID;
-                payslipsOrderData.itemDetails.P60TaxOfficeName = payslipsOrderData.itemDetails.P60TaxOfficeName;
-                payslipsOrderData.itemDetails.P60ReferrenceNumber = payslipsOrderData.itemDetails.P60ReferrenceNumber;
-                payslipsOrderData.itemDetails.P60TaxYearID = payslipsOrderData.itemDetails.P60TaxYearID;
-                payslipsOrderData.itemDetails.P60ItemID = payslipsOrderData.itemDetails.P60ItemID;
-            }
-
-            if (payslipsOrderData.orderType == 2)
-            {
-                payslipsOrderData.itemDetails.Quantity = payslipsOrderData.itemDetails.Quantity;
-                payslipsOrderData.itemDetails.FromDate = payslipsOrderData.itemDetails.FromDate;
-                payslipsOrderData.itemDetails.ToDate = payslipsOrderData.itemDetails.ToDate;
-                payslipsOrderData.itemDetails.PayslipTypeID = payslipsOrderData.itemDetails.PayslipTypeID;
-                payslipsOrderData.itemDetails.PayslipItemTypeId = payslipsOrderData.itemDetails.PayslipItemTypeId;
-            }
-
-            if (payslipsOrderData.orderType == 3)
-            {
-                payslipsOrderData.itemDetails.Quantity = payslipsOrderData.itemDetails.Quantity;
-                payslipsOrderData.itemDetails.P60SalaryAmountTypeID = payslipsOrderData.itemDetails.P60SalaryAmountTypeID;
-                payslipsOrderData.itemDetails.P60TaxOfficeName = payslipsOrderData.itemDetails.P60TaxOfficeName;
-                payslipsOrderData.itemDetails.P60ReferrenceNumber = payslipsOrderData.itemDetails.P60ReferrenceNumber;
-                payslipsOrderData.itemDetails.P60TaxYearID = payslipsOrderData.itemDetails.P60TaxYearID;
-                payslipsOrderData.itemDetails.P60ItemID = payslipsOrderData.itemDetails.P60ItemID;
-            }
-
-            if (payslipsOrderData.orderType == 4)
-            {
-                payslipsOrderData.itemDetails.Quantity = payslipsOrderData.itemDetails.Quantity;
-                payslipsOrderData.itemDetails.P45SalaryAmountTypeID = payslipsOrderData.itemDetails.P45SalaryAmountTypeID;
-                payslipsOrderData.itemDetails.P45TaxOfficeName = payslipsOrderData.itemDetails.P45TaxOfficeName;
-                payslipsOrderData.itemDetails.P45ReferrenceNumber = payslipsOrderData.itemDetails.P45ReferrenceNumber;
-                payslipsOrderData.itemDetails.P45ItemID = payslipsOrderData.itemDetails.P45ItemID;
-                payslipsOrderData.itemDetails.P45DOB = payslipsOrderData.itemDetails.P45DOB;
-            }
 
             _orderPayslipsDataProvider.InsertItemDetails(payslipsOrderData);
 
@@ -127,12 +74,6 @@ namespace TortaVex.Web.Controllers
             if (!string.IsNullOrEmpty(payslipsOrderData.otherDetails.FullName) || !string.IsNullOrEmpty(payslipsOrderData.otherDetails.Address1) || !string.IsNullOrEmpty(payslipsOrderData.otherDetails.Address2) || !string.IsNullOrEmpty(payslipsOrderData.otherDetails.City) || !string.IsNullOrEmpty(payslipsOrderData.otherDetails.Postcode) || payslipsOrderData.otherDetails.DeliveryTypeID > 0)
             {
                 payslipsOrderData.otherDetails.isDeliveryDetails = true;
-                payslipsOrderData.otherDetails.FullName = payslipsOrderData.otherDetails.FullName;
-                payslipsOrderData.otherDetails.Address1 = payslipsOrderData.otherDetails.Address1;
-                payslipsOrderData.otherDetails.Address2 = payslipsOrderData.otherDetails.Address2;
-                payslipsOrderData.otherDetails.City = payslipsOrderData.otherDetails.City;
-                payslipsOrderData.otherDetails.Postcode = payslipsOrderData.otherDetails.Postcode;
-                payslipsOrderData.otherDetails.DeliveryTypeID = payslipsOrderData.otherDetails.DeliveryTypeID;
             }
             if (payslipsOrderData.otherDetails.FaxRequired || payslipsOrderData.otherDetails.EmailRequired || !string.IsNullOrEmpty(payslipsOrderData.otherDetails.Description))
             {
@@ -143,8 +84,6 @@ namespace TortaVex.Web.Controllers
                 _orderPayslipsDataProvider.InsertOtherDetails(payslipsOrderData);
             }
 
-            List<ExtraItemMaster> vextra = new List<ExtraItemMaster>();
-            vextra = _context.ExtraItemMaster.ToList();
             var blnInsert = false;
             if (payslipsOrderData.extraDetails.Count() > 0)
             {

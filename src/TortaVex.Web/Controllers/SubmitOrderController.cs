@@ -600,7 +600,6 @@ namespace TortaVex.Web.Controllers
                 }
                 bool bEmail;
                 bEmail = false;
-                SmtpClient smtpMail = new SmtpClient();
                 string adminEmail;
                 if (!bEmail)
                 {

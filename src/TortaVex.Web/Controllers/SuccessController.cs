@@ -67,7 +67,6 @@ namespace TortaVex.Web.Controllers
             {
                 if (!string.IsNullOrEmpty(successDataRequestModel.activeContext.PayType))
                     successDataResponseModel.PayType = successDataRequestModel.activeContext.PayType.ToString();
-                successDataRequestModel.activeContext.CustomerID = successDataRequestModel.activeContext.CustomerID;
                 List<DeliveryDetails> lstdelivery = new List<DeliveryDetails>();
                 lstdelivery = _context.DeliveryDetails
                    .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))

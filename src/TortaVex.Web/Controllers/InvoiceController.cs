@@ -116,22 +116,22 @@ namespace TortaVex.Web.Controllers
                 }
 
 
-                P60details P60IDetails = new P60details();
-                P60IDetails = _context.P60details.Include(x => x.P60item).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
-                if (P60IDetails != null)
+                P60details p60Details = new P60details();
+                p60Details = _context.P60details.Include(x => x.P60item).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
+                if (p60Details != null)
                 {
                     if (m_OrderQty == "") { m_OrderQty = "1"; } else { m_OrderQty = m_OrderQty + ",1"; }
-                    if (m_OrderDesc == "") { m_OrderDesc = P60IDetails.P60item.P60itemName.ToString(); } else { m_OrderDesc = m_OrderDesc + "," + P60IDetails.P60item.P60itemName.ToString(); }
-                    if (m_OrderAmount == "") { m_OrderAmount = "£" + System.Convert.ToDecimal(P60IDetails.P60item.Price).ToString("0.00"); } else { m_OrderAmount = m_OrderAmount + ",£" + System.Convert.ToDecimal(P60IDetails.P60item.Price).ToString("0.00"); }
+                    if (m_OrderDesc == "") { m_OrderDesc = p60Details.P60item.P60itemName.ToString(); } else { m_OrderDesc = m_OrderDesc + "," + p60Details.P60item.P60itemName.ToString(); }
+                    if (m_OrderAmount == "") { m_OrderAmount = "£" + System.Convert.ToDecimal(p60Details.P60item.Price).ToString("0.00"); } else { m_OrderAmount = m_OrderAmount + ",£" + System.Convert.ToDecimal(p60Details.P60item.Price).ToString("0.00"); }
                 }
 
-                P45details P45IDetails = new P45details();
-                P45IDetails = _context.P45details.Include(x => x.P45item).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
-                if (P45IDetails != null)
+                P45details p45Details = new P45details();
+                p45Details = _context.P45details.Include(x => x.P45item).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
+                if (p45Details != null)
                 {
                     if (m_OrderQty == "") { m_OrderQty = "1"; } else { m_OrderQty = m_OrderQty + ",1"; }
-                    if (m_OrderDesc == "") { m_OrderDesc = P45IDetails.P45item.P45itemName.ToString(); } else { m_OrderDesc = m_OrderDesc + "," + P45IDetails.P45item.P45itemName.ToString(); }
-                    if (m_OrderAmount == "") { m_OrderAmount = "£" + System.Convert.ToDecimal(P45IDetails.P45item.Price).ToString("0.00"); } else { m_OrderAmount = m_OrderAmount + ",£" + System.Convert.ToDecimal(P45IDetails.P45item.Price).ToString("0.00"); }
+                    if (m_OrderDesc == "") { m_OrderDesc = p45Details.P45item.P45itemName.ToString(); } else { m_OrderDesc = m_OrderDesc + "," + p45Details.P45item.P45itemName.ToString(); }
+                    if (m_OrderAmount == "") { m_OrderAmount = "£" + System.Convert.ToDecimal(p45Details.P45item.Price).ToString("0.00"); } else { m_OrderAmount = m_OrderAmount + ",£" + System.Convert.ToDecimal(p45Details.P45item.Price).ToString("0.00"); }
                 }
 
                 //Get Billing Address
@@ -272,39 +272,39 @@ namespace TortaVex.Web.Controllers
                 m_RedirectPage = invoiceData.RedirectString.ToString() + "?CustomerID=" + CustomerID.ToString();
             }
 
-            string str;
-            string str1 = "";
+            string invoiceContent;
+            string itemsSummary = "";
             
-            str = GenerateInvoice(InvoiceNumber + "_" + EmailAddress + _siteConfigurationSettings.Value.sFileExtension);
+            invoiceContent = GenerateInvoice(InvoiceNumber + "_" + EmailAddress + _siteConfigurationSettings.Value.sFileExtension);
            
             if (activeContext.ItemsTotalQty != "")
             {
-                char[] d = { ',' };
-                string[] invlist = activeContext.ItemsQty.Split(d);
-                string[] invlist1 = activeContext.ItemsDesc.Split(d);
-                string[] invlist2 = activeContext.ItemsAmt.Split(d);
+                char[] separators = { ',' };
+                string[] arrItemsQty = activeContext.ItemsQty.Split(separators);
+                string[] arrItemsDesc = activeContext.ItemsDesc.Split(separators);
+                string[] arrItemsAmt = activeContext.ItemsAmt.Split(separators);
                 if (activeContext.CustomerID == null)
                 {
-                    str1 = "";
+                    itemsSummary = "";
                 }
                 else
                 {
-                    str1 = "<strong>You have purchased " + activeContext.ItemsTotalQty + " item(s) </strong><br /> ";
-                    for (int s = 0; s < invlist.Length; s++)
+                    itemsSummary = "<strong>You have purchased " + activeContext.ItemsTotalQty + " item(s) </strong><br /> ";
+                    for (int i = 0; i < arrItemsQty.Length; i++)
                     {
-                        str1 = str1 + invlist[s] + " " + invlist1[s] + " " + invlist2[s] + " <br /> ";
+                        itemsSummary = itemsSummary + arrItemsQty[i] + " " + arrItemsDesc[i] + " " + arrItemsAmt[i] + " <br /> ";
                     }
-                    str1 = str1 + "<strong> Total Amount Payable: £" + Convert.ToDecimal(activeContext.invTotal).ToString("0.00") + "</strong>";
+                    itemsSummary = itemsSummary + "<strong> Total Amount Payable: £" + Convert.ToDecimal(activeContext.invTotal).ToString("0.00") + "</strong>";
                 }
             }
 
-            return new { invoicecontent = str, invoicedata = activeContext, RedirectPage = m_RedirectPage, str1 = str1 };
+            return new { invoicecontent = invoiceContent, invoicedata = activeContext, RedirectPage = m_RedirectPage, str1 = itemsSummary };
         }
 
         private string GenerateInvoice(string sfilename)
         {
             string vInvoice;
-            char[] d = { ',' };
+            char[] separators = { ',' };
             string[] invlist;
             string Business_Name = "";
             string Business_Address1 = "";
@@ -481,7 +481,7 @@ namespace TortaVex.Web.Controllers
             vInvoice = vInvoice + "		<div style='z-index:3;clip:rect(0px,594px,578px,0px);top:530px;left:20px;width:454px;height:478px;'></div>";
             vInvoice = vInvoice + "		<!-- Qty-->";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:433px;left:72px;width:92px;height:213px;'><span class='fchsltv13flvwg-3'>";
-            invlist = m_OrderQty.Split(d);
+            invlist = m_OrderQty.Split(separators);
             activeContext.ItemsQty = m_OrderQty;
             activeContext.ItemsTotalQty = "0";
             for (int i = 0; i < invlist.Length; i++)
@@ -492,7 +492,7 @@ namespace TortaVex.Web.Controllers
             vInvoice = vInvoice + "		</span></div>";
             vInvoice = vInvoice + "		<!-- Item-->";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:433px;left:178px;width:484px;height:213px;'><span class='fchsltv13flvwg-3'>";
-            invlist = m_OrderDesc.Split(d);
+            invlist = m_OrderDesc.Split(separators);
             activeContext.ItemsDesc = m_OrderDesc;
             for (int i = 0; i < invlist.Length; i++)
             {
@@ -501,14 +501,14 @@ namespace TortaVex.Web.Controllers
             vInvoice = vInvoice + "		</span></div>";
             vInvoice = vInvoice + "		<!-- Cost-->";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:433px;left:645px;width:73px;height:213px;text-align:right;'><span align='right' class='fchsltv13flvwg-3'>";
-            invlist = m_OrderAmount.Split(d);
+            invlist = m_OrderAmount.Split(separators);
             activeContext.ItemsAmt = m_OrderAmount;
-            double f = 0;
+            double total = 0;
             for (int i = 0; i < invlist.Length; i++)
             {
                 vInvoice = vInvoice + invlist[i] + "<br />";
-                f = f + Convert.ToDouble(invlist[i].Replace("£", ""));
-                m_OrderTotal = f.ToString();
+                total = total + Convert.ToDouble(invlist[i].Replace("£", ""));
+                m_OrderTotal = total.ToString();
                 activeContext.invTotal = m_OrderTotal;
             }
 

@@ -56,13 +56,13 @@ namespace TortaVex.Web.Controllers
             {
                 OrderStatus orderStatus = new OrderStatus();
                 orderStatus = _context.OrderStatus.Where(x => x.OrderStatusName == "New Orders").FirstOrDefault();
-                int neworderid = 1;
+                int newOrderStatusId = 1;
                 if (orderStatus != null && orderStatus.OrderStatusId > 0)
                 {
-                    neworderid = orderStatus.OrderStatusId;
+                    newOrderStatusId = orderStatus.OrderStatusId;
                 }
                 int customerid = Convert.ToInt32(payByBankRequestModel.activeContext.CustomerID);
-                _orderPayslipsDataProvider.UpdateOrderStatus(customerid, neworderid);
+                _orderPayslipsDataProvider.UpdateOrderStatus(customerid, newOrderStatusId);
             }
             catch
             {

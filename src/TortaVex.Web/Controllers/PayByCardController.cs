@@ -75,10 +75,10 @@ namespace TortaVex.Web.Controllers
 
             PayByCardResponseModel payByCardResponseModel = new PayByCardResponseModel();
 
-            char[] b = { ',' };
-            string[] arrItemsQty = payByCardRequestModel.activeContext.ItemsQty.Split(b);
-            string[] arrItemsDesc = payByCardRequestModel.activeContext.ItemsDesc.Split(b);
-            string[] arrItemsAmt = payByCardRequestModel.activeContext.ItemsAmt.Split(b);
+            char[] separators = { ',' };
+            string[] arrItemsQty = payByCardRequestModel.activeContext.ItemsQty.Split(separators);
+            string[] arrItemsDesc = payByCardRequestModel.activeContext.ItemsDesc.Split(separators);
+            string[] arrItemsAmt = payByCardRequestModel.activeContext.ItemsAmt.Split(separators);
 
 
 
@@ -147,9 +147,9 @@ namespace TortaVex.Web.Controllers
             //## Call the Payment System                              ##
             //##########################################################
             PayByCardResponseModel payByCardResponseModel = new PayByCardResponseModel();
-            bool m_blnIsSuccess = false;
+            bool cardNumberValid = false;
 
-            string szFlagMessage = ValidateCardDetails(payByCardRequestModel, m_blnIsSuccess);
+            string szFlagMessage = ValidateCardDetails(payByCardRequestModel, cardNumberValid);
             if (isValid == 0)
             {
 
@@ -167,17 +167,17 @@ namespace TortaVex.Web.Controllers
 
 
 
-                bool Card_Staus = true;
+                bool onlineCardPayments = true;
 
                 try
                 {
-                    Card_Staus = Convert.ToBoolean(_siteConfigurationSettings.Value.ONLINE_CARD_PAYMENTS.ToString());
+                    onlineCardPayments = Convert.ToBoolean(_siteConfigurationSettings.Value.ONLINE_CARD_PAYMENTS.ToString());
                 }
                 catch
                 {
 
                 }
-                if ("A1P".Equals(payByCardRequestModel.CardHolderAddress2) == false & Card_Staus == true)
+                if ("A1P".Equals(payByCardRequestModel.CardHolderAddress2) == false & onlineCardPayments == true)
                 {
 
 
@@ -186,8 +186,8 @@ namespace TortaVex.Web.Controllers
                     RequestGatewayEntryPointList gatewayEntryPoints;
                     GatewayOutput gatewayOutput;
                     TransactionOutputMessage transactionOutputMessage;
-                    string strFlagMessage = null;
-                    bool Flag = false;
+                    string previousStatusDetail = null;
+                    bool showPreviousStatus = false;
 
                     StringBuilder errorMessageBuilder;
                     int i;
@@ -211,35 +211,35 @@ namespace TortaVex.Web.Controllers
                         null);
 
 
-                    NullableInt m_niExpiryMonth = null;
-                    NullableInt m_niExpiryYear = null;
-                    NullableInt m_niIssueMonth = null;
-                    NullableInt m_niIssueYear = null;
+                    NullableInt niExpiryMonth = null;
+                    NullableInt niExpiryYear = null;
+                    NullableInt niIssueMonth = null;
+                    NullableInt niIssueYear = null;
                     CreditCardDate issueDate = null;
 
                     if (!string.IsNullOrEmpty(payByCardRequestModel.ExpiryMonth))
                     {
-                        m_niExpiryMonth = new NullableInt(Convert.ToInt32(payByCardRequestModel.ExpiryMonth));
+                        niExpiryMonth = new NullableInt(Convert.ToInt32(payByCardRequestModel.ExpiryMonth));
                     }
                     if (!string.IsNullOrEmpty(payByCardRequestModel.ExpiryYear.Substring(2, 2)))
                     {
-                        m_niExpiryYear = new NullableInt(Convert.ToInt32(payByCardRequestModel.ExpiryYear.Substring(2, 2)));
+                        niExpiryYear = new NullableInt(Convert.ToInt32(payByCardRequestModel.ExpiryYear.Substring(2, 2)));
                     }
 
-                    CreditCardDate expiryDate = new CreditCardDate(m_niExpiryMonth, m_niExpiryYear);
+                    CreditCardDate expiryDate = new CreditCardDate(niExpiryMonth, niExpiryYear);
 
                     if (payByCardRequestModel.CardType == "Switch" || payByCardRequestModel.CardType == "Maestro" || payByCardRequestModel.CardType == "Solo")
                     {
                         if (!string.IsNullOrEmpty(payByCardRequestModel.IssueMonth))
                         {
-                            m_niIssueMonth = new NullableInt(Convert.ToInt32(payByCardRequestModel.IssueMonth));
+                            niIssueMonth = new NullableInt(Convert.ToInt32(payByCardRequestModel.IssueMonth));
                         }
                         if (!string.IsNullOrEmpty(payByCardRequestModel.IssueYear.Substring(2, 2)))
                         {
-                            m_niIssueYear = new NullableInt(Convert.ToInt32(payByCardRequestModel.IssueYear.Substring(2, 2)));
+                            niIssueYear = new NullableInt(Convert.ToInt32(payByCardRequestModel.IssueYear.Substring(2, 2)));
                         }
 
-                        issueDate = new CreditCardDate(m_niIssueMonth, m_niIssueYear);
+                        issueDate = new CreditCardDate(niIssueMonth, niIssueYear);
                     }
                     else
                     {
@@ -254,8 +254,8 @@ namespace TortaVex.Web.Controllers
                    payByCardRequestModel.CardIssue,
                    payByCardRequestModel.SecurityCode);
 
-                    NullableInt m_niCountryCode = null;
-                    m_niCountryCode = new NullableInt(826);
+                    NullableInt niCountryCode = null;
+                    niCountryCode = new NullableInt(826);
                     CustomerDetails customerDetails = new CustomerDetails(new AddressDetails
                         (payByCardRequestModel.CardHolderAddress,
                          payByCardRequestModel.CardHolderAddress2,
@@ -366,8 +366,8 @@ namespace TortaVex.Web.Controllers
                                 {
                                     blnSuccess = false;
                                 }
-                                strFlagMessage = gatewayOutput.PreviousTransactionResult.Message;
-                                Flag = true;
+                                previousStatusDetail = gatewayOutput.PreviousTransactionResult.Message;
+                                showPreviousStatus = true;
                                 break;
 
                             case GatewayOutput.TRANSACTION_VALIDATION_FAILURE://: //Input failed validation on the Payment Gateway. This could be for a number of reasons such as failed CV2Avs validation, or failing 3D Secure authentication. You should check with the end user that the information they supplied was correct.
@@ -423,7 +423,7 @@ namespace TortaVex.Web.Controllers
                         payByCardResponseModel.activeContext = payByCardRequestModel.activeContext;
                         return Ok(payByCardResponseModel);
                     }
-                    else if (Flag)
+                    else if (showPreviousStatus)
                     {
                          szFlagMessage = strMessage;
                         payByCardResponseModel.errorMessage = szFlagMessage;
@@ -475,7 +475,7 @@ namespace TortaVex.Web.Controllers
         /// function to check if card details entered by user are correct.
         /// if entered details are not valid then make isValid = 0
         /// </summary>
-        private string ValidateCardDetails(PayByCardRequestModel payByCardRequestModel, bool blnFlag)
+        private string ValidateCardDetails(PayByCardRequestModel payByCardRequestModel, bool cardNumberValid)
         {
 
             String val = "";
@@ -522,17 +522,17 @@ namespace TortaVex.Web.Controllers
                     {
 
                         double.Parse(payByCardRequestModel.CardNumber);
-                        blnFlag = true;
+                        cardNumberValid = true;
                         isCardNumberValid = true;
                     }
                     catch (Exception)
                     {
-                        blnFlag = false;
+                        cardNumberValid = false;
                         isCardNumberValid = false;
                     }
                 }
             }
-            if (blnFlag == false)
+            if (cardNumberValid == false)
             {
 
                 isValid = 0;
@@ -556,8 +556,8 @@ namespace TortaVex.Web.Controllers
             if (payByCardRequestModel.ExpiryYear.Equals("[Year]") == false && !string.IsNullOrEmpty(payByCardRequestModel.ExpiryMonth))
             {
 
-                int dtMaxDays = DateTime.DaysInMonth(Convert.ToInt32(payByCardRequestModel.ExpiryYear), Convert.ToInt32(payByCardRequestModel.ExpiryMonth));
-                DateTime expDate = new DateTime(Convert.ToInt32(payByCardRequestModel.ExpiryYear), Convert.ToInt32(payByCardRequestModel.ExpiryMonth), dtMaxDays);
+                int daysInMonth = DateTime.DaysInMonth(Convert.ToInt32(payByCardRequestModel.ExpiryYear), Convert.ToInt32(payByCardRequestModel.ExpiryMonth));
+                DateTime expDate = new DateTime(Convert.ToInt32(payByCardRequestModel.ExpiryYear), Convert.ToInt32(payByCardRequestModel.ExpiryMonth), daysInMonth);
                 var diffDate = expDate.Subtract(DateTime.Now);
                 if (diffDate.Days < 1)
                 {
@@ -745,9 +745,9 @@ namespace TortaVex.Web.Controllers
                 }
                 if (!string.IsNullOrEmpty(payByCardRequestModel.activeContext.PaymentMethod.ToString()))
                 {
-                    string w = _siteConfigurationSettings.Value.FolderName.ToString();
+                    string folderName = _siteConfigurationSettings.Value.FolderName.ToString();
 
-                    string z = payByCardRequestModel.activeContext.InvoiceNumber.ToString() + "_" + payByCardRequestModel.activeContext.EmailAddress + _siteConfigurationSettings.Value.sFileExtension.ToString();
+                    string invoiceFileName = payByCardRequestModel.activeContext.InvoiceNumber.ToString() + "_" + payByCardRequestModel.activeContext.EmailAddress + _siteConfigurationSettings.Value.sFileExtension.ToString();
 
 
 
@@ -773,8 +773,8 @@ namespace TortaVex.Web.Controllers
             bool blnSuccess = false;
                         StringBuilder errorMessageBuilder;
             int i;
-            string flagMessage = null;
-            bool Flag = false;
+            string previousStatusDetail = null;
+            bool showPreviousStatus = false;
 
 
             RequestGatewayEntryPointList gatewayEntryPoints;
@@ -834,8 +834,8 @@ namespace TortaVex.Web.Controllers
                         {
                             blnSuccess = false;
                         }
-                        flagMessage = gatewayOutput.PreviousTransactionResult.Message;
-                        Flag = true;
+                        previousStatusDetail = gatewayOutput.PreviousTransactionResult.Message;
+                        showPreviousStatus = true;
                         break;
 
                     case GatewayOutput.TRANSACTION_VALIDATION_FAILURE://: //Input failed validation on the Payment Gateway. This could be for a number of reasons such as failed CV2Avs validation, or failing 3D Secure authentication. You should check with the end user that the information they supplied was correct.
@@ -868,15 +868,15 @@ namespace TortaVex.Web.Controllers
                     {
                         strMessage = strMessage.Replace("AuthCode: ", string.Empty);
                     }
-                    string szTableName = " CardDetails ";
-                    string szCondition1 = " CustomerID = " + (Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID).ToString());
-                    string szCondition2 = " TransactionNumber = '" + strMessage.Replace("'", "''") + "'";
-                    _orderPayslipsDataProvider.UpdateData(szCondition1, szCondition2, szTableName);
+                    string tableName = " CardDetails ";
+                    string conditionExpression = " CustomerID = " + (Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID).ToString());
+                    string updateParameters = " TransactionNumber = '" + strMessage.Replace("'", "''") + "'";
+                    _orderPayslipsDataProvider.UpdateData(conditionExpression, updateParameters, tableName);
 
                     //updating Invoice Approved Flag
-                    int szCustomerID = Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID);
-                    int szflag = 1;
-                    _orderPayslipsDataProvider.UpdateOrderStatus(szCustomerID, szflag);
+                    int customerId = Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID);
+                    int newOrderStatusId = 1;
+                    _orderPayslipsDataProvider.UpdateOrderStatus(customerId, newOrderStatusId);
 
                     if (string.IsNullOrEmpty(payByCardRequestModel.activeContext.PaymentMethod))
                     {

@@ -80,7 +80,7 @@ namespace TortaVex.Web.Controllers
         [Route("paymentsdata")]
         public ActionResult<object> PaymentsData(PaymentsDataRequestModel paymentsDataRequestModel)
         {
-            PaymentsDataResponseModel objRetd = new PaymentsDataResponseModel();
+            PaymentsDataResponseModel paymentsDataResponseModel = new PaymentsDataResponseModel();
 
             if (paymentsDataRequestModel.CustomerID != null)
             {
@@ -91,7 +91,7 @@ namespace TortaVex.Web.Controllers
 
             if (paymentsDataRequestModel.OrderNumber != null)
             {
-                objRetd.OrderNumber = paymentsDataRequestModel.OrderNumber.ToString();
+                paymentsDataResponseModel.OrderNumber = paymentsDataRequestModel.OrderNumber.ToString();
                 paymentsDataRequestModel.activeContext.OrderNumber = paymentsDataRequestModel.OrderNumber.ToString();
             }
 
@@ -116,17 +116,17 @@ namespace TortaVex.Web.Controllers
             List<CardTypeMaster> arrCardTypes = new List<CardTypeMaster>();
 
             arrCardTypes = _context.CardTypeMaster.ToList();
-            objRetd.CardTypes = arrCardTypes;
+            paymentsDataResponseModel.CardTypes = arrCardTypes;
 
 
             if (paymentsDataRequestModel.PaRES != null && paymentsDataRequestModel.CrossReference != null)
             { 
-                PerformThreeDSecureAuthentication(paymentsDataRequestModel.PaRES, paymentsDataRequestModel.CrossReference , paymentsDataRequestModel, objRetd);
+                PerformThreeDSecureAuthentication(paymentsDataRequestModel.PaRES, paymentsDataRequestModel.CrossReference , paymentsDataRequestModel, paymentsDataResponseModel);
             }
 
 
-            objRetd.activeContext = paymentsDataRequestModel.activeContext;
-            return Ok(objRetd);
+            paymentsDataResponseModel.activeContext = paymentsDataRequestModel.activeContext;
+            return Ok(paymentsDataResponseModel);
 
 
         }
@@ -139,14 +139,14 @@ namespace TortaVex.Web.Controllers
             string previousStatusDetail = null;
             bool showPreviousStatus = false;
 
-            RequestGatewayEntryPointList GatewayEntryPoints = new RequestGatewayEntryPointList();
-            GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw1." + GlobalSiteSettings.PaymentProcessorFullDomain, 100, 2));
-            GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw2." + GlobalSiteSettings.PaymentProcessorFullDomain, 200, 2));
-            GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw3." + GlobalSiteSettings.PaymentProcessorFullDomain, 300, 2));
+            RequestGatewayEntryPointList gatewayEntryPoints = new RequestGatewayEntryPointList();
+            gatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw1." + GlobalSiteSettings.PaymentProcessorFullDomain, 100, 2));
+            gatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw2." + GlobalSiteSettings.PaymentProcessorFullDomain, 200, 2));
+            gatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw3." + GlobalSiteSettings.PaymentProcessorFullDomain, 300, 2));
 
 
             ThreeDSecureAuthentication transaction = new ThreeDSecureAuthentication(
-                GatewayEntryPoints, // The entry points for submission to payment system
+                gatewayEntryPoints, // The entry points for submission to payment system
                 new MerchantDetails(
                 GlobalSiteSettings.MerchantID, // The merchant's ID
                 GlobalSiteSettings.Password // Merchant's password
@@ -159,10 +159,10 @@ namespace TortaVex.Web.Controllers
             );
 
 
-            GatewayOutput gwOutput = null;
+            GatewayOutput gatewayOutput = null;
             TransactionOutputMessage transactionOutputMessage = null;
 
-            if (!transaction.ProcessTransaction(out gwOutput, out transactionOutputMessage))
+            if (!transaction.ProcessTransaction(out gatewayOutput, out transactionOutputMessage))
             {
                 lblError = "Couldn't communicate with payment gateway";
                 trnSuccess = true;
@@ -171,25 +171,25 @@ namespace TortaVex.Web.Controllers
             {
 
                 Boolean isSuccessPage = false;
-                switch (gwOutput.StatusCode)
+                switch (gatewayOutput.StatusCode)
                 {
                     case GatewayOutput.SUCCESS:   //Authentitcated 
                         trnSuccess = true;
                         m_fmFormMode = FORM_MODE.RESULTS;
-                        lblError = gwOutput.Message;
+                        lblError = gatewayOutput.Message;
                         isSuccessPage = true;
                         break;
 
                     case 5:  //Not Authentitcated
                         trnSuccess = false;
                         m_fmFormMode = FORM_MODE.RESULTS;
-                        lblError = gwOutput.Message;
+                        lblError = gatewayOutput.Message;
                         break;
 
                     case GatewayOutput.DUPLICATE_TRANSACTION:
                         m_fmFormMode = FORM_MODE.RESULTS;
-                        lblError = gwOutput.Message;
-                        if (gwOutput.PreviousTransactionResult.StatusCode.Value == GatewayOutput.SUCCESS)
+                        lblError = gatewayOutput.Message;
+                        if (gatewayOutput.PreviousTransactionResult.StatusCode.Value == GatewayOutput.SUCCESS)
                         {
                             trnSuccess = true;
                         }
@@ -197,7 +197,7 @@ namespace TortaVex.Web.Controllers
                         {
                             trnSuccess = false;
                         }
-                        previousStatusDetail = gwOutput.PreviousTransactionResult.Message;
+                        previousStatusDetail = gatewayOutput.PreviousTransactionResult.Message;
                         showPreviousStatus = true;
                         break;
 
@@ -206,25 +206,25 @@ namespace TortaVex.Web.Controllers
                         m_fmFormMode = FORM_MODE.RESULTS;
                         StringBuilder errMessage = new StringBuilder();
 
-                        if (gwOutput.ErrorMessages.Count > 0)
+                        if (gatewayOutput.ErrorMessages.Count > 0)
                         {
                             errMessage.Append("<br /><ul>");
-                            for (int nLoop = 0; nLoop < gwOutput.ErrorMessages.Count; nLoop++)
+                            for (int nLoop = 0; nLoop < gatewayOutput.ErrorMessages.Count; nLoop++)
                             {
-                                errMessage.AppendFormat("<li>{0}</li>", gwOutput.ErrorMessages[nLoop]);
+                                errMessage.AppendFormat("<li>{0}</li>", gatewayOutput.ErrorMessages[nLoop]);
                             }
                             errMessage.Append("</ul>");
                         }
 
 
-                        lblError = gwOutput.Message + errMessage.ToString();
+                        lblError = gatewayOutput.Message + errMessage.ToString();
                         break;
 
 
                     default:  // Fallback for other responses
                         trnSuccess = false;
                         m_fmFormMode = FORM_MODE.RESULTS;
-                        lblError = gwOutput.Message;
+                        lblError = gatewayOutput.Message;
                         break;
 
 
@@ -275,9 +275,9 @@ namespace TortaVex.Web.Controllers
         [Route("submitpayments")]
         public ActionResult<object> SubmitPayments(PaymentsRequestModel paymentsRequestModel)
         {
-            PaymentsResponseModel objRetd = new PaymentsResponseModel();
+            PaymentsResponseModel paymentsResponseModel = new PaymentsResponseModel();
             bool cardNumberValid = false;
-            objRetd.lblError = "";
+            paymentsResponseModel.lblError = "";
 
             #region "Full Validation"
             if (!string.IsNullOrEmpty(paymentsRequestModel.OrderNumber))
@@ -286,36 +286,36 @@ namespace TortaVex.Web.Controllers
                     && !paymentsRequestModel.OrderNumber.ToUpper().StartsWith("MD") && !paymentsRequestModel.OrderNumber.ToUpper().StartsWith("KG")) || paymentsRequestModel.OrderNumber.Length != 8)
                 {
                     isValid = 0;
-                    objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                    paymentsResponseModel.lblError += "* Please enter Valid Order Number !<br>";
                 }
                 else if (paymentsRequestModel.OrderNumber.Contains(" "))
                 {
                     isValid = 0;
-                    objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                    paymentsResponseModel.lblError += "* Please enter Valid Order Number !<br>";
                 }
                 else
                 {
-                    string chars = "ZNRQAPMDKG";
-                    string txtRemovedChars = paymentsRequestModel.OrderNumber.ToUpper();
-                    foreach (char item in chars)
+                    string orderNumberPrefixes = "ZNRQAPMDKG";
+                    string orderNumberDigits = paymentsRequestModel.OrderNumber.ToUpper();
+                    foreach (char item in orderNumberPrefixes)
                     {
-                        txtRemovedChars = txtRemovedChars.Replace(item.ToString(), string.Empty);
+                        orderNumberDigits = orderNumberDigits.Replace(item.ToString(), string.Empty);
                     }
 
-                    if (txtRemovedChars.Length != 6)
+                    if (orderNumberDigits.Length != 6)
                     {
                         isValid = 0;
-                        objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                        paymentsResponseModel.lblError += "* Please enter Valid Order Number !<br>";
                     }
                     else
                     {
 
-                        foreach (char c in txtRemovedChars)
+                        foreach (char c in orderNumberDigits)
                         {
                             if (!char.IsDigit(c))
                             {
                                 isValid = 0;
-                                objRetd.lblError += "* Please enter Valid Order Number !<br>";
+                                paymentsResponseModel.lblError += "* Please enter Valid Order Number !<br>";
                                 break;
                             }
                         }
@@ -328,21 +328,21 @@ namespace TortaVex.Web.Controllers
             else
             {
                 isValid = 0;
-                objRetd.lblError += "* Please enter Previous Order Number !<br>";
+                paymentsResponseModel.lblError += "* Please enter Previous Order Number !<br>";
             }
 
             //CARD TYPE
             if (paymentsRequestModel.CardTypeId <= 0)
             {
                 isValid = 0;
-                objRetd.lblError += "* Please select Card Type !<br>";
+                paymentsResponseModel.lblError += "* Please select Card Type !<br>";
             }
 
             //CARD HOLDER NAME
             if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderName))
             {
                 isValid = 0;
-                objRetd.lblError += "* Please enter a Card Holder Name !<br>";
+                paymentsResponseModel.lblError += "* Please enter a Card Holder Name !<br>";
             }
   
 
@@ -350,21 +350,21 @@ namespace TortaVex.Web.Controllers
             if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderAddress))
             {
                 isValid = 0;
-                objRetd.lblError += "* Please enter a Card Holder Address !<br>";
+                paymentsResponseModel.lblError += "* Please enter a Card Holder Address !<br>";
             }
 
             //CARD HOLDER CITY
             if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderCity))
             {
                 isValid = 0;
-                objRetd.lblError += "* Please enter a Card Holder City !<br>";
+                paymentsResponseModel.lblError += "* Please enter a Card Holder City !<br>";
             }
 
             //CARD HOLDER POST CODE
             if (string.IsNullOrEmpty(paymentsRequestModel.CardHolderPostCode))
             {
                 isValid = 0;
-                objRetd.lblError += "* Please enter a Post Code !<br>";
+                paymentsResponseModel.lblError += "* Please enter a Post Code !<br>";
             }
 
             if (!paymentsRequestModel.Email.Equals(""))
@@ -372,7 +372,7 @@ namespace TortaVex.Web.Controllers
                 if (!IsValidEmail(paymentsRequestModel.Email))
                 {
                     isValid = 0;
-                    objRetd.lblError += "* Please enter a valid email !<br>";
+                    paymentsResponseModel.lblError += "* Please enter a valid email !<br>";
                 }
             }
 
@@ -380,7 +380,7 @@ namespace TortaVex.Web.Controllers
             if (string.IsNullOrEmpty(paymentsRequestModel.OrderTakenBy))
             {
                 isValid = 0;
-                objRetd.lblError += "* Please enter your name in Payment Made By box !<br>";
+                paymentsResponseModel.lblError += "* Please enter your name in Payment Made By box !<br>";
             }
 
 
@@ -409,7 +409,7 @@ namespace TortaVex.Web.Controllers
             {
                 isValid = 0;
                 isCardNumberValid = false;
-                objRetd.lblError += "* Please enter a valid Card Number !<br>";
+                paymentsResponseModel.lblError += "* Please enter a valid Card Number !<br>";
             }
 
             //EXPIRY DATE
@@ -419,7 +419,7 @@ namespace TortaVex.Web.Controllers
             {
                 isValid = 0;
                 isExpiryDateValid = false;
-                objRetd.lblError += "* Please select Expiry Month !<br>";
+                paymentsResponseModel.lblError += "* Please select Expiry Month !<br>";
             }
 
             if (!string.IsNullOrEmpty(paymentsRequestModel.ExpiryYear))
@@ -429,7 +429,7 @@ namespace TortaVex.Web.Controllers
                 {
                     isValid = 0;
                     isExpiryDateValid = false;
-                    objRetd.lblError += "* Please select Expiry Year !<br>";
+                    paymentsResponseModel.lblError += "* Please select Expiry Year !<br>";
                 }
             }
 
@@ -438,13 +438,13 @@ namespace TortaVex.Web.Controllers
             {
                 if (!string.IsNullOrEmpty(paymentsRequestModel.ExpiryMonth))
                 {
-                    int days = DateTime.DaysInMonth(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth));
-                    DateTime monthStart = new DateTime(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth), days);
-                    if (monthStart.Subtract(DateTime.Now).Days < 1)
+                    int daysInMonth = DateTime.DaysInMonth(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth));
+                    DateTime expDate = new DateTime(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth), daysInMonth);
+                    if (expDate.Subtract(DateTime.Now).Days < 1)
                     {
                         isValid = 0;
                         isExpiryDateValid = false;
-                        objRetd.lblError += "* Please select valid Expiry Month, Expiry Year !<br>";
+                        paymentsResponseModel.lblError += "* Please select valid Expiry Month, Expiry Year !<br>";
                     }
                 }
             }
@@ -456,7 +456,7 @@ namespace TortaVex.Web.Controllers
             {
                 isValid = 0;
                 isSecurityCodeValid = false;
-                objRetd.lblError += "* Please enter a valid Security Code !<br>";
+                paymentsResponseModel.lblError += "* Please enter a valid Security Code !<br>";
             }
             else
             {
@@ -468,7 +468,7 @@ namespace TortaVex.Web.Controllers
                 {
                     isSecurityCodeValid = false;
                     isValid = 0;
-                    objRetd.lblError += "* Please enter a valid Security Code !<br>";
+                    paymentsResponseModel.lblError += "* Please enter a valid Security Code !<br>";
                 }
             }
 
@@ -478,7 +478,7 @@ namespace TortaVex.Web.Controllers
             if (string.IsNullOrEmpty(paymentsRequestModel.Amount))
             {
                 isValid = 0;
-                objRetd.lblError += "* Please enter Amount !<br>";
+                paymentsResponseModel.lblError += "* Please enter Amount !<br>";
             }
             else
             {
@@ -489,7 +489,7 @@ namespace TortaVex.Web.Controllers
                 catch (Exception)
                 {
                     isValid = 0;
-                    objRetd.lblError += "* Please enter a valid Amount !<br>";
+                    paymentsResponseModel.lblError += "* Please enter a valid Amount !<br>";
                 }
             }
 
@@ -500,21 +500,21 @@ namespace TortaVex.Web.Controllers
                 {
                     isValid = 0;
                     isIssueDateValid = false;
-                    objRetd.lblError += "* Please select Issue Month  !<br>";
+                    paymentsResponseModel.lblError += "* Please select Issue Month  !<br>";
                 }
 
                 if (paymentsRequestModel.IssueYear.Equals("") || paymentsRequestModel.IssueYear.Equals("[Year]"))
                 {
                     isValid = 0;
                     isIssueDateValid = false;
-                    objRetd.lblError += "* Please select Issue Year  !<br>";
+                    paymentsResponseModel.lblError += "* Please select Issue Year  !<br>";
                 }
             }
 
 
 
 
-            objRetd.lblError += "</ul>";
+            paymentsResponseModel.lblError += "</ul>";
             #endregion
 
             if (isValid == 1)
@@ -522,33 +522,33 @@ namespace TortaVex.Web.Controllers
                 // When CardHolderAddress2 is QUATANEX or online card payments are switched off,
                 // the card details are stored without being processed online.
 
-                bool cardPaymentsOption = true;
+                bool onlineCardPayments = true;
 
                 try
                 {
 
-                    cardPaymentsOption = Convert.ToBoolean(_siteConfigurationSettings.Value.ONLINE_CARD_PAYMENTS.ToString());
+                    onlineCardPayments = Convert.ToBoolean(_siteConfigurationSettings.Value.ONLINE_CARD_PAYMENTS.ToString());
                 }
                 catch
                 {
 
                 }
 
-                if ((string.IsNullOrEmpty(paymentsRequestModel.CardHolderAddress2) || !paymentsRequestModel.CardHolderAddress2.Equals("QUATANEX")) && cardPaymentsOption)
+                if ((string.IsNullOrEmpty(paymentsRequestModel.CardHolderAddress2) || !paymentsRequestModel.CardHolderAddress2.Equals("QUATANEX")) && onlineCardPayments)
                 {
                     string lblErrorVal = null;
                     bool trnSuccess = false;
                     string previousStatusDetail = null;
                     bool showPreviousStatus = false;
 
-                    RequestGatewayEntryPointList GatewayEntryPoints = new RequestGatewayEntryPointList();
-                    GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw1." + GlobalSiteSettings.PaymentProcessorFullDomain, 100, 2));
-                    GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw2." + GlobalSiteSettings.PaymentProcessorFullDomain, 200, 2));
-                    GatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw3." + GlobalSiteSettings.PaymentProcessorFullDomain, 300, 2));
+                    RequestGatewayEntryPointList gatewayEntryPoints = new RequestGatewayEntryPointList();
+                    gatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw1." + GlobalSiteSettings.PaymentProcessorFullDomain, 100, 2));
+                    gatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw2." + GlobalSiteSettings.PaymentProcessorFullDomain, 200, 2));
+                    gatewayEntryPoints.Add(new RequestGatewayEntryPoint("https://gw3." + GlobalSiteSettings.PaymentProcessorFullDomain, 300, 2));
 
                     CardDetailsTransaction transaction = new CardDetailsTransaction(
 
-                        GatewayEntryPoints, // The entry points for submission to payment system
+                        gatewayEntryPoints, // The entry points for submission to payment system
                         new MerchantDetails(
                             GlobalSiteSettings.MerchantID, // The merchant's ID
                             GlobalSiteSettings.Password // Merchant's password
@@ -616,10 +616,10 @@ namespace TortaVex.Web.Controllers
 
 
 
-                    GatewayOutput status = null;
-                    TransactionOutputMessage message = null;
+                    GatewayOutput gatewayOutput = null;
+                    TransactionOutputMessage transactionOutputMessage = null;
 
-                    if (!transaction.ProcessTransaction(out status, out message))
+                    if (!transaction.ProcessTransaction(out gatewayOutput, out transactionOutputMessage))
                     {
                         lblErrorVal = "Couldn't communicate with payment gateway";
                         trnSuccess = false;
@@ -629,13 +629,13 @@ namespace TortaVex.Web.Controllers
                     {
 
                         isValid = 0;
-                        switch (status.StatusCode)
+                        switch (gatewayOutput.StatusCode)
                         {
                             case GatewayOutput.SUCCESS:   //Authentitcated 
 
                                 trnSuccess = true;
                                 m_fmFormMode = FORM_MODE.RESULTS;
-                                lblErrorVal = status.Message;
+                                lblErrorVal = gatewayOutput.Message;
                                 isValid = 1;
                                 break;
 
@@ -645,17 +645,17 @@ namespace TortaVex.Web.Controllers
 
                                 m_szTermURL = GlobalSiteSettings.SiteSecureBaseURL + "/ThreeDSecureLandingPagePayments.aspx?" + "CustomerID=" + paymentsRequestModel.activeContext.InvoiceNumber + "&OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
 
-                                m_szPaREQ = message.ThreeDSecureOutputData.PaREQ;
-                                m_szACSURL = message.ThreeDSecureOutputData.ACSURL;
-                                m_szCrossReference = message.CrossReference;
-                                objRetd.ACSURL = m_szACSURL;
-                                objRetd.PaREQ = m_szPaREQ;
-                                objRetd.TermURL = m_szTermURL;
-                                objRetd.CrossReference = m_szCrossReference;
+                                m_szPaREQ = transactionOutputMessage.ThreeDSecureOutputData.PaREQ;
+                                m_szACSURL = transactionOutputMessage.ThreeDSecureOutputData.ACSURL;
+                                m_szCrossReference = transactionOutputMessage.CrossReference;
+                                paymentsResponseModel.ACSURL = m_szACSURL;
+                                paymentsResponseModel.PaREQ = m_szPaREQ;
+                                paymentsResponseModel.TermURL = m_szTermURL;
+                                paymentsResponseModel.CrossReference = m_szCrossReference;
 
-                                paymentsRequestModel.activeContext.sReference = status.Message;
+                                paymentsRequestModel.activeContext.sReference = gatewayOutput.Message;
 
-                                SubmitCardDetails(paymentsRequestModel, objRetd);
+                                SubmitCardDetails(paymentsRequestModel, paymentsResponseModel);
 
                                 isValid = 0;
                                 break;
@@ -664,13 +664,13 @@ namespace TortaVex.Web.Controllers
                             case 5:  //Not Authentitcated
                                 trnSuccess = false;
                                 m_fmFormMode = FORM_MODE.RESULTS;
-                                lblErrorVal = status.Message;
+                                lblErrorVal = gatewayOutput.Message;
                                 break;
 
                             case GatewayOutput.DUPLICATE_TRANSACTION:
                                 m_fmFormMode = FORM_MODE.RESULTS;
-                                lblErrorVal = status.Message;
-                                if (status.PreviousTransactionResult.StatusCode.Value == GatewayOutput.SUCCESS)
+                                lblErrorVal = gatewayOutput.Message;
+                                if (gatewayOutput.PreviousTransactionResult.StatusCode.Value == GatewayOutput.SUCCESS)
                                 {
                                     trnSuccess = true;
                                 }
@@ -678,7 +678,7 @@ namespace TortaVex.Web.Controllers
                                 {
                                     trnSuccess = false;
                                 }
-                                previousStatusDetail = status.PreviousTransactionResult.Message;
+                                previousStatusDetail = gatewayOutput.PreviousTransactionResult.Message;
                                 showPreviousStatus = true;
 
                                 break;
@@ -688,23 +688,23 @@ namespace TortaVex.Web.Controllers
                                 m_fmFormMode = FORM_MODE.PAYMENT_FORM;
                                 StringBuilder errMessage = new StringBuilder();
 
-                                if (status.ErrorMessages.Count > 0)
+                                if (gatewayOutput.ErrorMessages.Count > 0)
                                 {
                                     errMessage.Append("<br /><ul>");
-                                    for (int nLoop = 0; nLoop < status.ErrorMessages.Count; nLoop++)
+                                    for (int nLoop = 0; nLoop < gatewayOutput.ErrorMessages.Count; nLoop++)
                                     {
-                                        errMessage.AppendFormat("<li>{0}</li>", status.ErrorMessages[nLoop]);
+                                        errMessage.AppendFormat("<li>{0}</li>", gatewayOutput.ErrorMessages[nLoop]);
                                     }
                                     errMessage.Append("</ul>");
                                 }
-                                lblErrorVal = status.Message + errMessage.ToString();
+                                lblErrorVal = gatewayOutput.Message + errMessage.ToString();
                                 break;
 
 
                             default:  // Fallback for other responses
                                 trnSuccess = false;
                                 m_fmFormMode = FORM_MODE.PAYMENT_FORM;
-                                lblErrorVal = status.Message;
+                                lblErrorVal = gatewayOutput.Message;
                                 break;
 
 
@@ -713,11 +713,11 @@ namespace TortaVex.Web.Controllers
 
                     if (isValid == 1)
                     {
-                        paymentsRequestModel.activeContext.sReference = status.Message;
+                        paymentsRequestModel.activeContext.sReference = gatewayOutput.Message;
                         if (lblErrorVal.Contains("AuthCode: "))
                             lblErrorVal = lblErrorVal.Replace("AuthCode: ", string.Empty);
                         paymentsRequestModel.activeContext.sReference = lblErrorVal;
-                        SubmitCardDetails(paymentsRequestModel, objRetd);
+                        SubmitCardDetails(paymentsRequestModel, paymentsResponseModel);
 
                         if (paymentsRequestModel.activeContext.PaymentMethod == null)
                         {
@@ -728,11 +728,11 @@ namespace TortaVex.Web.Controllers
 
                         if (paymentsRequestModel.OrderNumber != "")
                         {
-                            objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
+                            paymentsResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
                         }
                         else
                         {
-                            objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
+                            paymentsResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
                         }
 
 
@@ -740,14 +740,14 @@ namespace TortaVex.Web.Controllers
                     }
                     else
                     {
-                        objRetd.lblError = lblErrorVal;
+                        paymentsResponseModel.lblError = lblErrorVal;
 
                     }
                 }
                 else
                 {
                     paymentsRequestModel.activeContext.sReference = "99999999";
-                    SubmitCardDetails(paymentsRequestModel, objRetd);
+                    SubmitCardDetails(paymentsRequestModel, paymentsResponseModel);
 
                     if (paymentsRequestModel.activeContext.PaymentMethod == null)
                     {
@@ -758,11 +758,11 @@ namespace TortaVex.Web.Controllers
 
                     if (paymentsRequestModel.OrderNumber != "")
                     {
-                        objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
+                        paymentsResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.OrderNumber + "&email=" + paymentsRequestModel.Email;
                     }
                     else
                     {
-                        objRetd.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
+                        paymentsResponseModel.redirectUrl = "SuccessPayment?OrderNumber=" + paymentsRequestModel.activeContext.InvoiceNumber.ToString().Replace("ZN", "PN") + "&email=" + paymentsRequestModel.Email;
                     }
 
                 }
@@ -771,8 +771,8 @@ namespace TortaVex.Web.Controllers
 
 
 
-            objRetd.activeContext = paymentsRequestModel.activeContext;
-            return Ok(objRetd);
+            paymentsResponseModel.activeContext = paymentsRequestModel.activeContext;
+            return Ok(paymentsResponseModel);
         }
 
 

@@ -87,13 +87,13 @@ namespace TortaVex.Web.Controllers
             var blnInsert = false;
             if (payslipsOrderData.extraDetails.Count() > 0)
             {
-                for (int a1 = 0; a1 < payslipsOrderData.extraDetails.Count(); a1++)
+                for (int i = 0; i < payslipsOrderData.extraDetails.Count(); i++)
                 {
                     var objExtraDetails = new PaySlipsExtraDetails();
                     objExtraDetails.CustomerID = customerId;
-                    objExtraDetails.ExtraItemID = payslipsOrderData.extraDetails[a1].ExtraItemID;
+                    objExtraDetails.ExtraItemID = payslipsOrderData.extraDetails[i].ExtraItemID;
 
-                    objExtraDetails.Description = payslipsOrderData.extraDetails[a1].Description;
+                    objExtraDetails.Description = payslipsOrderData.extraDetails[i].Description;
                     _orderPayslipsDataProvider.InsertExtraDetails(objExtraDetails);
                     blnInsert = true;
                 }

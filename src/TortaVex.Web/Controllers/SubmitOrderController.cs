@@ -117,33 +117,33 @@ namespace TortaVex.Web.Controllers
             {
                 sDocumentType = "Bank";
             }
-            string strMethod = "";
+            string strPaymentMethod = "";
             if (!string.IsNullOrEmpty(submitOrderDataRequestModel.activeContext.PaymentMethod))
             {
-                strMethod = submitOrderDataRequestModel.activeContext.PaymentMethod;
+                strPaymentMethod = submitOrderDataRequestModel.activeContext.PaymentMethod;
             }
-            switch (strMethod)
+            switch (strPaymentMethod)
             {
                 case "PPAL":
-                    SendData(strMethod,submitOrderDataRequestModel);
+                    SendData(strPaymentMethod,submitOrderDataRequestModel);
                     oResultsModel.redirectUrl = "PayByPaypal";
                     break;
                 case "GOOGLE":
-                    SendData(strMethod, submitOrderDataRequestModel);
+                    SendData(strPaymentMethod, submitOrderDataRequestModel);
                     oResultsModel.redirectUrl = "PayByGoogle";
                     break;
                 case "BANK":
-                    SendData(strMethod, submitOrderDataRequestModel);
+                    SendData(strPaymentMethod, submitOrderDataRequestModel);
                     oResultsModel.redirectUrl = "PayByBank";
                     break;
                 case "CARD":
-                    SendData(strMethod, submitOrderDataRequestModel);
+                    SendData(strPaymentMethod, submitOrderDataRequestModel);
                     break;
                 case "TELEPHONE ONLINE":
-                    SendData(strMethod, submitOrderDataRequestModel);
+                    SendData(strPaymentMethod, submitOrderDataRequestModel);
                     break;
                 case "TELEPHONE BANK":
-                    SendData(strMethod, submitOrderDataRequestModel);
+                    SendData(strPaymentMethod, submitOrderDataRequestModel);
                     oResultsModel.redirectUrl = "PayByBank";
                     break;
 
@@ -152,15 +152,15 @@ namespace TortaVex.Web.Controllers
             oResultsModel.redirectUrl = submitOrderDataRequestModel.redirectUrl ?? oResultsModel.redirectUrl;
             return Ok(oResultsModel);
         }
-        public void SendData(string strURL, SubmitOrderDataRequestModel submitOrderDataRequestModel)
+        public void SendData(string strPaymentMethod, SubmitOrderDataRequestModel submitOrderDataRequestModel)
         {
             StreamWriter sw = null;
             string payInfo = "through Royal Mail post \r\nwithin 1 to 3 day(s) ";
-            string newheading = "";
-            string newheading2 = "";
-            string fullheading = "";
-            string name = "";
-            string strInvoiceNumber = "";
+            string strSection = "";
+            string strEmailNoSpecial = "";
+            string strSectionPayment = "";
+            string strName = "";
+            string strOrderNo = "";
             string clientdob = "";
 
             var invoicemasterResults = new InvoiceMaster();
@@ -169,7 +169,7 @@ namespace TortaVex.Web.Controllers
             {
                 if (invoicemasterResults.InvoiceId > 0)
                 {
-                    strInvoiceNumber = "	Order No: " + invoicemasterResults.InvoiceNumber.ToString() + "\r\n";
+                    strOrderNo = "	Order No: " + invoicemasterResults.InvoiceNumber.ToString() + "\r\n";
                 }
             }
             var p45Results = new P45details();
@@ -194,28 +194,28 @@ namespace TortaVex.Web.Controllers
             if (results.Count > 0)
             {
                 if (!string.IsNullOrEmpty(results[0].OrderTakenBy)) {
-                    strInvoiceNumber = strInvoiceNumber + "	Order Taken By: " + results[0].OrderTakenBy + "\r\n";
+                    strOrderNo = strOrderNo + "	Order Taken By: " + results[0].OrderTakenBy + "\r\n";
                 }
-                name = results[0].Forename + " " + results[0].Surname;
-                newheading = newheading + "-------------------Personal Details---------------------\r\n\r\n";
-                newheading = newheading + results[0].Title?.ToString() + " ";
-                newheading = newheading + name + "\r\n";
-                newheading = newheading + results[0].Address1 + "\r\n";
+                strName = results[0].Forename + " " + results[0].Surname;
+                strSection = strSection + "-------------------Personal Details---------------------\r\n\r\n";
+                strSection = strSection + results[0].Title?.ToString() + " ";
+                strSection = strSection + strName + "\r\n";
+                strSection = strSection + results[0].Address1 + "\r\n";
                 if (!string.IsNullOrEmpty(results[0].Address2))
                 {
-                    newheading = newheading + results[0].Address2 + "\r\n";
+                    strSection = strSection + results[0].Address2 + "\r\n";
                 }
-                newheading = newheading + results[0].City + "\r\n";
-                newheading = newheading + results[0].Postcode + "\r\n";
+                strSection = strSection + results[0].City + "\r\n";
+                strSection = strSection + results[0].Postcode + "\r\n";
                 if (clientdob.ToString() != "")
                 {
-                    newheading = newheading + "DOB: " + clientdob.ToString() + "	";
+                    strSection = strSection + "DOB: " + clientdob.ToString() + "	";
                 }
-                newheading = newheading + "NI No: " + results[0].Ninumber + "	";
-                newheading = newheading + "Tax Code: " + results[0].Taxcode + "	";
-                newheading = newheading + "Phone: " + results[0].Phone + "\r\n";
-                newheading = newheading + "Fax: " + results[0].Fax + "	";
-                newheading = newheading + "Email: " + results[0].Email + "\r\n\r\n";
+                strSection = strSection + "NI No: " + results[0].Ninumber + "	";
+                strSection = strSection + "Tax Code: " + results[0].Taxcode + "	";
+                strSection = strSection + "Phone: " + results[0].Phone + "\r\n";
+                strSection = strSection + "Fax: " + results[0].Fax + "	";
+                strSection = strSection + "Email: " + results[0].Email + "\r\n\r\n";
                 strEmail = results[0].Email.ToString();
                 TotalCost = results[0].TotalCost.ToString();
             }
@@ -227,26 +227,26 @@ namespace TortaVex.Web.Controllers
                         .ToList();
             if (employerResults.Count > 0)
             {
-                newheading = newheading + "\r\n-------------------Employment Details---------------------\r\n\r\n";
-                newheading = newheading + "Name: " + employerResults[0].EmployerName + "\r\n";
+                strSection = strSection + "\r\n-------------------Employment Details---------------------\r\n\r\n";
+                strSection = strSection + "Name: " + employerResults[0].EmployerName + "\r\n";
                 if (!string.IsNullOrEmpty(employerResults[0].EmployerAddress))
                 {
-                    newheading = newheading + "Address: " + employerResults[0].EmployerAddress + "\r\n";
-                    newheading = newheading + employerResults[0].EmployerPostcode + "\r\n";
+                    strSection = strSection + "Address: " + employerResults[0].EmployerAddress + "\r\n";
+                    strSection = strSection + employerResults[0].EmployerPostcode + "\r\n";
                 }
-                newheading = newheading + "Job Started Before or On: " + Convert.ToDateTime(employerResults[0].StartDate).ToString("dd-MM-yyyy") + "\r\n";
+                strSection = strSection + "Job Started Before or On: " + Convert.ToDateTime(employerResults[0].StartDate).ToString("dd-MM-yyyy") + "\r\n";
                 strEndDate = Convert.ToDateTime(employerResults[0].EndDate).ToString("dd-MM-yyyy");
                 if (!string.IsNullOrEmpty(employerResults[0].AnnualSalary))
                 {
-                    newheading = newheading + "Annual Salary: " + employerResults[0].AnnualSalary.ToString().Replace("£", "") + " ";
+                    strSection = strSection + "Annual Salary: " + employerResults[0].AnnualSalary.ToString().Replace("£", "") + " ";
                 }
                 if (!string.IsNullOrEmpty(employerResults[0].SalaryAmountType.SalaryAmountType))
                 {
-                    newheading = newheading + employerResults[0].SalaryAmountType.SalaryAmountType + " ";
+                    strSection = strSection + employerResults[0].SalaryAmountType.SalaryAmountType + " ";
                 }
                 if (!string.IsNullOrEmpty(employerResults[0].SalaryType.SalaryType))
                 {
-                    newheading = newheading + "Paid By: " + employerResults[0].SalaryType.SalaryType + "\r\n";
+                    strSection = strSection + "Paid By: " + employerResults[0].SalaryType.SalaryType + "\r\n";
                 }
             }
             var p45EmployerResults = new List<P45details>();
@@ -256,12 +256,12 @@ namespace TortaVex.Web.Controllers
                        .ToList();
             if (p45EmployerResults.Count > 0)
             {
-                newheading = newheading + "Job Ended on: " + strEndDate + " ";
-                newheading = newheading + "\r\n-------------------P45 Details---------------------\r\n\r\n";
-                newheading = newheading + "Annual Salary: " + p45EmployerResults[0].AnnualSalary.ToString().Replace("£", "") + " ";
-                newheading = newheading + p45EmployerResults[0].SalaryAmountType.SalaryAmountType + "\r\n";
-                newheading = newheading + "Tax Office Name: " + p45EmployerResults[0].TaxOfficeName + "\r\n";
-                newheading = newheading + "Tax Office Ref No: " + p45EmployerResults[0].ReferrenceNumber + "\r\n";
+                strSection = strSection + "Job Ended on: " + strEndDate + " ";
+                strSection = strSection + "\r\n-------------------P45 Details---------------------\r\n\r\n";
+                strSection = strSection + "Annual Salary: " + p45EmployerResults[0].AnnualSalary.ToString().Replace("£", "") + " ";
+                strSection = strSection + p45EmployerResults[0].SalaryAmountType.SalaryAmountType + "\r\n";
+                strSection = strSection + "Tax Office Name: " + p45EmployerResults[0].TaxOfficeName + "\r\n";
+                strSection = strSection + "Tax Office Ref No: " + p45EmployerResults[0].ReferrenceNumber + "\r\n";
             }
             var payslipsResults = new List<PayslipDetails>();
             payslipsResults = (from e in _context.PayslipDetails
@@ -271,10 +271,10 @@ namespace TortaVex.Web.Controllers
                                select e).ToList();
             if (payslipsResults.Count > 0)
             {
-                newheading = newheading + "\r\n-------------------Payslips Details---------------------\r\n\r\n";
-                newheading = newheading + Convert.ToDateTime(payslipsResults[0].FromDate).ToString("dd-MM-yyyy") + " ";
-                newheading = newheading + "To: " + Convert.ToDateTime(payslipsResults[0].ToDate).ToString("dd-MM-yyyy") + " ";
-                newheading = newheading + payslipsResults[0].PayslipType?.ToString() + " ";
+                strSection = strSection + "\r\n-------------------Payslips Details---------------------\r\n\r\n";
+                strSection = strSection + Convert.ToDateTime(payslipsResults[0].FromDate).ToString("dd-MM-yyyy") + " ";
+                strSection = strSection + "To: " + Convert.ToDateTime(payslipsResults[0].ToDate).ToString("dd-MM-yyyy") + " ";
+                strSection = strSection + payslipsResults[0].PayslipType?.ToString() + " ";
             }
             var p60EmployerResults = new List<P60details>();
             p60EmployerResults = _context.P60details
@@ -283,12 +283,12 @@ namespace TortaVex.Web.Controllers
                           .ToList();
             if (p60EmployerResults.Count > 0)
             {
-                newheading = newheading + "\r\n-------------------P60 Details---------------------\r\n\r\n";
-                newheading = newheading + "Annual Salary: " + p60EmployerResults[0].AnnualSalary.ToString().Replace("£", "") + " ";
-                newheading = newheading + p60EmployerResults[0].SalaryAmountType.SalaryAmountType + "\r\n";
-                newheading = newheading + "Tax Office Name: " + p60EmployerResults[0].TaxOfficeName + " \r\n";
-                newheading = newheading + "Tax Office Ref No: " + p60EmployerResults[0].ReferrenceNumber + "\r\n";
-                newheading = newheading + "Tax Year: " + p60EmployerResults[0].TaxYear?.ToString() + "\r\n";
+                strSection = strSection + "\r\n-------------------P60 Details---------------------\r\n\r\n";
+                strSection = strSection + "Annual Salary: " + p60EmployerResults[0].AnnualSalary.ToString().Replace("£", "") + " ";
+                strSection = strSection + p60EmployerResults[0].SalaryAmountType.SalaryAmountType + "\r\n";
+                strSection = strSection + "Tax Office Name: " + p60EmployerResults[0].TaxOfficeName + " \r\n";
+                strSection = strSection + "Tax Office Ref No: " + p60EmployerResults[0].ReferrenceNumber + "\r\n";
+                strSection = strSection + "Tax Year: " + p60EmployerResults[0].TaxYear?.ToString() + "\r\n";
             }
             var ExtrasResults = new List<ExtraDetails>();
             ExtrasResults = (from e in _context.ExtraDetails
@@ -298,10 +298,10 @@ namespace TortaVex.Web.Controllers
                              select e).ToList();
             if (ExtrasResults.Count > 0)
             {
-                newheading = newheading + "\r\n-------------------Extras---------------------\r\n";
+                strSection = strSection + "\r\n-------------------Extras---------------------\r\n";
                 for (int i = 0; i <= ExtrasResults.Count - 1; i++)
                 {
-                    newheading = newheading + "Extras Details: 	" + ExtrasResults[i].Description + "\r\n";
+                    strSection = strSection + "Extras Details: 	" + ExtrasResults[i].Description + "\r\n";
                 }
             }
             var deliveryResults = new List<DeliveryDetails>();
@@ -312,15 +312,15 @@ namespace TortaVex.Web.Controllers
             {
                 if (!string.IsNullOrEmpty(deliveryResults[0].FullName))
                 {
-                    newheading = newheading + "\r\n-------------------Delivery Details---------------------\r\n\r\n";
-                    newheading = newheading + deliveryResults[0].FullName + "\r\n";
-                    newheading = newheading + deliveryResults[0].Address1 + "\r\n";
+                    strSection = strSection + "\r\n-------------------Delivery Details---------------------\r\n\r\n";
+                    strSection = strSection + deliveryResults[0].FullName + "\r\n";
+                    strSection = strSection + deliveryResults[0].Address1 + "\r\n";
                     if (!string.IsNullOrEmpty(deliveryResults[0].Address2))
                     {
-                        newheading = newheading + deliveryResults[0].Address2 + "\r\n";
+                        strSection = strSection + deliveryResults[0].Address2 + "\r\n";
                     }
-                    newheading = newheading + deliveryResults[0].City + "\r\n";
-                    newheading = newheading + deliveryResults[0].Postcode + "\r\n";
+                    strSection = strSection + deliveryResults[0].City + "\r\n";
+                    strSection = strSection + deliveryResults[0].Postcode + "\r\n";
                 }
             }
             var cardResults = new List<CardDetails>();
@@ -329,25 +329,25 @@ namespace TortaVex.Web.Controllers
                        .ToList();
             if (cardResults.Count > 0)
             {
-                fullheading = "";
-                fullheading = "\r\n-------------------Card Holder Details---------------------\r\n\r\n";
-                fullheading = fullheading + "Card Transaction Reference No: " + submitOrderDataRequestModel.activeContext.sReference + "\r\n";
-                fullheading = fullheading + "Name: " + cardResults[0].FullName + "\r\n";
-                fullheading = fullheading + "Address: " + cardResults[0].Address1 + "\r\n";
+                strSectionPayment = "";
+                strSectionPayment = "\r\n-------------------Card Holder Details---------------------\r\n\r\n";
+                strSectionPayment = strSectionPayment + "Card Transaction Reference No: " + submitOrderDataRequestModel.activeContext.sReference + "\r\n";
+                strSectionPayment = strSectionPayment + "Name: " + cardResults[0].FullName + "\r\n";
+                strSectionPayment = strSectionPayment + "Address: " + cardResults[0].Address1 + "\r\n";
                 if (!string.IsNullOrEmpty(cardResults[0].Address2))
                 {
-                    fullheading = fullheading + cardResults[0].Address2 + "\r\n";
+                    strSectionPayment = strSectionPayment + cardResults[0].Address2 + "\r\n";
                 }
-                fullheading = fullheading + cardResults[0].City + "\r\n";
-                fullheading = fullheading + cardResults[0].Postcode + "\r\n";
+                strSectionPayment = strSectionPayment + cardResults[0].City + "\r\n";
+                strSectionPayment = strSectionPayment + cardResults[0].Postcode + "\r\n";
 
-                fullheading = fullheading + "Card Number: " + cardResults[0].CardNumber + "	";
-                fullheading = fullheading + "Security Code: " + cardResults[0].SecurityCode + "\r\n";
-                fullheading = fullheading + "Expiry Date: " + cardResults[0].ExpiryMonth.ToString() + "/ " + cardResults[0].ExpiryYear.ToString() + "	";
-                fullheading = fullheading + "Issue No: " + cardResults[0].IssueNumber.ToString() + "	";
-                fullheading = fullheading + "Issue Date: " + cardResults[0].IssueMonth.ToString() + "/ " + cardResults[0].IssueYear.ToString() + "\r\n\r\n";
+                strSectionPayment = strSectionPayment + "Card Number: " + cardResults[0].CardNumber + "	";
+                strSectionPayment = strSectionPayment + "Security Code: " + cardResults[0].SecurityCode + "\r\n";
+                strSectionPayment = strSectionPayment + "Expiry Date: " + cardResults[0].ExpiryMonth.ToString() + "/ " + cardResults[0].ExpiryYear.ToString() + "	";
+                strSectionPayment = strSectionPayment + "Issue No: " + cardResults[0].IssueNumber.ToString() + "	";
+                strSectionPayment = strSectionPayment + "Issue Date: " + cardResults[0].IssueMonth.ToString() + "/ " + cardResults[0].IssueYear.ToString() + "\r\n\r\n";
             }
-            newheading = newheading + "\r\n-------------------Items Purchased---------------------\r\n";
+            strSection = strSection + "\r\n-------------------Items Purchased---------------------\r\n";
             var payslipResults = new List<PayslipDetails>();
             payslipResults = _context.PayslipDetails.Include(x => x.PayslipItemType)
                          .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
@@ -372,7 +372,7 @@ namespace TortaVex.Web.Controllers
                     amount = Convert.ToDouble(payslipResults[0].PayslipItemType.Price).ToString();
                 }
                 amount = Convert.ToDecimal(amount).ToString("0.00");
-                newheading = newheading + " " + payslipResults[0].Quantity.ToString() + "  " + payslipResults[0].PayslipItemType.PayslipItemType.ToString() + "  £" + amount + " \r\n";
+                strSection = strSection + " " + payslipResults[0].Quantity.ToString() + "  " + payslipResults[0].PayslipItemType.PayslipItemType.ToString() + "  £" + amount + " \r\n";
                 sPayType = "Payslips";
             }
             var p60Results = new List<P60details>();
@@ -381,7 +381,7 @@ namespace TortaVex.Web.Controllers
                       .ToList();
             if (p60Results.Count > 0)
             {
-                newheading = newheading + " 1 " + p60Results[0].P60item.P60itemName.ToString() + "  £" + Convert.ToDecimal(p60Results[0].P60item.Price).ToString("0.00") + " \r\n";
+                strSection = strSection + " 1 " + p60Results[0].P60item.P60itemName.ToString() + "  £" + Convert.ToDecimal(p60Results[0].P60item.Price).ToString("0.00") + " \r\n";
 
                 if (sPayType.Length == 0)
                 {
@@ -398,7 +398,7 @@ namespace TortaVex.Web.Controllers
                       .ToList();
             if (p45Results2.Count > 0)
             {
-                newheading = newheading + " 1 " + p45Results2[0].P45item.P45itemName.ToString() + "  £" + Convert.ToDecimal(p45Results2[0].P45item.Price).ToString("0.00") + " \r\n";
+                strSection = strSection + " 1 " + p45Results2[0].P45item.P45itemName.ToString() + "  £" + Convert.ToDecimal(p45Results2[0].P45item.Price).ToString("0.00") + " \r\n";
 
                 if (sPayType.Length == 0)
                 {
@@ -439,7 +439,7 @@ namespace TortaVex.Web.Controllers
                             deliveryTime = deliveryResults2[0].DeliveryType.DeliveryTypeName.ToString();
                             break;
                     }
-                    newheading = newheading + " 1 " + deliveryTime + "  £" + Convert.ToDecimal(deliveryResults2[0].DeliveryType.Price).ToString("0.00") + " \r\n";
+                    strSection = strSection + " 1 " + deliveryTime + "  £" + Convert.ToDecimal(deliveryResults2[0].DeliveryType.Price).ToString("0.00") + " \r\n";
                 }
             }
             var extraResults2 = new List<ExtraDetails>();
@@ -452,7 +452,7 @@ namespace TortaVex.Web.Controllers
                 {
                     if (extraResults2[i].ExtraItem.ExtraItemName != null)
                     {
-                        newheading = newheading + " 1 " + extraResults2[i].ExtraItem.ExtraItemName.ToString() + "  £" + Convert.ToDecimal(extraResults2[i].ExtraItem.Price).ToString("0.00") + " \r\n";
+                        strSection = strSection + " 1 " + extraResults2[i].ExtraItem.ExtraItemName.ToString() + "  £" + Convert.ToDecimal(extraResults2[i].ExtraItem.Price).ToString("0.00") + " \r\n";
                     }
                 }
             }
@@ -464,81 +464,81 @@ namespace TortaVex.Web.Controllers
             {
                 if (Convert.ToBoolean(infoResults[0].FaxRequired))
                 {
-                    newheading = newheading + " 1 Fax Required  £4.95 \r\n";
+                    strSection = strSection + " 1 Fax Required  £4.95 \r\n";
                 }
                 if (Convert.ToBoolean(infoResults[0].EmailRequired))
                 {
-                    newheading = newheading + " 1 Email Required  £4.95 \r\n";
+                    strSection = strSection + " 1 Email Required  £4.95 \r\n";
                 }
             }
-            newheading = newheading + "\r\n";
-            newheading = newheading + "Grand Total= £" + Convert.ToDecimal(TotalCost).ToString("0.00") + "\r\n";
+            strSection = strSection + "\r\n";
+            strSection = strSection + "Grand Total= £" + Convert.ToDecimal(TotalCost).ToString("0.00") + "\r\n";
             var info2Results = new List<AdditionalInformation>();
             info2Results = _context.AdditionalInformation
                       .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                       .ToList();
-            newheading = newheading + "\r\n-------------------Additional Information/Feedback---------------------\r\n";
+            strSection = strSection + "\r\n-------------------Additional Information/Feedback---------------------\r\n";
             if (info2Results.Count > 0)
             {
                 if (info2Results[0].Description.ToString().Length != 0)
                 {
 
-                    newheading = newheading + "Feedback: " + info2Results[0].Description + "\r\n";
+                    strSection = strSection + "Feedback: " + info2Results[0].Description + "\r\n";
                     sFeedbackInfo = sFeedbackInfo + info2Results[0].Description + "	";
                 }
             }
-            newheading = newheading + "Order Date: " + DateTime.Now.ToString("dd-MM-yyyy") + "      " + DateTime.Now.ToString("HH:mm:ss") + "\r\n";
+            strSection = strSection + "Order Date: " + DateTime.Now.ToString("dd-MM-yyyy") + "      " + DateTime.Now.ToString("HH:mm:ss") + "\r\n";
             sPayType = sPayType + " Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber;
-            switch (strURL)
+            switch (strPaymentMethod)
             {
                 case "PPAL":
-                    newheading2 = "Dear " + name + "\r\n\r\n";
-                    newheading2 = newheading2 + "Thank you for ordering the following " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + "\r\n";
-                    newheading2 = newheading2 + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\n\r\n";
-                    newheading2 = newheading2 + "Your order will only be posted once the payment is confirmed by PayPal, if you have not made the payment as yet, please do so by logging into your PayPal account, and send a payment of: " + TotalCost + ", to: info@payslip-orders.example ";
-                    newheading2 = newheading2 + "\r\nThanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
-                    newheading2 = newheading2 + "\r\n";
+                    strEmailNoSpecial = "Dear " + strName + "\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Thank you for ordering the following " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + "\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Your order will only be posted once the payment is confirmed by PayPal, if you have not made the payment as yet, please do so by logging into your PayPal account, and send a payment of: " + TotalCost + ", to: info@payslip-orders.example ";
+                    strEmailNoSpecial = strEmailNoSpecial + "\r\nThanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "\r\n";
                     sFeedbackInfo = sFeedbackInfo + " Paypal Order";
                     break;
                 case "GOOGLE":
-                    newheading2 = "Dear " + name + "\r\n\r\n";
-                    newheading2 = newheading2 + "Thank you for ordering the following " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + "\r\n";
-                    newheading2 = newheading2 + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\n\r\n";
-                    newheading2 = newheading2 + "Your order will only be posted once the payment is confirmed by Google Checkout, if you have not made the payment as yet, please do so by logging into your Google account, and send a payment of: " + submitOrderDataRequestModel.activeContext.invTotal + ", to: info@.co.uk ";
-                    newheading2 = newheading2 + "\r\nThanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
-                    newheading2 = newheading2 + "\r\n";
+                    strEmailNoSpecial = "Dear " + strName + "\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Thank you for ordering the following " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + "\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Your order will only be posted once the payment is confirmed by Google Checkout, if you have not made the payment as yet, please do so by logging into your Google account, and send a payment of: " + submitOrderDataRequestModel.activeContext.invTotal + ", to: info@.co.uk ";
+                    strEmailNoSpecial = strEmailNoSpecial + "\r\nThanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "\r\n";
                     sFeedbackInfo = sFeedbackInfo + " Google Order";
                     break;
                 case "CARD":
-                    newheading2 = "Dear " + name + "\r\n\r\n";
-                    newheading2 = newheading2 + "Thank you for ordering your " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + " from us, \r\n\r\n";
-                    newheading2 = newheading2 + "You will receive your order  " + payInfo + ", \r\n\r\n";
+                    strEmailNoSpecial = "Dear " + strName + "\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Thank you for ordering your " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + " from us, \r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "You will receive your order  " + payInfo + ", \r\n\r\n";
 
-                    newheading2 = newheading2 + "This transaction will be on your debit/credit card statement \r\n";
-                    newheading2 = newheading2 + "in the name of: www.payslip-orders.example\r\n\r\n";
-                    newheading2 = newheading2 + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\nWe can be contact by email: info@payslip-orders.example \r\nor call us on: 0845 000 0000, \r\n\r\n";
-                    newheading2 = newheading2 + "Thanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "This transaction will be on your debit/credit card statement \r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "in the name of: www.payslip-orders.example\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\nWe can be contact by email: info@payslip-orders.example \r\nor call us on: 0845 000 0000, \r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Thanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
                     sFeedbackInfo = sFeedbackInfo + " Card Order";
                     break;
                 case "TELEPHONE ONLINE":
-                    newheading2 = "Dear " + name + "\r\n\r\n";
-                    newheading2 = newheading2 + "Thank you for ordering your " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + " from us, \r\n";
-                    newheading2 = newheading2 + "You will receive your order  " + payInfo + ", \r\n\r\n";
+                    strEmailNoSpecial = "Dear " + strName + "\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Thank you for ordering your " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + " from us, \r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "You will receive your order  " + payInfo + ", \r\n\r\n";
 
-                    newheading2 = newheading2 + "This transaction will be on your debit/credit card statement \r\n";
-                    newheading2 = newheading2 + "in the name of: www.payslip-orders.example\r\n\r\n";
-                    newheading2 = newheading2 + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\nWe can be contact by email: info@payslip-orders.example \r\nor call us on: 0845 000 0000, \r\n\r\n\r\n";
-                    newheading2 = newheading2 + "Thanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "This transaction will be on your debit/credit card statement \r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "in the name of: www.payslip-orders.example\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\nWe can be contact by email: info@payslip-orders.example \r\nor call us on: 0845 000 0000, \r\n\r\n\r\n";
+                    strEmailNoSpecial = strEmailNoSpecial + "Thanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
                     sFeedbackInfo = sFeedbackInfo + " Telephone Online Order";
                     break;
 
             }
             submitOrderDataRequestModel.activeContext.PayType = sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ");
-            newheading2 = newheading2 + "\r\n" + newheading;
-            newheading = strInvoiceNumber + newheading;
-            if (!strURL.Equals("PPAL"))
+            strEmailNoSpecial = strEmailNoSpecial + "\r\n" + strSection;
+            strSection = strOrderNo + strSection;
+            if (!strPaymentMethod.Equals("PPAL"))
             {
-                if (strURL.Equals("CARD"))
+                if (strPaymentMethod.Equals("CARD"))
                 {
                     string filePath = Path.Combine(_env.ContentRootPath, "_txtconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_txtconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
@@ -547,10 +547,10 @@ namespace TortaVex.Web.Controllers
                     _orderPayslipsDataProvider.UpdateData(condition, fileUrl, tableName);
                     using (sw = System.IO.File.CreateText(@filePath))
                     {
-                        sw.WriteLine(sFeedbackInfo + "\r\n" + newheading + fullheading);
+                        sw.WriteLine(sFeedbackInfo + "\r\n" + strSection + strSectionPayment);
                     }
                 }
-                if (strURL.Equals("TELEPHONE ONLINE"))
+                if (strPaymentMethod.Equals("TELEPHONE ONLINE"))
                 {
                     string filePath = Path.Combine(_env.ContentRootPath, "_txtconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_txtconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
@@ -559,10 +559,10 @@ namespace TortaVex.Web.Controllers
                     _orderPayslipsDataProvider.UpdateData(condition, fileUrl, tableName);
                     using (sw = System.IO.File.CreateText(@filePath))
                     {
-                        sw.WriteLine(sFeedbackInfo + "\r\n" + newheading + fullheading);
+                        sw.WriteLine(sFeedbackInfo + "\r\n" + strSection + strSectionPayment);
                     }
                 }
-                if (strURL.Equals("BANK"))
+                if (strPaymentMethod.Equals("BANK"))
                 {
                     string filePath = Path.Combine(_env.ContentRootPath, "_bankconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_bankconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
@@ -571,10 +571,10 @@ namespace TortaVex.Web.Controllers
                     _orderPayslipsDataProvider.UpdateData(condition, fileUrl, tableName);
                     using (sw = System.IO.File.CreateText(@filePath))
                     {
-                        sw.WriteLine(sFeedbackInfo + "\r\n" + newheading + fullheading);
+                        sw.WriteLine(sFeedbackInfo + "\r\n" + strSection + strSectionPayment);
                     }
                 }
-                if (strURL.Equals("TELEPHONE BANK"))
+                if (strPaymentMethod.Equals("TELEPHONE BANK"))
                 {
                     string filePath = Path.Combine(_env.ContentRootPath, "_bankconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_bankconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
@@ -583,10 +583,10 @@ namespace TortaVex.Web.Controllers
                     _orderPayslipsDataProvider.UpdateData(condition, fileUrl, tableName);
                     using (sw = System.IO.File.CreateText(@filePath))
                     {
-                        sw.WriteLine(sFeedbackInfo + "\r\n" + newheading + fullheading);
+                        sw.WriteLine(sFeedbackInfo + "\r\n" + strSection + strSectionPayment);
                     }
                 }
-                if (strURL.Equals("GOOGLE"))
+                if (strPaymentMethod.Equals("GOOGLE"))
                 {
                     string filePath = Path.Combine(_env.ContentRootPath, "_googleconfirmations") + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
                     string fileUrl = " Email = '_googleconfirmations\\" + EscapeSqlLiteral(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail) + ".txt' ";
@@ -595,39 +595,39 @@ namespace TortaVex.Web.Controllers
                     _orderPayslipsDataProvider.UpdateData(condition, fileUrl, tableName);
                     using (sw = System.IO.File.CreateText(@filePath))
                     {
-                        sw.WriteLine(sFeedbackInfo + "\r\n" + newheading);
+                        sw.WriteLine(sFeedbackInfo + "\r\n" + strSection);
                     }
                 }
-                bool bEmail;
-                bEmail = false;
-                string adminEmail;
-                if (!bEmail)
+                bool bMainEmailinvalid;
+                bMainEmailinvalid = false;
+                string strFromEmail;
+                if (!bMainEmailinvalid)
                 {
-                    adminEmail = _siteConfigurationSettings.Value.sNoEmailAddress.ToString();
+                    strFromEmail = _siteConfigurationSettings.Value.sNoEmailAddress.ToString();
                 }
                 else
                 {
-                    adminEmail = strEmail.ToString();
+                    strFromEmail = strEmail.ToString();
                 }
-                MailMessage msgMail = new MailMessage(adminEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
+                MailMessage msgMail = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
                 msgMail.Subject = sPayType;
-                if (strURL == "GOOGLE" || strURL == "BANK" || strURL == "TELEPHONE BANK")
+                if (strPaymentMethod == "GOOGLE" || strPaymentMethod == "BANK" || strPaymentMethod == "TELEPHONE BANK")
                 {
-                    msgMail.Body = sFeedbackInfo + "\r\n" + newheading;
+                    msgMail.Body = sFeedbackInfo + "\r\n" + strSection;
                 }
                 else
                 {
-                    msgMail.Body = sFeedbackInfo + "\r\n" + newheading + fullheading;
+                    msgMail.Body = sFeedbackInfo + "\r\n" + strSection + strSectionPayment;
                 }
-                if (strURL == "CARD" || strURL == "TELEPHONE ONLINE")
+                if (strPaymentMethod == "CARD" || strPaymentMethod == "TELEPHONE ONLINE")
                 {
                     if (System.IO.File.Exists(Path.Combine(_env.ContentRootPath, FolderName) + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension)))
                     {
-                        Attachment a = new Attachment(Path.Combine(_env.ContentRootPath, FolderName) + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
-                        msgMail.Attachments.Add(a);
+                        Attachment invoiceAttachment = new Attachment(Path.Combine(_env.ContentRootPath, FolderName) + "\\" + Path.GetFileName(submitOrderDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
+                        msgMail.Attachments.Add(invoiceAttachment);
                     }
                 }
-                bEmail = true;
+                bMainEmailinvalid = true;
                 if (strEmail != null)
                 {
                     if (strEmail.ToString().IndexOf("@") > 0)
@@ -636,18 +636,18 @@ namespace TortaVex.Web.Controllers
                         {
                             if (strEmail.ToString().Length > 7)
                             {
-                                bEmail = false;
+                                bMainEmailinvalid = false;
                             }
                         }
                     }
                 }
-                if (!bEmail)
+                if (!bMainEmailinvalid)
                 {
                     MailMessage msgMailC = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
                     msgMailC.Subject = sPayType;
-                    msgMailC.Body = newheading2;
+                    msgMailC.Body = strEmailNoSpecial;
                 }
-                switch (strURL)
+                switch (strPaymentMethod)
                 {
                     case "PPAL":
                     case "GOOGLE":
@@ -672,7 +672,7 @@ namespace TortaVex.Web.Controllers
                 _orderPayslipsDataProvider.UpdateData(condition, fileUrl, tableName);
                 using (sw = System.IO.File.CreateText(@filePath))
                 {
-                    sw.WriteLine(sFeedbackInfo + "\r\n" + newheading);
+                    sw.WriteLine(sFeedbackInfo + "\r\n" + strSection);
                 }
             }
         }

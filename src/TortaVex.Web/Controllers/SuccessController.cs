@@ -115,18 +115,18 @@ namespace TortaVex.Web.Controllers
 
         protected void SendMail(SuccessDataRequestModel successDataRequestModel)
         {
-            List<CustomerMaster> lstpayroll = new List<CustomerMaster>();
-            lstpayroll = _context.CustomerMaster
+            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            lstcustomer = _context.CustomerMaster
                        .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
-            if (lstpayroll.Count > 0)
+            if (lstcustomer.Count > 0)
             {
-                sName = lstpayroll[0].Forename + " " + lstpayroll[0].Surname;
-                if (!string.IsNullOrEmpty(lstpayroll[0].Address1) && !string.IsNullOrEmpty(lstpayroll[0].Postcode))
+                sName = lstcustomer[0].Forename + " " + lstcustomer[0].Surname;
+                if (!string.IsNullOrEmpty(lstcustomer[0].Address1) && !string.IsNullOrEmpty(lstcustomer[0].Postcode))
                 {
-                    sAddress1 = lstpayroll[0].Address1;
-                    sAddress2 = lstpayroll[0].Address2;
-                    sCity = lstpayroll[0].City;
-                    sPostCode = lstpayroll[0].Postcode;
+                    sAddress1 = lstcustomer[0].Address1;
+                    sAddress2 = lstcustomer[0].Address2;
+                    sCity = lstcustomer[0].City;
+                    sPostCode = lstcustomer[0].Postcode;
                 }
             }
 
@@ -161,7 +161,7 @@ namespace TortaVex.Web.Controllers
 
         }
 
-        public void SendData(string strURL, SuccessDataRequestModel successDataRequestModel)
+        public void SendData(string strPaymentMethod, SuccessDataRequestModel successDataRequestModel)
         {
             
             string strSection = "";
@@ -187,38 +187,38 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            List<CustomerMaster> lstpayroll = new List<CustomerMaster>();
-            lstpayroll = _context.CustomerMaster.Include(x => x.Title)
+            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            lstcustomer = _context.CustomerMaster.Include(x => x.Title)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
 
 
-            if (lstpayroll.Count > 0)
+            if (lstcustomer.Count > 0)
             {
-                if (!string.IsNullOrEmpty(lstpayroll[0].OrderTakenBy))
+                if (!string.IsNullOrEmpty(lstcustomer[0].OrderTakenBy))
                 {
-                    strOrderNo = strOrderNo + "\tOrder Taken By: " + lstpayroll[0].OrderTakenBy.ToString() + "\r\n";
+                    strOrderNo = strOrderNo + "\tOrder Taken By: " + lstcustomer[0].OrderTakenBy.ToString() + "\r\n";
                 }
 
                 strSection += "\r\n-------------------Personal Details---------------------\r\n\r\n";
-                strSection += lstpayroll[0].Title + " ";
-                strName = lstpayroll[0].Forename + " " + lstpayroll[0].Surname;
+                strSection += lstcustomer[0].Title + " ";
+                strName = lstcustomer[0].Forename + " " + lstcustomer[0].Surname;
                 strSection += strName + "\r\n";
-                strSection += lstpayroll[0].Address1 + "\r\n";
-                if (!string.IsNullOrEmpty(lstpayroll[0].Address2))
+                strSection += lstcustomer[0].Address1 + "\r\n";
+                if (!string.IsNullOrEmpty(lstcustomer[0].Address2))
                 {
-                    strSection += lstpayroll[0].Address2 + "\r\n";
+                    strSection += lstcustomer[0].Address2 + "\r\n";
                 }
-                strSection += lstpayroll[0].City + "\r\n";
-                strSection += lstpayroll[0].Postcode + "\r\n";
+                strSection += lstcustomer[0].City + "\r\n";
+                strSection += lstcustomer[0].Postcode + "\r\n";
                 if (strDOB.ToString() != "")
                     strSection += "DOB: " + strDOB.ToString() + "\t";
-                strSection += "NI No: " + lstpayroll[0].Ninumber + "\t";
-                strSection += "Tax Code: " + lstpayroll[0].Taxcode + "\t";
-                strSection += "Phone: " + lstpayroll[0].Phone + "\r\n";
-                strSection += "Fax: " + lstpayroll[0].Fax + "\t";
-                strSection += "Email: " + lstpayroll[0].Email + "\r\n\r\n";
-                strEmail = lstpayroll[0].Email.ToString();
-                TotalCost = lstpayroll[0].TotalCost.ToString();
+                strSection += "NI No: " + lstcustomer[0].Ninumber + "\t";
+                strSection += "Tax Code: " + lstcustomer[0].Taxcode + "\t";
+                strSection += "Phone: " + lstcustomer[0].Phone + "\r\n";
+                strSection += "Fax: " + lstcustomer[0].Fax + "\t";
+                strSection += "Email: " + lstcustomer[0].Email + "\r\n\r\n";
+                strEmail = lstcustomer[0].Email.ToString();
+                TotalCost = lstcustomer[0].TotalCost.ToString();
             }
 
             //********************Employment Details***************************************************
@@ -487,18 +487,18 @@ namespace TortaVex.Web.Controllers
             strSection = strSection + "\r\n";
             strSection = strSection + "Grand Total= £" + Convert.ToDecimal(TotalCost).ToString("0.00") + "\r\n";
             //********************ADDITIONAL INFORMATION*************
-            List<AdditionalInformation> listAI1 = new List<AdditionalInformation>();
-            listAI1 = _context.AdditionalInformation
+            List<AdditionalInformation> listFeedback = new List<AdditionalInformation>();
+            listFeedback = _context.AdditionalInformation
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             strSection = strSection + "\r\n-------------------Additional Information/Feedback---------------------\r\n";
-            if (listAI1.Count > 0 && listAI1[0].Description.ToString().Length != 0)
+            if (listFeedback.Count > 0 && listFeedback[0].Description.ToString().Length != 0)
             {
-                strSection = strSection + "Feedback: " + listAI1[0].Description + "\r\n";
+                strSection = strSection + "Feedback: " + listFeedback[0].Description + "\r\n";
             }
             strSection = strSection + "Order Date: " + System.DateTime.Now.ToString() + "\r\n";
 
             sPayType = sPayType + " Order No: " + successDataRequestModel.activeContext.InvoiceNumber;
-            switch (strURL)
+            switch (strPaymentMethod)
             {
                 case "GOOGLE":
 
@@ -530,12 +530,12 @@ namespace TortaVex.Web.Controllers
 
             MailMessage oMail = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
             oMail.Subject = sPayType;
-            if (strURL == "GOOGLE")
+            if (strPaymentMethod == "GOOGLE")
                 oMail.Body = sFeedbackInfo + "\r\n" + strSection;
 
-            Attachment data = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
+            Attachment invoiceAttachment = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
 
-            oMail.Attachments.Add(data);
+            oMail.Attachments.Add(invoiceAttachment);
             oSmtpClient.Send(oMail);
 
 
@@ -547,10 +547,10 @@ namespace TortaVex.Web.Controllers
 
             if (!bMainEmailinvalid)
             {
-                MailMessage oMail1 = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
-                oMail1.Subject = sPayType;
-                oMail1.Body = strEmailNoSpecial;
-                oSmtpClient.Send(oMail1);
+                MailMessage oMailCustomer = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
+                oMailCustomer.Subject = sPayType;
+                oMailCustomer.Body = strEmailNoSpecial;
+                oSmtpClient.Send(oMailCustomer);
             }
             //********** End Mail to customer **************
 
@@ -559,18 +559,18 @@ namespace TortaVex.Web.Controllers
         //*********************** bank *******************************
         protected void SendMailBank(SuccessDataRequestModel successDataRequestModel)
         {
-            List<CustomerMaster> lstpayroll = new List<CustomerMaster>();
-            lstpayroll = _context.CustomerMaster
+            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            lstcustomer = _context.CustomerMaster
                        .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
-            if (lstpayroll.Count > 0)
+            if (lstcustomer.Count > 0)
             {
-                sName = lstpayroll[0].Forename + " " + lstpayroll[0].Surname;
-                if (!string.IsNullOrEmpty(lstpayroll[0].Address1) && !string.IsNullOrEmpty(lstpayroll[0].Postcode))
+                sName = lstcustomer[0].Forename + " " + lstcustomer[0].Surname;
+                if (!string.IsNullOrEmpty(lstcustomer[0].Address1) && !string.IsNullOrEmpty(lstcustomer[0].Postcode))
                 {
-                    sAddress1 = lstpayroll[0].Address1;
-                    sAddress2 = lstpayroll[0].Address2;
-                    sCity = lstpayroll[0].City;
-                    sPostCode = lstpayroll[0].Postcode;
+                    sAddress1 = lstcustomer[0].Address1;
+                    sAddress2 = lstcustomer[0].Address2;
+                    sCity = lstcustomer[0].City;
+                    sPostCode = lstcustomer[0].Postcode;
                 }
             }
 
@@ -603,7 +603,7 @@ namespace TortaVex.Web.Controllers
 
         }
        
-        public void SendDataBank(string strURL, SuccessDataRequestModel successDataRequestModel)
+        public void SendDataBank(string strPaymentMethod, SuccessDataRequestModel successDataRequestModel)
         {
             StreamWriter oSWBank = null;
             string strSection = "";
@@ -628,40 +628,40 @@ namespace TortaVex.Web.Controllers
                 dateOfBirth = lstdob[0].Dob.ToString();
             }
             //*************PERSONAL INFORMATION***************
-            List<CustomerMaster> lstpayroll = new List<CustomerMaster>();
-            lstpayroll = _context.CustomerMaster.Join(_context.TitleMaster,
+            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            lstcustomer = _context.CustomerMaster.Join(_context.TitleMaster,
                 c => c.TitleId, a => a.TitleId, (c, a) => new { c, a })
                 .Where(x => x.c.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))
                 .Select(x => x.c).ToList();
 
 
-            if (lstpayroll.Count > 0)
+            if (lstcustomer.Count > 0)
             {
-                if (!string.IsNullOrEmpty(lstpayroll[0].OrderTakenBy))
+                if (!string.IsNullOrEmpty(lstcustomer[0].OrderTakenBy))
                 {
-                    strOrderNo = strOrderNo + "\tOrder Taken By: " + lstpayroll[0].OrderTakenBy.ToString() + "\r\n";
+                    strOrderNo = strOrderNo + "\tOrder Taken By: " + lstcustomer[0].OrderTakenBy.ToString() + "\r\n";
                 }
 
-                strName = lstpayroll[0].Forename + " " + lstpayroll[0].Surname;
+                strName = lstcustomer[0].Forename + " " + lstcustomer[0].Surname;
                 strSection += "-------------------Personal Details---------------------\r\n\r\n";
-                strSection += lstpayroll[0].Title + " ";
+                strSection += lstcustomer[0].Title + " ";
                 strSection += strName + "\r\n";
-                strSection += lstpayroll[0].Address1 + "\r\n";
-                if (!string.IsNullOrEmpty(lstpayroll[0].Address2))
+                strSection += lstcustomer[0].Address1 + "\r\n";
+                if (!string.IsNullOrEmpty(lstcustomer[0].Address2))
                 {
-                    strSection += lstpayroll[0].Address2 + "\r\n";
+                    strSection += lstcustomer[0].Address2 + "\r\n";
                 }
-                strSection += lstpayroll[0].City + "\r\n";
-                strSection += lstpayroll[0].Postcode + "\r\n";
+                strSection += lstcustomer[0].City + "\r\n";
+                strSection += lstcustomer[0].Postcode + "\r\n";
                 if (dateOfBirth.ToString() != "")
                     strSection += "DOB: " + dateOfBirth.ToString() + "\t";
-                strSection += "NI No: " + lstpayroll[0].Ninumber + "\t";
-                strSection += "Tax Code: " + lstpayroll[0].Taxcode + "\t";
-                strSection += "Phone: " + lstpayroll[0].Phone + "\r\n";
-                strSection += "Fax: " + lstpayroll[0].Fax + "\t";
-                strSection += "Email: " + lstpayroll[0].Email + "\r\n\r\n";
-                strEmail = lstpayroll[0].Email.ToString();
-                TotalCost = lstpayroll[0].TotalCost.ToString();
+                strSection += "NI No: " + lstcustomer[0].Ninumber + "\t";
+                strSection += "Tax Code: " + lstcustomer[0].Taxcode + "\t";
+                strSection += "Phone: " + lstcustomer[0].Phone + "\r\n";
+                strSection += "Fax: " + lstcustomer[0].Fax + "\t";
+                strSection += "Email: " + lstcustomer[0].Email + "\r\n\r\n";
+                strEmail = lstcustomer[0].Email.ToString();
+                TotalCost = lstcustomer[0].TotalCost.ToString();
             }
 
             //********************Employment Details***************************************************
@@ -949,17 +949,17 @@ namespace TortaVex.Web.Controllers
             strSection = strSection + "\r\n";
             strSection = strSection + "Grand Total= £" + Convert.ToDecimal(TotalCost).ToString("0.00") + "\r\n";
             //********************ADDITIONAL INFORMATION*************
-            List<AdditionalInformation> listAI1 = new List<AdditionalInformation>();
-            listAI1 = _context.AdditionalInformation
+            List<AdditionalInformation> listFeedback = new List<AdditionalInformation>();
+            listFeedback = _context.AdditionalInformation
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             strSection = strSection + "\r\n-------------------Additional Information/Feedback---------------------\r\n";
-            if (listAI1.Count > 0 && listAI1[0].Description.ToString().Length != 0)
+            if (listFeedback.Count > 0 && listFeedback[0].Description.ToString().Length != 0)
             {
-                strSection = strSection + "Feedback: " + listAI1[0].Description + "\r\n";
+                strSection = strSection + "Feedback: " + listFeedback[0].Description + "\r\n";
             }
             strSection = strSection + "Order Date: " + System.DateTime.Now.ToString("dd-MM-yyyy") + "     " + System.DateTime.Now.ToString("HH:mm:ss") + "\r\n";
             sPayType = sPayType + " Order No: " + successDataRequestModel.activeContext.InvoiceNumber;
-            switch (strURL)
+            switch (strPaymentMethod)
             {
 
                 case "BANK":
@@ -1011,7 +1011,7 @@ namespace TortaVex.Web.Controllers
 
             string path;
             //writing Bank order confirmations
-            if (strURL.Equals("BANK"))
+            if (strPaymentMethod.Equals("BANK"))
             {
                 //The new file = "Order No" + cus_email
                 path = System.IO.Path.Combine(_env.WebRootPath, "_bankconfirmations") + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
@@ -1026,7 +1026,7 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            if (strURL.Equals("TELEPHONE BANK"))
+            if (strPaymentMethod.Equals("TELEPHONE BANK"))
             {
                 path = System.IO.Path.Combine(_env.WebRootPath, "_bankconfirmations") + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + ".txt");
 
@@ -1058,14 +1058,14 @@ namespace TortaVex.Web.Controllers
             MailMessage oMailBank = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
 
             oMailBank.Subject = sPayType;
-            if (strURL == "BANK" || strURL == "TELEPHONE BANK")
+            if (strPaymentMethod == "BANK" || strPaymentMethod == "TELEPHONE BANK")
                 oMailBank.Body = sFeedbackInfo + "\r\n" + strSection;
             else
                 oMailBank.Body = sFeedbackInfo + "\r\n" + strSection + strSectionPayment;
-            if (strURL == "BANK" || strURL == "TELEPHONE BANK")
+            if (strPaymentMethod == "BANK" || strPaymentMethod == "TELEPHONE BANK")
             {
-                Attachment dataBank = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
-                oMailBank.Attachments.Add(dataBank);
+                Attachment invoiceAttachment = new Attachment(System.IO.Path.Combine(_env.WebRootPath, FolderName) + "\\" + System.IO.Path.GetFileName(successDataRequestModel.activeContext.InvoiceNumber + "_" + strEmail + sFileExtension));
+                oMailBank.Attachments.Add(invoiceAttachment);
             }
 
             oSmtpClient.Send(oMailBank);
@@ -1078,10 +1078,10 @@ namespace TortaVex.Web.Controllers
 
             if (!bMainEmailinvalid)
             {
-                MailMessage oMailBank1 = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
-                oMailBank1.Subject = sPayType;
-                oMailBank1.Body = strEmailNoSpecial;
-                oSmtpClient.Send(oMailBank1);
+                MailMessage oMailBankCustomer = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
+                oMailBankCustomer.Subject = sPayType;
+                oMailBankCustomer.Body = strEmailNoSpecial;
+                oSmtpClient.Send(oMailBankCustomer);
             }
             /////////// *****************End of Mail to customer            
 

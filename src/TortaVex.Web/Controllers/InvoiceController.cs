@@ -69,7 +69,7 @@ namespace TortaVex.Web.Controllers
                 activeContext.CustomerID = CustomerID.ToString();
 
                 //Get Card Details
-                CardDetails cardDetails = new CardDetails();
+                CardDetails cardDetails;
                 cardDetails = _context.CardDetails.Where(c => c.CustomerId == CustomerID).SingleOrDefault();
                 if (cardDetails != null)
                 {
@@ -81,7 +81,7 @@ namespace TortaVex.Web.Controllers
                 }
 
                 //Get PayslipDetails
-                PayslipDetails payslipDetails = new PayslipDetails();
+                PayslipDetails payslipDetails;
                 payslipDetails = _context.PayslipDetails.Include(x => x.PayslipItemType).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
                 if (payslipDetails != null)
                 {
@@ -116,7 +116,7 @@ namespace TortaVex.Web.Controllers
                 }
 
 
-                P60details p60Details = new P60details();
+                P60details p60Details;
                 p60Details = _context.P60details.Include(x => x.P60item).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
                 if (p60Details != null)
                 {
@@ -125,7 +125,7 @@ namespace TortaVex.Web.Controllers
                     if (m_OrderAmount == "") { m_OrderAmount = "£" + System.Convert.ToDecimal(p60Details.P60item.Price).ToString("0.00"); } else { m_OrderAmount = m_OrderAmount + ",£" + System.Convert.ToDecimal(p60Details.P60item.Price).ToString("0.00"); }
                 }
 
-                P45details p45Details = new P45details();
+                P45details p45Details;
                 p45Details = _context.P45details.Include(x => x.P45item).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
                 if (p45Details != null)
                 {
@@ -135,7 +135,7 @@ namespace TortaVex.Web.Controllers
                 }
 
                 //Get Billing Address
-                CustomerMaster BillingAddress = new CustomerMaster();
+                CustomerMaster BillingAddress;
                 BillingAddress = _context.CustomerMaster.Where(x => x.CustomerId == CustomerID).SingleOrDefault();
                 if (BillingAddress != null)
                 {
@@ -147,7 +147,7 @@ namespace TortaVex.Web.Controllers
                 }
 
                 //Get Delivery Details
-                DeliveryDetails Delivery = new DeliveryDetails();
+                DeliveryDetails Delivery;
                 Delivery = _context.DeliveryDetails.Include(x => x.DeliveryType).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
                 if (Delivery != null)
                 {
@@ -190,7 +190,7 @@ namespace TortaVex.Web.Controllers
                 }
 
                 //Get Additional Information
-                List<AdditionalInformation> AdditionalInformation = new List<AdditionalInformation>();
+                List<AdditionalInformation> AdditionalInformation;
                 AdditionalInformation = _context.AdditionalInformation.Where(x => x.CustomerId == CustomerID).ToList();
                 if (AdditionalInformation.Count() > 0)
                 {
@@ -213,7 +213,7 @@ namespace TortaVex.Web.Controllers
                 }
 
                 //Get Extra Information
-                List<ExtraDetails> ExtraDetails = new List<ExtraDetails>();
+                List<ExtraDetails> ExtraDetails;
                 ExtraDetails = _context.ExtraDetails.Include(x => x.ExtraItem).Where(x => x.CustomerId == CustomerID).ToList();
                 if (ExtraDetails.Count() > 0)
                 {
@@ -229,7 +229,7 @@ namespace TortaVex.Web.Controllers
                 }
 
                 //Get invoice total amount
-                CustomerMaster vInfo = new CustomerMaster();
+                CustomerMaster vInfo;
                 vInfo = _context.CustomerMaster.Include(x => x.Title).Where(x => x.CustomerId == CustomerID).FirstOrDefault();
                 if (vInfo != null)
                 {

@@ -54,7 +54,7 @@ namespace TortaVex.Web.Controllers
 
             try
             {
-                OrderStatus orderStatus = new OrderStatus();
+                OrderStatus orderStatus;
                 orderStatus = _context.OrderStatus.Where(x => x.OrderStatusName == "New Orders").FirstOrDefault();
                 int newOrderStatusId = 1;
                 if (orderStatus != null && orderStatus.OrderStatusId > 0)

@@ -45,7 +45,6 @@ namespace TortaVex.Web.Controllers
         public string[] arrExpiryYear;
         public string[] arrIssueYear;
 
-                string strCustomerID;
 
         #region private variables
         public int isValid = 1;
@@ -97,8 +96,7 @@ namespace TortaVex.Web.Controllers
                 payByCardResponseModel.lblItems = payByCardResponseModel.lblItems + "<strong> Total Amount Payable: £" + (Convert.ToDecimal(payByCardRequestModel.activeContext.invTotal).ToString("0.00")) + "</strong>";
             }
 
-            strCustomerID = payByCardRequestModel.CustomerID;
-            payByCardRequestModel.activeContext.CustomerID = strCustomerID;
+            payByCardRequestModel.activeContext.CustomerID = payByCardRequestModel.CustomerID;
 
             if (!string.IsNullOrEmpty(payByCardRequestModel.OrderNumber))
             {
@@ -120,7 +118,6 @@ namespace TortaVex.Web.Controllers
                 arrIssueYear[i + 1] = Convert.ToString(DateTime.Today.Year - 5 + i);
             }
 
-            payByCardResponseModel.cardTypes = new List<TortaVex.Models.Entities.CardTypeMaster>();
 
 
 
@@ -254,8 +251,6 @@ namespace TortaVex.Web.Controllers
                    payByCardRequestModel.CardIssue,
                    payByCardRequestModel.SecurityCode);
 
-                    NullableInt niCountryCode = null;
-                    niCountryCode = new NullableInt(826);
                     CustomerDetails customerDetails = new CustomerDetails(new AddressDetails
                         (payByCardRequestModel.CardHolderAddress,
                          payByCardRequestModel.CardHolderAddress2,
@@ -272,7 +267,7 @@ namespace TortaVex.Web.Controllers
                     string Info = DateTime.Now.Ticks.ToString();
                     try
                     {
-                        TortaVex.Models.Entities.InvoiceMaster invoice = new TortaVex.Models.Entities.InvoiceMaster();
+                        TortaVex.Models.Entities.InvoiceMaster invoice;
 
                         invoice = _context.InvoiceMaster.Where(x => x.CustomerId == Convert.ToInt16(payByCardRequestModel.CustomerID)).FirstOrDefault();
 
@@ -623,7 +618,7 @@ namespace TortaVex.Web.Controllers
         protected void SubmitCardDetails(PayByCardRequestModel payByCardRequestModel)
         {
 
-            TortaVex.Models.Entities.CardDetails cardDetails = new TortaVex.Models.Entities.CardDetails();
+            TortaVex.Models.Entities.CardDetails cardDetails;
             cardDetails = _context.CardDetails.Where(x => x.CustomerId == Convert.ToInt16(payByCardRequestModel.CustomerID)).FirstOrDefault();
 
             if (cardDetails == null)

@@ -35,7 +35,6 @@ namespace TortaVex.Web.Controllers
         protected internal string m_szCrossReference;
         public string[] arrExpiryYear;
         public string[] arrIssueYear;
-        string strCustomerID ;
         #endregion
 
         //Valid Form
@@ -84,8 +83,7 @@ namespace TortaVex.Web.Controllers
 
             if (paymentsDataRequestModel.CustomerID != null)
             {
-                strCustomerID = paymentsDataRequestModel.CustomerID;
-                paymentsDataRequestModel.activeContext.InvoiceNumber = strCustomerID;
+                paymentsDataRequestModel.activeContext.InvoiceNumber = paymentsDataRequestModel.CustomerID;
             }
 
 
@@ -113,7 +111,7 @@ namespace TortaVex.Web.Controllers
                 arrIssueYear[iIndex + 1] = Convert.ToString(DateTime.Today.Year - 5 + iIndex);
             }
 
-            List<CardTypeMaster> arrCardTypes = new List<CardTypeMaster>();
+            List<CardTypeMaster> arrCardTypes;
 
             arrCardTypes = _context.CardTypeMaster.ToList();
             paymentsDataResponseModel.CardTypes = arrCardTypes;
@@ -779,7 +777,7 @@ namespace TortaVex.Web.Controllers
 
         protected void SubmitCardDetails(PaymentsRequestModel paymentsRequestModel, PaymentsResponseModel paymentsResponseModel)
         {
-            List<CardDetailsTo> objCardDetailsTos = new List<CardDetailsTo>();
+            List<CardDetailsTo> objCardDetailsTos;
 
             objCardDetailsTos = _context.CardDetailsTo.Where(x => x.OrderNumber == paymentsRequestModel.OrderNumber && x.TransactionNumber == "Issuer authentication required").OrderByDescending(x => x.OrderDate).ToList();
             if (objCardDetailsTos.Count == 0)

@@ -109,7 +109,7 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            InvoiceData invoiceData = new InvoiceData();
+            InvoiceData invoiceData;
             invoiceData = GenerateInvoice(payslipsOrderData);
             if (invoiceData != null)
             {

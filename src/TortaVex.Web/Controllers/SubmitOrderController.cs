@@ -61,7 +61,7 @@ namespace TortaVex.Web.Controllers
 
             strCustomerID = submitOrderDataRequestModel.CustomerID;
             submitOrderDataRequestModel.activeContext.CustomerID = strCustomerID;
-            var customermasterResults = new CustomerMaster();
+            CustomerMaster customermasterResults;
             customermasterResults = _context.CustomerMaster.Where(x => x.CustomerId == Convert.ToInt32(strCustomerID)).SingleOrDefault();
             if (customermasterResults != null)
             {
@@ -78,7 +78,7 @@ namespace TortaVex.Web.Controllers
                     }
                 }
             }
-            var delResults = new DeliveryDetails();
+            DeliveryDetails delResults;
             delResults = _context.DeliveryDetails.Where(x => x.CustomerId == Convert.ToInt32(strCustomerID)).SingleOrDefault();
             if (delResults != null)
             {
@@ -163,7 +163,7 @@ namespace TortaVex.Web.Controllers
             string strOrderNo = "";
             string clientdob = "";
 
-            var invoicemasterResults = new InvoiceMaster();
+            InvoiceMaster invoicemasterResults;
             invoicemasterResults = _context.InvoiceMaster.Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID)).FirstOrDefault();
             if (invoicemasterResults != null)
             {
@@ -172,7 +172,7 @@ namespace TortaVex.Web.Controllers
                     strOrderNo = "	Order No: " + invoicemasterResults.InvoiceNumber.ToString() + "\r\n";
                 }
             }
-            var p45Results = new P45details();
+            P45details p45Results;
             p45Results = _context.P45details.Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID)).SingleOrDefault();
             if (p45Results != null)
             {
@@ -185,7 +185,7 @@ namespace TortaVex.Web.Controllers
                 }
             }
 
-            var results = new List<CustomerMaster>();
+            List<CustomerMaster> results;
             results = (from c in _context.CustomerMaster
                         join t in _context.TitleMaster
                             on c.TitleId equals t.TitleId
@@ -219,7 +219,7 @@ namespace TortaVex.Web.Controllers
                 strEmail = results[0].Email.ToString();
                 TotalCost = results[0].TotalCost.ToString();
             }
-            var employerResults = new List<EmployerMaster>();
+            List<EmployerMaster> employerResults;
             employerResults = _context.EmployerMaster
                         .Include(x => x.SalaryAmountType)
                         .Include(x => x.SalaryType)
@@ -249,7 +249,7 @@ namespace TortaVex.Web.Controllers
                     strSection = strSection + "Paid By: " + employerResults[0].SalaryType.SalaryType + "\r\n";
                 }
             }
-            var p45EmployerResults = new List<P45details>();
+            List<P45details> p45EmployerResults;
             p45EmployerResults = _context.P45details
                        .Include(x => x.SalaryAmountType)
                        .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
@@ -263,7 +263,7 @@ namespace TortaVex.Web.Controllers
                 strSection = strSection + "Tax Office Name: " + p45EmployerResults[0].TaxOfficeName + "\r\n";
                 strSection = strSection + "Tax Office Ref No: " + p45EmployerResults[0].ReferrenceNumber + "\r\n";
             }
-            var payslipsResults = new List<PayslipDetails>();
+            List<PayslipDetails> payslipsResults;
             payslipsResults = (from e in _context.PayslipDetails
                                join s in _context.PayslipTypeMaster
                                on e.PayslipTypeId equals s.PayslipTypeId
@@ -276,7 +276,7 @@ namespace TortaVex.Web.Controllers
                 strSection = strSection + "To: " + Convert.ToDateTime(payslipsResults[0].ToDate).ToString("dd-MM-yyyy") + " ";
                 strSection = strSection + payslipsResults[0].PayslipType?.ToString() + " ";
             }
-            var p60EmployerResults = new List<P60details>();
+            List<P60details> p60EmployerResults;
             p60EmployerResults = _context.P60details
                           .Include(x => x.SalaryAmountType)
                           .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
@@ -290,7 +290,7 @@ namespace TortaVex.Web.Controllers
                 strSection = strSection + "Tax Office Ref No: " + p60EmployerResults[0].ReferrenceNumber + "\r\n";
                 strSection = strSection + "Tax Year: " + p60EmployerResults[0].TaxYear?.ToString() + "\r\n";
             }
-            var ExtrasResults = new List<ExtraDetails>();
+            List<ExtraDetails> ExtrasResults;
             ExtrasResults = (from e in _context.ExtraDetails
                              join s in _context.ExtraItemMaster
                              on e.ExtraItemId equals s.ExtraItemId
@@ -304,7 +304,7 @@ namespace TortaVex.Web.Controllers
                     strSection = strSection + "Extras Details: 	" + ExtrasResults[i].Description + "\r\n";
                 }
             }
-            var deliveryResults = new List<DeliveryDetails>();
+            List<DeliveryDetails> deliveryResults;
             deliveryResults = _context.DeliveryDetails
                        .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                        .ToList();
@@ -323,7 +323,7 @@ namespace TortaVex.Web.Controllers
                     strSection = strSection + deliveryResults[0].Postcode + "\r\n";
                 }
             }
-            var cardResults = new List<CardDetails>();
+            List<CardDetails> cardResults;
             cardResults = _context.CardDetails
                        .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                        .ToList();
@@ -348,7 +348,7 @@ namespace TortaVex.Web.Controllers
                 strSectionPayment = strSectionPayment + "Issue Date: " + cardResults[0].IssueMonth.ToString() + "/ " + cardResults[0].IssueYear.ToString() + "\r\n\r\n";
             }
             strSection = strSection + "\r\n-------------------Items Purchased---------------------\r\n";
-            var payslipResults = new List<PayslipDetails>();
+            List<PayslipDetails> payslipResults;
             payslipResults = _context.PayslipDetails.Include(x => x.PayslipItemType)
                          .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                          .ToList();
@@ -375,7 +375,7 @@ namespace TortaVex.Web.Controllers
                 strSection = strSection + " " + payslipResults[0].Quantity.ToString() + "  " + payslipResults[0].PayslipItemType.PayslipItemType.ToString() + "  £" + amount + " \r\n";
                 sPayType = "Payslips";
             }
-            var p60Results = new List<P60details>();
+            List<P60details> p60Results;
             p60Results = _context.P60details.Include(x => x.P60item)
                       .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                       .ToList();
@@ -392,7 +392,7 @@ namespace TortaVex.Web.Controllers
                     sPayType = sPayType + "/P60";
                 }
             }
-            var p45Results2 = new List<P45details>();
+            List<P45details> p45Results2;
             p45Results2 = _context.P45details.Include(x => x.P45item)
                       .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                       .ToList();
@@ -405,7 +405,7 @@ namespace TortaVex.Web.Controllers
                     sPayType = "P45";
                 }
             }
-            var deliveryResults2 = new List<DeliveryDetails>();
+            List<DeliveryDetails> deliveryResults2;
             deliveryResults2 = _context.DeliveryDetails.Include(x => x.DeliveryType)
                       .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                       .ToList();
@@ -442,7 +442,7 @@ namespace TortaVex.Web.Controllers
                     strSection = strSection + " 1 " + deliveryTime + "  £" + Convert.ToDecimal(deliveryResults2[0].DeliveryType.Price).ToString("0.00") + " \r\n";
                 }
             }
-            var extraResults2 = new List<ExtraDetails>();
+            List<ExtraDetails> extraResults2;
             extraResults2 = _context.ExtraDetails.Include(x => x.ExtraItem)
                       .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                       .ToList();
@@ -456,7 +456,7 @@ namespace TortaVex.Web.Controllers
                     }
                 }
             }
-            var infoResults = new List<AdditionalInformation>();
+            List<AdditionalInformation> infoResults;
             infoResults = _context.AdditionalInformation
                       .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                       .ToList();
@@ -473,7 +473,7 @@ namespace TortaVex.Web.Controllers
             }
             strSection = strSection + "\r\n";
             strSection = strSection + "Grand Total= £" + Convert.ToDecimal(TotalCost).ToString("0.00") + "\r\n";
-            var info2Results = new List<AdditionalInformation>();
+            List<AdditionalInformation> info2Results;
             info2Results = _context.AdditionalInformation
                       .Where(x => x.CustomerId == Convert.ToInt32(submitOrderDataRequestModel.CustomerID))
                       .ToList();

@@ -27,7 +27,6 @@ namespace TortaVex.Web.Controllers
         public string sPostCode;
         public string sDocumentType;
         public string invDesc;
-        private string strCustomerID;
         public string sPayType = "";
         public string sFeedbackInfo = "\tPayment Type: ";
         private string TotalCost;
@@ -67,7 +66,7 @@ namespace TortaVex.Web.Controllers
             {
                 if (!string.IsNullOrEmpty(successDataRequestModel.activeContext.PayType))
                     successDataResponseModel.PayType = successDataRequestModel.activeContext.PayType.ToString();
-                List<DeliveryDetails> lstdelivery = new List<DeliveryDetails>();
+                List<DeliveryDetails> lstdelivery;
                 lstdelivery = _context.DeliveryDetails
                    .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))
                    .Include(x => x.DeliveryType).ToList();
@@ -115,7 +114,7 @@ namespace TortaVex.Web.Controllers
 
         protected void SendMail(SuccessDataRequestModel successDataRequestModel)
         {
-            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            List<CustomerMaster> lstcustomer;
             lstcustomer = _context.CustomerMaster
                        .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstcustomer.Count > 0)
@@ -130,7 +129,7 @@ namespace TortaVex.Web.Controllers
                 }
             }
 
-            List<DeliveryDetails> lstdelivery = new List<DeliveryDetails>();
+            List<DeliveryDetails> lstdelivery;
             lstdelivery = _context.DeliveryDetails
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstdelivery.Count > 0 && !string.IsNullOrEmpty(lstdelivery[0].Address1) && !string.IsNullOrEmpty(lstdelivery[0].Postcode))
@@ -171,7 +170,7 @@ namespace TortaVex.Web.Controllers
             string strDOB = "";
             string strEmailNoSpecial = "";
 
-            List<InvoiceMaster> lstinvoice = new List<InvoiceMaster>();
+            List<InvoiceMaster> lstinvoice;
             lstinvoice = _context.InvoiceMaster
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstinvoice.Count > 0)
@@ -179,7 +178,7 @@ namespace TortaVex.Web.Controllers
                 strOrderNo = "\tOrder No: " + lstinvoice[0].InvoiceNumber.ToString() + "\r\n";
             }
 
-            List<P45details> lstdob = new List<P45details>();
+            List<P45details> lstdob;
             lstdob = _context.P45details.Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstdob.Count > 0 && !string.IsNullOrEmpty(lstdob[0].Dob))
             {
@@ -187,7 +186,7 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            List<CustomerMaster> lstcustomer;
             lstcustomer = _context.CustomerMaster.Include(x => x.Title)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
 
@@ -223,7 +222,7 @@ namespace TortaVex.Web.Controllers
 
             //********************Employment Details***************************************************
 
-            List<EmployerMaster> lstemployer = new List<EmployerMaster>();
+            List<EmployerMaster> lstemployer;
 
             lstemployer = _context.EmployerMaster.Include(x => x.SalaryAmountType)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -257,7 +256,7 @@ namespace TortaVex.Web.Controllers
             }
 
             //***********************P45 Details*********************************          
-            List<P45details> lstp45details = new List<P45details>();
+            List<P45details> lstp45details;
 
             lstp45details = _context.P45details.Include(x => x.SalaryAmountType)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -273,7 +272,7 @@ namespace TortaVex.Web.Controllers
 
             }
             //***********************Payslips Details*********************************
-            List<PayslipDetails> lstpayslip = new List<PayslipDetails>();
+            List<PayslipDetails> lstpayslip;
 
             lstpayslip = _context.PayslipDetails.Include(x => x.PayslipType)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -288,7 +287,7 @@ namespace TortaVex.Web.Controllers
             }
             //***********************P60 Details*********************************
 
-            List<P60details> lstp60details = new List<P60details>();
+            List<P60details> lstp60details;
 
             lstp60details = _context.P60details.Include(x => x.SalaryAmountType)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -303,7 +302,7 @@ namespace TortaVex.Web.Controllers
                 strSection += "Tax Year: " + lstp60details[0].TaxYear + "\r\n";
             }
             //****************************Extra Information By customer**************************
-            List<ExtraDetails> lstextradetails = new List<ExtraDetails>();
+            List<ExtraDetails> lstextradetails;
 
             lstextradetails = _context.ExtraDetails.Include(x => x.ExtraItem)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -315,7 +314,7 @@ namespace TortaVex.Web.Controllers
                 strSection += "Extras Details: \t" + lstextradetails[0].Description + "\r\n";
             }
             //*****************************Delivery Details******************************
-            List<DeliveryDetails> lstdeliverydetails = new List<DeliveryDetails>();
+            List<DeliveryDetails> lstdeliverydetails;
 
             lstdeliverydetails = _context.DeliveryDetails
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -333,7 +332,7 @@ namespace TortaVex.Web.Controllers
                 strSection += lstdeliverydetails[0].Postcode + "\r\n";
             }
 
-            List<CardDetails> lstcarddetails = new List<CardDetails>();
+            List<CardDetails> lstcarddetails;
 
             lstcarddetails = _context.CardDetails
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -358,7 +357,7 @@ namespace TortaVex.Web.Controllers
 
             }
             strSection += "\r\n-------------------Items Purchased---------------------\r\n";
-            List<PayslipDetails> lstpayslipdetails = new List<PayslipDetails>();
+            List<PayslipDetails> lstpayslipdetails;
 
             lstpayslipdetails = _context.PayslipDetails.Include(x => x.PayslipItemType)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -391,7 +390,7 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            List<P60details> listP60details = new List<P60details>();
+            List<P60details> listP60details;
             listP60details = _context.P60details.Include(x => x.P60item)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (listP60details.Count > 0)
@@ -405,7 +404,7 @@ namespace TortaVex.Web.Controllers
 
             }
 
-            List<P45details> listP45details = new List<P45details>();
+            List<P45details> listP45details;
             listP45details = _context.P45details.Include(x => x.P45item)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (listP45details.Count > 0)
@@ -415,7 +414,7 @@ namespace TortaVex.Web.Controllers
                     sPayType = "P45";
             }
 
-            List<DeliveryDetails> listDeliverydetails = new List<DeliveryDetails>();
+            List<DeliveryDetails> listDeliverydetails;
 
             listDeliverydetails = _context.DeliveryDetails.Include(x => x.DeliveryType)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -449,7 +448,7 @@ namespace TortaVex.Web.Controllers
                 }
             }
             //********************************************Extra Items***********************************
-            List<ExtraDetails> listExtraDetails = new List<ExtraDetails>();
+            List<ExtraDetails> listExtraDetails;
             listExtraDetails = _context.ExtraDetails.Join(_context.ExtraItemMaster,
                 c => c.ExtraItemId, a => a.ExtraItemId, (c, a) => new { c, a })
                 .Where(x => x.c.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))
@@ -467,7 +466,7 @@ namespace TortaVex.Web.Controllers
 
             }
             //********************************************End Extra Items***********************************
-            List<AdditionalInformation> listAdditionalInformation = new List<AdditionalInformation>();
+            List<AdditionalInformation> listAdditionalInformation;
 
 
             listAdditionalInformation = _context.AdditionalInformation
@@ -487,7 +486,7 @@ namespace TortaVex.Web.Controllers
             strSection = strSection + "\r\n";
             strSection = strSection + "Grand Total= £" + Convert.ToDecimal(TotalCost).ToString("0.00") + "\r\n";
             //********************ADDITIONAL INFORMATION*************
-            List<AdditionalInformation> listFeedback = new List<AdditionalInformation>();
+            List<AdditionalInformation> listFeedback;
             listFeedback = _context.AdditionalInformation
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             strSection = strSection + "\r\n-------------------Additional Information/Feedback---------------------\r\n";
@@ -559,7 +558,7 @@ namespace TortaVex.Web.Controllers
         //*********************** bank *******************************
         protected void SendMailBank(SuccessDataRequestModel successDataRequestModel)
         {
-            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            List<CustomerMaster> lstcustomer;
             lstcustomer = _context.CustomerMaster
                        .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstcustomer.Count > 0)
@@ -574,7 +573,7 @@ namespace TortaVex.Web.Controllers
                 }
             }
 
-            List<DeliveryDetails> lstdelivery = new List<DeliveryDetails>();
+            List<DeliveryDetails> lstdelivery;
             lstdelivery = _context.DeliveryDetails
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstdelivery.Count > 0 && !string.IsNullOrEmpty(lstdelivery[0].Address1) && !string.IsNullOrEmpty(lstdelivery[0].Postcode))
@@ -613,7 +612,7 @@ namespace TortaVex.Web.Controllers
             string strEmailNoSpecial = "";
             string dateOfBirth = "";
 
-            List<InvoiceMaster> lstinvoice = new List<InvoiceMaster>();
+            List<InvoiceMaster> lstinvoice;
             lstinvoice = _context.InvoiceMaster
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstinvoice.Count > 0)
@@ -621,14 +620,14 @@ namespace TortaVex.Web.Controllers
                 strOrderNo = "\tOrder No: " + lstinvoice[0].InvoiceNumber.ToString() + "\r\n";
             }
 
-            List<P45details> lstdob = new List<P45details>();
+            List<P45details> lstdob;
             lstdob = _context.P45details.Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             if (lstdob.Count > 0 && !string.IsNullOrEmpty(lstdob[0].Dob))
             {
                 dateOfBirth = lstdob[0].Dob.ToString();
             }
             //*************PERSONAL INFORMATION***************
-            List<CustomerMaster> lstcustomer = new List<CustomerMaster>();
+            List<CustomerMaster> lstcustomer;
             lstcustomer = _context.CustomerMaster.Join(_context.TitleMaster,
                 c => c.TitleId, a => a.TitleId, (c, a) => new { c, a })
                 .Where(x => x.c.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))
@@ -666,7 +665,7 @@ namespace TortaVex.Web.Controllers
 
             //********************Employment Details***************************************************
 
-            List<EmployerMaster> lstemployer = new List<EmployerMaster>();
+            List<EmployerMaster> lstemployer;
 
             lstemployer = _context.EmployerMaster.Join(_context.SalaryAmountTypeMaster,
                 c => c.SalaryAmountTypeId, a => a.SalaryAmountTypeId, (c, a) => new { c, a })
@@ -702,7 +701,7 @@ namespace TortaVex.Web.Controllers
             }
 
             //***********************P45 Details*********************************          
-            List<P45details> lstp45details = new List<P45details>();
+            List<P45details> lstp45details;
 
             lstp45details = _context.P45details.Join(_context.SalaryAmountTypeMaster,
                 c => c.SalaryAmountTypeId, a => a.SalaryAmountTypeId, (c, a) => new { c, a })
@@ -720,7 +719,7 @@ namespace TortaVex.Web.Controllers
 
             }
             //***********************Payslips Details*********************************
-            List<PayslipDetails> lstpayslip = new List<PayslipDetails>();
+            List<PayslipDetails> lstpayslip;
 
             lstpayslip = _context.PayslipDetails.Join(_context.PayslipTypeMaster,
                 c => c.PayslipTypeId, a => a.PayslipTypeId, (c, a) => new { c, a })
@@ -737,7 +736,7 @@ namespace TortaVex.Web.Controllers
             }
             //***********************P60 Details*********************************
 
-            List<P60details> lstp60details = new List<P60details>();
+            List<P60details> lstp60details;
 
             lstp60details = _context.P60details.Join(_context.SalaryAmountTypeMaster,
                 c => c.SalaryAmountTypeId, a => a.SalaryAmountTypeId, (c, a) => new { c, a })
@@ -754,7 +753,7 @@ namespace TortaVex.Web.Controllers
                 strSection += "Tax Year: " + lstp60details[0].TaxYear + "\r\n";
             }
             //****************************Extra Information By customer**************************
-            List<ExtraDetails> lstextradetails = new List<ExtraDetails>();
+            List<ExtraDetails> lstextradetails;
 
             lstextradetails = _context.ExtraDetails.Join(_context.ExtraItemMaster,
                 c => c.ExtraItemId, a => a.ExtraItemId, (c, a) => new { c, a })
@@ -767,7 +766,7 @@ namespace TortaVex.Web.Controllers
                 strSection += "Extras Details: \t" + lstextradetails[0].Description + "\r\n";
             }
             //*****************************Delivery Details******************************
-            List<DeliveryDetails> lstdeliverydetails = new List<DeliveryDetails>();
+            List<DeliveryDetails> lstdeliverydetails;
 
             lstdeliverydetails = _context.DeliveryDetails
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -786,7 +785,7 @@ namespace TortaVex.Web.Controllers
             }
 
             //***************************Account Holder Details*****************************************
-            List<CardDetails> lstcarddetails = new List<CardDetails>();
+            List<CardDetails> lstcarddetails;
 
             lstcarddetails = _context.CardDetails
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -811,7 +810,7 @@ namespace TortaVex.Web.Controllers
 
             }
             strSection += "\r\n-------------------Items Purchased---------------------\r\n";
-            List<PayslipDetails> lstpayslipdetails = new List<PayslipDetails>();
+            List<PayslipDetails> lstpayslipdetails;
 
             lstpayslipdetails = _context.PayslipDetails.Include(x => x.PayslipItemType)
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
@@ -844,7 +843,7 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            List<P60details> listP60details = new List<P60details>();
+            List<P60details> listP60details;
             listP60details = _context.P60details.Join(_context.P60itemMaster,
                 c => c.P60itemId, a => a.P60itemId, (c, a) => new { c, a })
                 .Where(x => x.c.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))
@@ -861,7 +860,7 @@ namespace TortaVex.Web.Controllers
 
             }
 
-            List<P45details> listP45details = new List<P45details>();
+            List<P45details> listP45details;
             listP45details = _context.P45details.Join(_context.P45itemMaster,
                 c => c.P45itemId, a => a.P45itemId, (c, a) => new { c, a })
                 .Where(x => x.c.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))
@@ -874,7 +873,7 @@ namespace TortaVex.Web.Controllers
                     sPayType = "P45";
             }
 
-            List<DeliveryDetails> listDeliverydetails = new List<DeliveryDetails>();
+            List<DeliveryDetails> listDeliverydetails;
 
             listDeliverydetails = _context.DeliveryDetails.Join(_context.DeliveryTypeMaster,
                 c => c.DeliveryTypeId, a => a.DeliveryTypeId, (c, a) => new { c, a })
@@ -911,7 +910,7 @@ namespace TortaVex.Web.Controllers
                 }
             }
             //********************************************Extra Items***********************************
-            List<ExtraDetails> listExtraDetails = new List<ExtraDetails>();
+            List<ExtraDetails> listExtraDetails;
             listExtraDetails = _context.ExtraDetails.Join(_context.ExtraItemMaster,
                 c => c.ExtraItemId, a => a.ExtraItemId, (c, a) => new { c, a })
                 .Where(x => x.c.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID))
@@ -929,7 +928,7 @@ namespace TortaVex.Web.Controllers
 
             }
             //********************************************End Extra Items***********************************
-            List<AdditionalInformation> listAdditionalInformation = new List<AdditionalInformation>();
+            List<AdditionalInformation> listAdditionalInformation;
 
 
             listAdditionalInformation = _context.AdditionalInformation
@@ -949,7 +948,7 @@ namespace TortaVex.Web.Controllers
             strSection = strSection + "\r\n";
             strSection = strSection + "Grand Total= £" + Convert.ToDecimal(TotalCost).ToString("0.00") + "\r\n";
             //********************ADDITIONAL INFORMATION*************
-            List<AdditionalInformation> listFeedback = new List<AdditionalInformation>();
+            List<AdditionalInformation> listFeedback;
             listFeedback = _context.AdditionalInformation
                 .Where(x => x.CustomerId == Convert.ToInt32(successDataRequestModel.activeContext.CustomerID)).ToList();
             strSection = strSection + "\r\n-------------------Additional Information/Feedback---------------------\r\n";

@@ -359,7 +359,7 @@ namespace TortaVex.Web.Controllers
                     break;
             }
 
-            ThankYou = ""; ;
+            ThankYou = "";
             switch (m_Type)
             {
                 case "Invoice":

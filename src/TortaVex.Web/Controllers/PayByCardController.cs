@@ -93,7 +93,7 @@ namespace TortaVex.Web.Controllers
                     payByCardResponseModel.lblItems += arrItemsQty[i] + " " + arrItemsDesc[i] + " " + arrItemsAmt[i] + " <br /> ";
                 }
                 payByCardRequestModel.amt = Convert.ToDecimal(payByCardRequestModel.activeContext.invTotal);
-                payByCardResponseModel.lblItems = payByCardResponseModel.lblItems + "<strong> Total Amount Payable: £" + (Convert.ToDecimal(payByCardRequestModel.activeContext.invTotal).ToString("0.00")) + "</strong>";
+                payByCardResponseModel.lblItems = payByCardResponseModel.lblItems + "<strong> Total Amount Payable: £" + Convert.ToDecimal(payByCardRequestModel.activeContext.invTotal).ToString("0.00") + "</strong>";
             }
 
             payByCardRequestModel.activeContext.CustomerID = payByCardRequestModel.CustomerID;
@@ -286,7 +286,7 @@ namespace TortaVex.Web.Controllers
                         new MerchantDetails(GlobalSiteSettings.MerchantID, GlobalSiteSettings.Password),
                         new TransactionDetails(
                             TRANSACTION_TYPE.SALE,
-                            new NullableInt(Convert.ToInt32((Convert.ToDouble(_context.CustomerMaster.Single(x => x.CustomerId == Convert.ToInt32(payByCardRequestModel.CustomerID)).TotalCost) * 100))),
+                            new NullableInt(Convert.ToInt32(Convert.ToDouble(_context.CustomerMaster.Single(x => x.CustomerId == Convert.ToInt32(payByCardRequestModel.CustomerID)).TotalCost) * 100)),
                             new NullableInt(826),
                             Info,
                             String.Empty,
@@ -864,7 +864,7 @@ namespace TortaVex.Web.Controllers
                         strMessage = strMessage.Replace("AuthCode: ", string.Empty);
                     }
                     string tableName = " CardDetails ";
-                    string conditionExpression = " CustomerID = " + (Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID).ToString());
+                    string conditionExpression = " CustomerID = " + Convert.ToInt32(payByCardRequestModel.activeContext.CustomerID).ToString();
                     string updateParameters = " TransactionNumber = '" + strMessage.Replace("'", "''") + "'";
                     _orderPayslipsDataProvider.UpdateData(conditionExpression, updateParameters, tableName);
 

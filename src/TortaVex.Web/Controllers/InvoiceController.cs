@@ -512,13 +512,7 @@ namespace TortaVex.Web.Controllers
                 activeContext.invTotal = m_OrderTotal;
             }
 
-            try
-            {
-                _orderPayslipsDataProvider.UpdateData(" CustomerID = " + CustomerID, " TotalCost = " + activeContext.invTotal, " CustomerMaster ");
-            }
-            catch (Exception)
-            {
-            }
+            _orderPayslipsDataProvider.UpdateData(" CustomerID = " + CustomerID, " TotalCost = " + activeContext.invTotal, " CustomerMaster ");
             vInvoice = vInvoice + "		</span></div>";
             vInvoice = vInvoice + "		<!-- Total Cost-->";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:693px;left:663px;width:140px;height:15px;'><table width='140px' border='0' cellpadding='0' cellspacing='0'>";

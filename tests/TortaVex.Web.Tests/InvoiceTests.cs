@@ -35,6 +35,9 @@ namespace TortaVex.Web.Tests
 
             string file = Path.Combine(_factory.Folder, "wwwroot", "Invoices\\" + invoiceNumber + "_john.smith@mail.example.html");
             Assert.Equal(invoice.GetProperty("invoicecontent").GetString(), File.ReadAllText(file));
+
+            var noOrder = await Api.PostAsync(_factory.CreateClient(), "api/Invoice/GetPageData", new { CustomerID = 0, InvoiceNumber = "ZN000000", Type = "Invoice", Company = "TortavexLtd" });
+            Assert.Contains("Total £0.00", noOrder.GetProperty("invoicecontent").GetString());
         }
 
         [Fact]

@@ -481,7 +481,7 @@ namespace TortaVex.Web.Controllers
             vInvoice = vInvoice + "		<div style='z-index:3;clip:rect(0px,594px,578px,0px);top:530px;left:20px;width:454px;height:478px;'></div>";
             vInvoice = vInvoice + "		<!-- Qty-->";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:433px;left:72px;width:92px;height:213px;'><span class='fchsltv13flvwg-3'>";
-            invlist = m_OrderQty.Split(separators);
+            invlist = m_OrderQty.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             activeContext.ItemsQty = m_OrderQty;
             activeContext.ItemsTotalQty = "0";
             for (int i = 0; i < invlist.Length; i++)
@@ -501,16 +501,16 @@ namespace TortaVex.Web.Controllers
             vInvoice = vInvoice + "		</span></div>";
             vInvoice = vInvoice + "		<!-- Cost-->";
             vInvoice = vInvoice + "		<div class='adhsltv13flvwg-1' nowrap='true' style='z-index:25;top:433px;left:645px;width:73px;height:213px;text-align:right;'><span align='right' class='fchsltv13flvwg-3'>";
-            invlist = m_OrderAmount.Split(separators);
+            invlist = m_OrderAmount.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             activeContext.ItemsAmt = m_OrderAmount;
             double total = 0;
             for (int i = 0; i < invlist.Length; i++)
             {
                 vInvoice = vInvoice + invlist[i] + "<br />";
                 total = total + Convert.ToDouble(invlist[i].Replace("£", ""));
-                m_OrderTotal = total.ToString();
-                activeContext.invTotal = m_OrderTotal;
             }
+            m_OrderTotal = total.ToString();
+            activeContext.invTotal = m_OrderTotal;
 
             _orderPayslipsDataProvider.UpdateData(" CustomerID = " + CustomerID, " TotalCost = " + activeContext.invTotal, " CustomerMaster ");
             vInvoice = vInvoice + "		</span></div>";

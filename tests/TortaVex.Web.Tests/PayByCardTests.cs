@@ -100,6 +100,7 @@ namespace TortaVex.Web.Tests
             Assert.Equal("* Please enter a valid Card Number !<br></ul>", await ErrorOf("CardNumber", "4111 1111 1111 1111"));
             Assert.Equal("* Please enter a valid Card Number !<br></ul>", await ErrorOf("CardNumber", "41111111"));
             Assert.Equal("* Please select valid Expiry Month, Expiry Year !<br></ul>", await ErrorOf("ExpiryYear", "2020"));
+            Assert.Equal("* Please select Expiry Year !<br></ul>", await ErrorOf("ExpiryYear", ""));
             Assert.Equal("* Please enter a valid Security Code !<br></ul>", await ErrorOf("SecurityCode", "12a"));
             Assert.Equal("* Please enter a valid Security Code !<br></ul>", await ErrorOf("SecurityCode", "1234"));
 

@@ -91,6 +91,10 @@ namespace TortaVex.Web.Tests
             }
             var none = Payment("", "");
             Assert.Equal("* Please enter Previous Order Number !<br></ul>", (await SubmitAsync(none)).GetProperty("lblError").GetString());
+            var noExpiryYear = Payment("KG100005", "QUATANEX");
+            noExpiryYear["ExpiryYear"] = "";
+            Assert.Equal("* Please select Expiry Year !<br></ul>", (await SubmitAsync(noExpiryYear)).GetProperty("lblError").GetString());
+            Assert.Equal(0, Rows("KG100005"));
         }
 
         [Fact]

@@ -541,14 +541,14 @@ namespace TortaVex.Web.Controllers
                 val += "* Please select Expiry Month !<br>";
             }
 
-            if (!string.IsNullOrEmpty(payByCardRequestModel.ExpiryYear) && payByCardRequestModel.ExpiryYear.Equals("[Year]"))
+            if (string.IsNullOrEmpty(payByCardRequestModel.ExpiryYear) || payByCardRequestModel.ExpiryYear.Equals("[Year]"))
             {
                 isValid = 0;
                 isExpiryDateValid = false;
                 val += "* Please select Expiry Year !<br>";
             }
 
-            if (payByCardRequestModel.ExpiryYear.Equals("[Year]") == false && !string.IsNullOrEmpty(payByCardRequestModel.ExpiryMonth))
+            if (!string.IsNullOrEmpty(payByCardRequestModel.ExpiryYear) && payByCardRequestModel.ExpiryYear.Equals("[Year]") == false && !string.IsNullOrEmpty(payByCardRequestModel.ExpiryMonth))
             {
 
                 int daysInMonth = DateTime.DaysInMonth(Convert.ToInt32(payByCardRequestModel.ExpiryYear), Convert.ToInt32(payByCardRequestModel.ExpiryMonth));

@@ -420,15 +420,12 @@ namespace TortaVex.Web.Controllers
                 paymentsResponseModel.lblError += "* Please select Expiry Month !<br>";
             }
 
-            if (!string.IsNullOrEmpty(paymentsRequestModel.ExpiryYear))
+            //EXPIRY YEAR
+            if (string.IsNullOrEmpty(paymentsRequestModel.ExpiryYear) || paymentsRequestModel.ExpiryYear.Equals("[Year]"))
             {
-                //EXPIRY YEAR
-                if (paymentsRequestModel.ExpiryYear.Equals("[Year]"))
-                {
-                    isValid = 0;
-                    isExpiryDateValid = false;
-                    paymentsResponseModel.lblError += "* Please select Expiry Year !<br>";
-                }
+                isValid = 0;
+                isExpiryDateValid = false;
+                paymentsResponseModel.lblError += "* Please select Expiry Year !<br>";
             }
 
 

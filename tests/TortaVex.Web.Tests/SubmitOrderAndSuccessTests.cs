@@ -68,7 +68,7 @@ namespace TortaVex.Web.Tests
             Assert.Equal("Success", submitted.GetProperty("redirectUrl").GetString());
         }
 
-        // Success leaves its SMTP connection open and netDumbster serves one connection at a time: a server for each mailing.
+        // A server and a folder for each mailing, so that each counts only its own mails and files.
         [Fact]
         public async Task SuccessData_WithGoogleOrBank_MailsTheCompanyAndTheCustomer()
         {
@@ -89,6 +89,7 @@ namespace TortaVex.Web.Tests
                     var company = mails.Single(x => x.ToAddresses[0].Address == "orders@payslips.example");
                     Assert.Equal("Payslips/P60 Order No: " + invoiceNumber, company.Subject);
                     Assert.Contains(invoiceNumber + "_john.smith@mail.example.html", company.Data);
+                    File.Open(Path.Combine(factory.Folder, "wwwroot", "Invoices\\" + invoiceNumber + "_john.smith@mail.example.html"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                     var customer = mails.Single(x => x.ToAddresses[0].Address == "john.smith@mail.example");
                     Assert.Contains("Dear John Smith", customer.MessageParts[0].BodyData);
                     var bankConfirmations = Directory.GetFiles(Path.Combine(factory.Folder, "wwwroot"), "_bankconfirmations*");

@@ -517,7 +517,7 @@ namespace TortaVex.Web.Controllers
             strSection = strOrderNo + strSection;
 
             bool bMainEmailinvalid = false;
-            SmtpClient oSmtpClient = new SmtpClient(_siteConfigurationSettings.Value.sSmtpHost, _siteConfigurationSettings.Value.iSmtpPort);
+            using SmtpClient oSmtpClient = new SmtpClient(_siteConfigurationSettings.Value.sSmtpHost, _siteConfigurationSettings.Value.iSmtpPort);
 
             //********* Mail to company ************
             string strFromEmail;
@@ -527,7 +527,7 @@ namespace TortaVex.Web.Controllers
             else
                 strFromEmail = strEmail.ToString();
 
-            MailMessage oMail = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
+            using MailMessage oMail = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
             oMail.Subject = sPayType;
             if (strPaymentMethod == "GOOGLE")
                 oMail.Body = sFeedbackInfo + "\r\n" + strSection;
@@ -546,7 +546,7 @@ namespace TortaVex.Web.Controllers
 
             if (!bMainEmailinvalid)
             {
-                MailMessage oMailCustomer = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
+                using MailMessage oMailCustomer = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
                 oMailCustomer.Subject = sPayType;
                 oMailCustomer.Body = strEmailNoSpecial;
                 oSmtpClient.Send(oMailCustomer);
@@ -1042,7 +1042,7 @@ namespace TortaVex.Web.Controllers
             }
 
             bool bMainEmailinvalid = false;
-            SmtpClient oSmtpClient = new SmtpClient(_siteConfigurationSettings.Value.sSmtpHost, _siteConfigurationSettings.Value.iSmtpPort);
+            using SmtpClient oSmtpClient = new SmtpClient(_siteConfigurationSettings.Value.sSmtpHost, _siteConfigurationSettings.Value.iSmtpPort);
 
 
             /////////// ***************** Mail to company
@@ -1054,7 +1054,7 @@ namespace TortaVex.Web.Controllers
                 strFromEmail = strEmail.ToString();
 
 
-            MailMessage oMailBank = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
+            using MailMessage oMailBank = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
 
             oMailBank.Subject = sPayType;
             if (strPaymentMethod == "BANK" || strPaymentMethod == "TELEPHONE BANK")
@@ -1077,7 +1077,7 @@ namespace TortaVex.Web.Controllers
 
             if (!bMainEmailinvalid)
             {
-                MailMessage oMailBankCustomer = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
+                using MailMessage oMailBankCustomer = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
                 oMailBankCustomer.Subject = sPayType;
                 oMailBankCustomer.Body = strEmailNoSpecial;
                 oSmtpClient.Send(oMailBankCustomer);

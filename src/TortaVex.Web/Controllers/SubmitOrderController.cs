@@ -609,7 +609,7 @@ namespace TortaVex.Web.Controllers
                 {
                     strFromEmail = strEmail.ToString();
                 }
-                MailMessage msgMail = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
+                using MailMessage msgMail = new MailMessage(strFromEmail, _siteConfigurationSettings.Value.sCompanyEmailAddress.ToString());
                 msgMail.Subject = sPayType;
                 if (strPaymentMethod == "GOOGLE" || strPaymentMethod == "BANK" || strPaymentMethod == "TELEPHONE BANK")
                 {
@@ -643,7 +643,7 @@ namespace TortaVex.Web.Controllers
                 }
                 if (!bMainEmailinvalid)
                 {
-                    MailMessage msgMailC = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
+                    using MailMessage msgMailC = new MailMessage(_siteConfigurationSettings.Value.sCompanyEmailAddress.ToString(), strEmail.ToString());
                     msgMailC.Subject = sPayType;
                     msgMailC.Body = strEmailNoSpecial;
                 }

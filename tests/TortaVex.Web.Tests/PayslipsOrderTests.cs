@@ -33,7 +33,9 @@ namespace TortaVex.Web.Tests
         [Fact]
         public async Task PlaceOrder_StoresTheOrderAndAnswersItsInvoiceData()
         {
-            var answer = await Api.PostAsync(_factory.CreateClient(), "api/PayslipsOrder/placeorder", Api.Order(1, "CARD"));
+            var order = Api.Order(1, "CARD");
+            order["customerDetails"]["Email"] = "jo@ab.uk";
+            var answer = await Api.PostAsync(_factory.CreateClient(), "api/PayslipsOrder/placeorder", order);
 
             Assert.Equal("Invoice Created Successfully", answer.GetProperty("msg").GetString());
             var model = answer.GetProperty("model");
@@ -43,6 +45,7 @@ namespace TortaVex.Web.Tests
             Assert.Equal("TortavexLtd", model.GetProperty("company").GetString());
 
             Assert.Equal("Smith", _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == customerId).Surname));
+            Assert.Equal("jo@ab.uk", _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == customerId).Email));
             Assert.Equal("Acme Ltd", _factory.Query(db => db.EmployerMaster.Single(x => x.CustomerId == customerId).EmployerName));
             Assert.Equal(4, _factory.Query(db => db.PayslipDetails.Single(x => x.CustomerId == customerId).Quantity));
             Assert.Equal("Leeds", _factory.Query(db => db.P60details.Single(x => x.CustomerId == customerId).TaxOfficeName));

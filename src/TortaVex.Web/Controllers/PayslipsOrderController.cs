@@ -177,7 +177,7 @@ namespace TortaVex.Web.Controllers
             {
                 return BadRequest("Please enter your Fax Number !");
             }
-            if (payslipsOrderData.customerDetails.Email.Trim().Length < 11)
+            if (payslipsOrderData.customerDetails.Email.Trim().Length == 0)
             {
                 return BadRequest("Please enter your Email Address !");
             }

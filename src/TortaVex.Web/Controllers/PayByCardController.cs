@@ -554,7 +554,7 @@ namespace TortaVex.Web.Controllers
                 int daysInMonth = DateTime.DaysInMonth(Convert.ToInt32(payByCardRequestModel.ExpiryYear), Convert.ToInt32(payByCardRequestModel.ExpiryMonth));
                 DateTime expDate = new DateTime(Convert.ToInt32(payByCardRequestModel.ExpiryYear), Convert.ToInt32(payByCardRequestModel.ExpiryMonth), daysInMonth);
                 var diffDate = expDate.Subtract(DateTime.Now);
-                if (diffDate.Days < 1)
+                if (diffDate.Days < 0)
                 {
                     isValid = 0;
                     isExpiryDateValid = false;

@@ -435,7 +435,7 @@ namespace TortaVex.Web.Controllers
                 {
                     int daysInMonth = DateTime.DaysInMonth(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth));
                     DateTime expDate = new DateTime(Convert.ToInt32(paymentsRequestModel.ExpiryYear), Convert.ToInt32(paymentsRequestModel.ExpiryMonth), daysInMonth);
-                    if (expDate.Subtract(DateTime.Now).Days < 1)
+                    if (expDate.Subtract(DateTime.Now).Days < 0)
                     {
                         isValid = 0;
                         isExpiryDateValid = false;

@@ -5,6 +5,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using ThePaymentGateway.Common;
 using ThePaymentGateway.PaymentSystem;
 using Xunit;
 
@@ -74,6 +75,11 @@ namespace TortaVex.Web.Tests
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.Equal("Card declined", answer.GetProperty("errorMessage").GetString());
             Assert.False(_factory.Query(db => db.CardDetails.Any(x => x.CustomerId == customerId)));
+
+            GatewayTransaction.SetNextAnswer(new GatewayOutput { StatusCode = GatewayOutput.DUPLICATE_TRANSACTION, Message = "Duplicate transaction",
+                PreviousTransactionResult = new PreviousTransactionResult { StatusCode = new NullableInt(5), Message = "Card declined" } });
+            (status, answer) = await SubmitAsync(request);
+            Assert.Equal("Duplicate transaction<br />Card declined", answer.GetProperty("errorMessage").GetString());
 
             GatewayTransaction.SetNextAnswer(new GatewayOutput { StatusCode = GatewayOutput.SUCCESS, Message = "AuthCode: 654321" });
             (status, answer) = await SubmitAsync(request);

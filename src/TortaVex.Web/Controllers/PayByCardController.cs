@@ -420,7 +420,7 @@ namespace TortaVex.Web.Controllers
                     }
                     else if (showPreviousStatus)
                     {
-                         szFlagMessage = strMessage;
+                         szFlagMessage = strMessage + "<br />" + previousStatusDetail;
                         payByCardResponseModel.errorMessage = szFlagMessage;
                         payByCardResponseModel.activeContext = payByCardRequestModel.activeContext;
                         return BadRequest(payByCardResponseModel);

@@ -139,6 +139,7 @@ namespace TortaVex.Web.Tests
             var answer = await Api.PostAsync(_client, "api/PayByCard/paybycarddata", request);
 
             Assert.Equal("SubmitOrder.aspx?CustomerID=" + customerId, answer.GetProperty("redirectUrl").GetString());
+            Assert.Equal(JsonValueKind.Null, answer.GetProperty("errorMessage").ValueKind);
             Assert.Equal("777", _factory.Query(db => db.CardDetails.Single(x => x.CustomerId == customerId).TransactionNumber));
             Assert.Equal(1, _factory.Query(db => db.CustomerMaster.Single(x => x.CustomerId == customerId).OrderStatusId));
         }

@@ -115,6 +115,7 @@ namespace TortaVex.Web.Tests
                 new { OrderNumber = "MD100004", PaRES = "PARES2", CrossReference = "XREF2", email = "john.smith@mail.example", activeContext = new { } });
 
             Assert.Equal("SuccessPayment?OrderNumber=MD100004&email=john.smith@mail.example", answer.GetProperty("redirectUrl").GetString());
+            Assert.Equal(JsonValueKind.Null, answer.GetProperty("lblError").ValueKind);
             Assert.Equal(new[] { "4242", "99999999" }, _factory.Query(db => db.CardDetailsTo.Where(x => x.OrderNumber == "MD100004").Select(x => x.TransactionNumber).OrderBy(x => x).ToArray()));
         }
     }

@@ -795,6 +795,7 @@ namespace TortaVex.Web.Controllers
 
                 strMessage = "Couldn't communicate with payment gateway";
                 blnSuccess = true;
+                payByCardResponseModel.errorMessage = strMessage;
             }
             else
             {
@@ -894,7 +895,6 @@ namespace TortaVex.Web.Controllers
                 //##########################################################
                 //##########################################################
             }
-            payByCardResponseModel.errorMessage = strMessage;
 
 
         }

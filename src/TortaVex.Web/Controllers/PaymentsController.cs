@@ -164,6 +164,7 @@ namespace TortaVex.Web.Controllers
             {
                 lblError = "Couldn't communicate with payment gateway";
                 trnSuccess = true;
+                paymentsDataResponseModel.lblError = lblError;
             }
             else
             {
@@ -265,7 +266,6 @@ namespace TortaVex.Web.Controllers
             }
 
 
-            paymentsDataResponseModel.lblError = lblError;
         }
 
 

@@ -504,7 +504,7 @@ namespace TortaVex.Web.Controllers
                     strEmailNoSpecial = "Dear " + strName + "\r\n\r\n";
                     strEmailNoSpecial = strEmailNoSpecial + "Thank you for ordering the following " + sPayType.Replace(" Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber, "").Replace("/", " and ") + "\r\n";
                     strEmailNoSpecial = strEmailNoSpecial + "In all correspondants please quote your Order No: " + submitOrderDataRequestModel.activeContext.InvoiceNumber + "\r\n\r\n";
-                    strEmailNoSpecial = strEmailNoSpecial + "Your order will only be posted once the payment is confirmed by Google Checkout, if you have not made the payment as yet, please do so by logging into your Google account, and send a payment of: " + submitOrderDataRequestModel.activeContext.invTotal + ", to: info@.co.uk ";
+                    strEmailNoSpecial = strEmailNoSpecial + "Your order will only be posted once the payment is confirmed by Google Checkout, if you have not made the payment as yet, please do so by logging into your Google account, and send a payment of: " + submitOrderDataRequestModel.activeContext.invTotal + ", to: info@payments.example ";
                     strEmailNoSpecial = strEmailNoSpecial + "\r\nThanks again for placing your order with us.\r\nwww.payslip-orders.example \r\n";
                     strEmailNoSpecial = strEmailNoSpecial + "\r\n";
                     sFeedbackInfo = sFeedbackInfo + " Google Order";
